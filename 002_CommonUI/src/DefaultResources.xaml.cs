@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Common.UI
+{
+    public partial class DefaultResources : ResourceDictionary
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Common.Utils
+{
+    public interface IValueWithDefault
+    {
+        bool IsDefault { get; }
+
+        /// <summary>
+        /// Afterwards IsDefault should read true.
+        /// </summary>
+        void ResetToDefault();
+    }
+}

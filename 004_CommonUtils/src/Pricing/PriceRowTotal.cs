@@ -1,0 +1,57 @@
+using Common.Utils.Misc;
+using ZALRIRO.Common.Utils;
+using System;
+using System.Linq;
+
+namespace Common.Utils.Pricing
+{
+    /// <summary>
+    /// A total row: its money cells are computed from the rows returned by GetGroupChildren(null)
+    /// rather than stored in the row itself.
+    /// </summary>
+    public class PriceRowTotal : PriceRowSubtotal
+    {
+        public PriceRowTotal(IPriceRowProvider priceRowProvider, string? header = null)
+            : base(priceRowProvider, header)
+        {
+            // Multipliers, discounted price and subtotal are fixed as read-only on total rows.
+            Multiplier1 = new () { IsReadOnly = true };
+            Multiplier2 = new() { IsReadOnly = true };
+            DiscountedPrice = new() { IsReadOnly = true };
+            // Each child's profit is scaled by TotalMultiplier. For example, children of 10 and 20
+            // with TotalMultiplier 2 give 60.
+            ProfitMoney = new GenericPriceCellValue<double?>(
+                get: () =>
+                {
+                    return GetGroupChildren(null)
+                        .Sum(r => r.ProfitMoney.Value.GetActualNumberOrZero() * TotalMultiplier);
+                },
+                set: value => SetCurrency(value, r => r.ProfitMoney),
+                isReadOnly: () => ProfitMoneyIsReadOnly);
+            // Only PriceRowBase children count here, while ProfitMoney sums every child.
+            InitialPrice = new GenericPriceCellValue<double?>(
+                get: () =>
+                {
+                    // When hidden, the cell yields null rather than 0, and setting it always
+                    // throws.
+                    if (ShowInitialPrice)
+                        return GetGroupChildren(null).OfType<PriceRowBase>().Sum(r => r.InitialPrice.Value.GetActualNumberOrZero()) * TotalMultiplier;
+
+                    return null;
+                },
+                set: _ => throw new InvalidOperationException("Cannot set InitialPrice on total rows"),
+                isReadOnly: () => true);
+            CostPrice = new GenericPriceCellValue<double?>(
+                get: () =>
+                {
+                    if (ShowCostPrice)
+                        return GetGroupChildren(null).OfType<PriceRowBase>().Sum(r => r.CostPrice.Value.GetActualNumberOrZero()) * TotalMultiplier;
+
+                    return null;
+                },
+                set: value => SetCurrency(value, r => r.CostPrice),
+                isReadOnly: () => CostPriceIsReadOnly);
+            Subtotal = new () { IsReadOnly = true };
+        }
+    }
+}

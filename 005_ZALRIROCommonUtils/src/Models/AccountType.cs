@@ -1,0 +1,11 @@
+namespace ZALRIRO.Common.Utils.Models
+{
+    /// <summary>
+    /// Whether an account is internal or external.
+    /// </summary>
+    public enum AccountType
+    {
+        Internal,
+        External,
+    }
+}

@@ -1,0 +1,268 @@
+using System;
+using System.ComponentModel;
+using System.Data.Entity.Core.Objects.DataClasses;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using ZALRIRO.Common.Utils.Extensions;
+using NormeRa.Pricing;
+using NormeRa.Pricing.Database;
+using NormeRa.Pricing.ViewModels;
+
+namespace NormeRa.PelviVan.Data
+{
+    [Serializable]
+    [EdmEntityType(NamespaceName = "NormeRa.PelviVan.Data.Model", Name = "PriceRowAdditional")]
+    [DataContract(IsReference = true)]
+    public class PriceRowAdditional : PriceRowBasic, IPriceRowAdditional
+    {
+
+        #region IPriceRowAdditional
+
+        /// <summary>
+        /// The setter casts, so assigning an IAdditionalRow that is not an AdditionalPricingRow
+        /// throws InvalidCastException.
+        /// </summary>
+        IAdditionalRow IPriceRowAdditional.AdditionalRow
+        {
+            get => AdditionalPricingRow;
+            set => AdditionalPricingRow = (AdditionalPricingRow) value;
+        }
+
+        AdditionalRowCalcMode IPriceRowAdditional.CalcMode
+        {
+            // A null code throws InvalidOperationException through .Value, not a default mode.
+            get => (AdditionalRowCalcMode) CalculationModeCode.Value;
+            set => CalculationModeCode = (int) value;
+        }
+
+        AdditionalRowCalcBase IPriceRowAdditional.CalcBase
+        {
+            get => (AdditionalRowCalcBase) PercentCalculationBase.Value;
+            set => PercentCalculationBase = (int) value;
+        }
+
+        /// <summary>
+        /// FixedPrice and Percentage share the single Total column; which meaning applies depends
+        /// on CalcMode. Setting either one resets the cached total.
+        /// </summary>
+        double IPriceRowAdditional.FixedPrice
+        {
+            get => Total ?? 0.0;
+            set
+            {
+                Total = value; ResetCachedTotal();
+            }
+        }
+
+        string IPriceRowAdditional.GroupScope
+        {
+            get => AdditionalPricingRow?.GroupScope;
+            // Setting GroupScope has no effect; the value comes only from the linked
+            // AdditionalPricingRow.
+            set { }
+        }
+
+        double IPriceRowAdditional.Percentage
+        {
+            get => Total ?? 0.0;
+            set
+            {
+                Total = value; ResetCachedTotal();
+            }
+        }
+
+        string IPriceRowAdditional.PythonScript
+        {
+            get => PythonScript;
+            set
+            {
+                PythonScript = value; ResetCachedTotal();
+            }
+        }
+
+        double IPriceRowAdditional.UserModifier
+        {
+            get => UserModifier ?? 0.0;
+            set
+            {
+                UserModifier = value; ResetCachedTotal();
+            }
+        }
+
+        #endregion //IPriceRowAdditional
+
+        /// <summary>
+        /// Builds the archived copy as a frozen amount. The script is cleared and the mode set to
+        /// Nothing so the archive never recalculates; Total is taken from the already calculated
+        /// view-model row rather than the stored value.
+        /// </summary>
+        public override PriceRowBasic ArchiveClone(TransactionUnion unionOwner, Transaction transactionOwner, IRowProvider rowProvider,
+            ISalesDataContext destinationContext, System.Collections.Generic.Dictionary<Unit, Unit> sourceToDestUnitMap)
+        {
+            var pra = new PriceRowAdditional
+            {
+                // Store as new
+                Id = Guid.NewGuid()
+            };
+            pra.ArchiveCopyDataFrom(this, unionOwner, transactionOwner, rowProvider, destinationContext, sourceToDestUnitMap);
+           
+            // Additional row-specific members
+            pra.CreatedOn = CreatedOn;
+            // This value is overwritten below with the pricing total and is only kept if that
+            // lookup is changed.
+            pra.Total = Total;
+            pra.PythonScript = null;
+            pra.CalculationModeCode = (int) AdditionalRowCalcMode.Nothing;
+            // The source must be present in rowProvider as a PriceRowAdditionalViewModel wrapping
+            // this exact instance; otherwise archiving stops with an exception.
+            var sourceInRowProvider = rowProvider.PriceRows.OfType<PriceRowAdditionalViewModel>()
+                .FirstOrDefault(o => o.PriceRowAdditional != null && o.PriceRowAdditional == this);
+            if (sourceInRowProvider == null)
+            {
+                throw new InvalidOperationException("Could not find a source row in pricing for additional row {0}".FormatEx(pra.Header));
+            }
+
+            pra.Total = ((PriceRowViewModel) sourceInRowProvider).Total;
+            return pra;
+        }
+
+        #region Factories
+        #pragma warning disable 1591
+
+        public static PriceRowAdditional CreatePriceRowAdditional(global::System.Guid id, global::System.String header, global::System.Boolean isAutoGenerated, global::System.DateTime createdOn)
+        {
+            return new PriceRowAdditional
+            {
+                Id = id,
+                Header = header,
+                IsAutoGenerated = isAutoGenerated,
+                CreatedOn = createdOn
+            };
+        }
+
+        #pragma warning restore 1591
+        #endregion
+
+        #region Simple Properties
+
+        [EdmScalarProperty(EntityKeyProperty = false, IsNullable = true)]
+        [DataMember]
+        public double? Total
+        {
+            get { return _Total; }
+            set
+            {
+                ReportPropertyChanging("Total");
+                _Total = StructuralObject.SetValidValue(value, "Total");
+                ReportPropertyChanged("Total");
+            }
+        }
+        /// <summary>
+        /// New rows start with Total 0, UserModifier 1, calculation mode 0 and percent base 3,
+        /// unlike the nulls the columns allow.
+        /// </summary>
+        private double? _Total = 0d;
+
+        [EdmScalarProperty(EntityKeyProperty = false, IsNullable = true)]
+        [DataMember]
+        public int? PercentCalculationBase
+        {
+            get { return _PercentCalculationBase; }
+            set
+            {
+                ReportPropertyChanging("PercentCalculationBase");
+                _PercentCalculationBase = StructuralObject.SetValidValue(value, "PercentCalculationBase");
+                ReportPropertyChanged("PercentCalculationBase");
+            }
+        }
+        private int? _PercentCalculationBase = 3;
+
+        [EdmScalarProperty(EntityKeyProperty = false, IsNullable = true)]
+        [DataMember]
+        public string PythonScript
+        {
+            get { return _PythonScript; }
+            set
+            {
+                ReportPropertyChanging("PythonScript");
+                // true allows null, since the column is nullable.
+                _PythonScript = StructuralObject.SetValidValue(value, true, "PythonScript");
+                ReportPropertyChanged("PythonScript");
+            }
+        }
+        private string _PythonScript = "";
+
+        [EdmScalarProperty(EntityKeyProperty = false, IsNullable = true)]
+        [DataMember]
+        public int? CalculationModeCode
+        {
+            get { return _CalculationModeCode; }
+            set
+            {
+                ReportPropertyChanging("CalculationModeCode");
+                _CalculationModeCode = StructuralObject.SetValidValue(value, "CalculationModeCode");
+                ReportPropertyChanged("CalculationModeCode");
+            }
+        }
+        private int? _CalculationModeCode = 0;
+
+        [EdmScalarProperty(EntityKeyProperty = false, IsNullable = true)]
+        [DataMember]
+        public double? UserModifier
+        {
+            get { return _UserModifier; }
+            set
+            {
+                ReportPropertyChanging("UserModifier");
+                _UserModifier = StructuralObject.SetValidValue(value, "UserModifier");
+                ReportPropertyChanged("UserModifier");
+            }
+        }
+        private double? _UserModifier = 1d;
+
+        #endregion
+
+        #region Navigation Properties
+
+        [XmlIgnore]
+        [SoapIgnore]
+        [DataMember]
+        [EdmRelationshipNavigationProperty("NormeRa.PelviVan.Data.Model", "PriceRowAdditional_AdditionalPricingRow", "AdditionalPricingRow")]
+        public AdditionalPricingRow AdditionalPricingRow
+        {
+            get
+            {
+                return ((IEntityWithRelationships) this).RelationshipManager
+                    .GetRelatedReference<AdditionalPricingRow>("NormeRa.PelviVan.Data.Model.PriceRowAdditional_AdditionalPricingRow", "AdditionalPricingRow").Value;
+            }
+            set
+            {
+                ((IEntityWithRelationships) this).RelationshipManager
+                    .GetRelatedReference<AdditionalPricingRow>("NormeRa.PelviVan.Data.Model.PriceRowAdditional_AdditionalPricingRow", "AdditionalPricingRow").Value = value;
+            }
+        }
+
+        [Browsable(false)]
+        [DataMember]
+        public EntityReference<AdditionalPricingRow> AdditionalPricingRowReference
+        {
+            get
+            {
+                return ((IEntityWithRelationships) this).RelationshipManager
+                    .GetRelatedReference<AdditionalPricingRow>("NormeRa.PelviVan.Data.Model.PriceRowAdditional_AdditionalPricingRow", "AdditionalPricingRow");
+            }
+            set
+            {
+                // A null assignment is ignored, leaving the current reference in place.
+                if (value != null)
+                {
+                    ((IEntityWithRelationships) this).RelationshipManager
+                        .InitializeRelatedReference<AdditionalPricingRow>("NormeRa.PelviVan.Data.Model.PriceRowAdditional_AdditionalPricingRow", "AdditionalPricingRow", value);
+                }
+            }
+        }
+
+        #endregion
+    }
+}
