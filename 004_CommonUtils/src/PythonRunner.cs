@@ -20,10 +20,7 @@ namespace Common.Utils
 
         PythonRunner()
         {
-            _engine = Python.CreateEngine(new Dictionary<string, object>
-            {
-                {"DivisionOptions", PythonDivisionOptions.New}
-            });
+            _engine = IronPython.Hosting.Python.CreateEngine();
         }
 
         public static object RunScript(string script, IDictionary<string, object> variables, params Assembly[] assemblies)

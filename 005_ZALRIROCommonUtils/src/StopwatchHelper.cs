@@ -8,7 +8,9 @@ namespace ZALRIRO.Common.Utils
         public enum PrintDestination
         {
             Debug,
-            Console
+            Console,
+            Log,
+            LogWithStopwatchHelper
         }
         
         private readonly PrintDestination _printDestination;
@@ -40,6 +42,12 @@ namespace ZALRIRO.Common.Utils
                     break;
                 case PrintDestination.Console:
                     System.Console.WriteLine(textToPrint);
+                    break;
+                case PrintDestination.Log:
+                    Services.TryGet<ILogWriter>()?.Verbose(textToPrint);
+                    break;
+                case PrintDestination.LogWithStopwatchHelper:
+                    Services.TryGet<ILogWriter>()?.Verbose("StopwatchHelper " + textToPrint);
                     break;
                 default:
                     throw new System.InvalidOperationException("Unknown print destination.");

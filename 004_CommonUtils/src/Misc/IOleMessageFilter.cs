@@ -30,4 +30,24 @@ namespace Common.Utils.Misc
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int MessagePending(IntPtr hTaskCallee, int dwTickCount, int dwPendingType);
     }
+
+    /// <summary>
+    /// Answers of HandleInComingCall, as COM's SERVERCALL values.
+    /// </summary>
+    internal enum SERVERCALL
+    {
+        SERVERCALL_ISHANDLED = 0,
+        SERVERCALL_REJECTED = 1,
+        SERVERCALL_RETRYLATER = 2
+    }
+
+    /// <summary>
+    /// Answers of MessagePending, as COM's PENDINGMSG values.
+    /// </summary>
+    internal enum PENDINGMSG
+    {
+        PENDINGMSG_CANCELCALL = 0,
+        PENDINGMSG_WAITNOPROCESS = 1,
+        PENDINGMSG_WAITDEFPROCESS = 2
+    }
 }

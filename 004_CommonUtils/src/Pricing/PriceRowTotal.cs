@@ -15,22 +15,22 @@ namespace Common.Utils.Pricing
             : base(priceRowProvider, header)
         {
             // Multipliers, discounted price and subtotal are fixed as read-only on total rows.
-            Multiplier1 = new () { IsReadOnly = true };
-            Multiplier2 = new() { IsReadOnly = true };
-            DiscountedPrice = new() { IsReadOnly = true };
+            Multiplier1 = new PriceCellDoubleValue() { IsReadOnly = true };
+            Multiplier2 = new PriceCellDoubleValue() { IsReadOnly = true };
+            DiscountedPrice = new PriceCellDoubleValue() { IsReadOnly = true };
             // Each child's profit is scaled by TotalMultiplier. For example, children of 10 and 20
             // with TotalMultiplier 2 give 60.
             ProfitMoney = new GenericPriceCellValue<double?>(
-                get: () =>
+                getter: () =>
                 {
                     return GetGroupChildren(null)
                         .Sum(r => r.ProfitMoney.Value.GetActualNumberOrZero() * TotalMultiplier);
                 },
-                set: value => SetCurrency(value, r => r.ProfitMoney),
-                isReadOnly: () => ProfitMoneyIsReadOnly);
+                setter: value => SetCurrency(value, r => r.ProfitMoney),
+                isReadOnlyFunc: () => ProfitMoneyIsReadOnly);
             // Only PriceRowBase children count here, while ProfitMoney sums every child.
             InitialPrice = new GenericPriceCellValue<double?>(
-                get: () =>
+                getter: () =>
                 {
                     // When hidden, the cell yields null rather than 0, and setting it always
                     // throws.
@@ -39,19 +39,19 @@ namespace Common.Utils.Pricing
 
                     return null;
                 },
-                set: _ => throw new InvalidOperationException("Cannot set InitialPrice on total rows"),
-                isReadOnly: () => true);
+                setter: _ => throw new InvalidOperationException("Cannot set InitialPrice on total rows"),
+                isReadOnlyFunc: () => true);
             CostPrice = new GenericPriceCellValue<double?>(
-                get: () =>
+                getter: () =>
                 {
                     if (ShowCostPrice)
                         return GetGroupChildren(null).OfType<PriceRowBase>().Sum(r => r.CostPrice.Value.GetActualNumberOrZero()) * TotalMultiplier;
 
                     return null;
                 },
-                set: value => SetCurrency(value, r => r.CostPrice),
-                isReadOnly: () => CostPriceIsReadOnly);
-            Subtotal = new () { IsReadOnly = true };
+                setter: value => SetCurrency(value, r => r.CostPrice),
+                isReadOnlyFunc: () => CostPriceIsReadOnly);
+            Subtotal = new PriceCellDoubleValue() { IsReadOnly = true };
         }
     }
 }

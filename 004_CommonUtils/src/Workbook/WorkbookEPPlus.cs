@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using OfficeOpenXml;
+using OfficeOpenXml.Style;
 
 namespace Common.Utils.Workbook
 {
@@ -69,15 +70,15 @@ namespace Common.Utils.Workbook
 
                     epCell.Style.WrapText = cell.Style.WrapText;
                     epCell.Style.Numberformat.Format = cell.Style.NumberFormat;
-                    epCell.Style.HorizontalAlignment = cell.Style.HorizontalAlignment;
-                    epCell.Style.VerticalAlignment = cell.Style.VerticalAlignment;
+                    epCell.Style.HorizontalAlignment = (ExcelHorizontalAlignment)cell.Style.HorizontalAlignment;
+                    epCell.Style.VerticalAlignment = (ExcelVerticalAlignment)cell.Style.VerticalAlignment;
 
                     if (cell.Style.Border != null)
                     {
-                        epCell.Style.Border.Top.Style = cell.Style.Border.Top;
-                        epCell.Style.Border.Bottom.Style = cell.Style.Border.Bottom;
-                        epCell.Style.Border.Left.Style = cell.Style.Border.Left;
-                        epCell.Style.Border.Right.Style = cell.Style.Border.Right;
+                        epCell.Style.Border.Top.Style = (ExcelBorderStyle)cell.Style.Border.Top;
+                        epCell.Style.Border.Bottom.Style = (ExcelBorderStyle)cell.Style.Border.Bottom;
+                        epCell.Style.Border.Left.Style = (ExcelBorderStyle)cell.Style.Border.Left;
+                        epCell.Style.Border.Right.Style = (ExcelBorderStyle)cell.Style.Border.Right;
                     }
                 }
 

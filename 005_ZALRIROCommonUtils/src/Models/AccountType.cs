@@ -7,5 +7,7 @@ namespace ZALRIRO.Common.Utils.Models
     {
         Internal,
         External,
+        Exchange,
+        AD,
     }
 }
