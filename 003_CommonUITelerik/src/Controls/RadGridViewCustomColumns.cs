@@ -20,6 +20,7 @@ using Telerik.Windows.Controls.GridView;
 using ValueTuple = System.ValueTuple;
 using Stretch = System.Windows.Media.Stretch;
 using Image = System.Windows.Controls.Image;
+using UIHelper = Common.UI.Helpers.UIHelper;
 using TextBlock = System.Windows.Controls.TextBlock;
 
 namespace Common.UITelerik.Controls

@@ -206,9 +206,9 @@ namespace Common.UITelerik.Dialogs
             });
         }
 
-        public bool? ShowModalDialog(object vm, string header, double? initialWidth, double? initialHeight)
+        public bool? ShowModalDialog(object vm, string header, double? width, double? height)
         {
-            return ShowDialogImpl(header, vm, initialWidth, initialHeight, true);
+            return ShowDialogImpl(header, vm, width, height, true);
         }
 
         public bool? ShowModalRibbonDialog(object vm, double? initialWidth, double? initialHeight)

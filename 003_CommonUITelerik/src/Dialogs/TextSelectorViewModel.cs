@@ -31,7 +31,7 @@ namespace Common.UITelerik.Dialogs
             Close();
         }
         
-        public bool Ok_CanExecute(object parameter)
+        public virtual bool Ok_CanExecute(object parameter)
         {
             return true;
         }

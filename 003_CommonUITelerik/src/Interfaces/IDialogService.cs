@@ -65,7 +65,7 @@ namespace Common.UITelerik.Interfaces
         /// Shows an modal dialog.
         /// </summary>
         /// <returns>The Results of the Modal dialog.</returns>
-        bool? ShowModalDialog(object vm, string header, double? initialWidth, double? initialHeight);
+        bool? ShowModalDialog(object vm, string header, double? width, double? height);
 
         /// <summary>
         /// Shows an modal dialog.
