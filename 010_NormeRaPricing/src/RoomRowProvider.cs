@@ -99,7 +99,7 @@ namespace NormeRa.Pricing
 			}
 
 			// Add subtotal row (this must be calculated just before all additional rows and after all rows above)
-			result.Add(new PriceRowTotalViewModel(this.Room, showDetailsTotals: false, priceRowProvider: this)
+			result.Add(new PriceRowTotalViewModel(this.Room, false, this)
 			{
 				Header = LanguageDictionary.Current.Translate<string>("Loc.Sales.TransactionUnionRowProvider.Subtotal1", "Text", "Subtotal 1"),
 				ShowDetailsTotals = true
@@ -118,7 +118,7 @@ namespace NormeRa.Pricing
 				}
 
 				// Add total row (this must be calculated right after all additional rows)
-				result.Add(new PriceRowTotalViewModel(this.Room, showDetailsTotals: true, priceRowProvider: this)
+				result.Add(new PriceRowTotalViewModel(this.Room, true, this)
 				{
 					Header = LanguageDictionary.Current.Translate<string>("Loc.Sales.TransactionUnionRowProvider.FinalTotal", "Text", "Total")
 				});

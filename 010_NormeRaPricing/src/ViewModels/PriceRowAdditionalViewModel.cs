@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.UI.ServiceLocator;
 using ZALRIRO.Common.Utils;
-using ZALRIRO.Common.Utils.Controls.HierarchicalTreeView;
 using NormeRa.Pricing.Database;
 using Common.Utils;
 using NormeRa.Pricing.Helpers;
