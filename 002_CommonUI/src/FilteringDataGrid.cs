@@ -545,7 +545,7 @@ namespace Common.UI
     public static bool PassesColumnFilter(object item, string property,
       string filterString, bool isCaseSensitive, bool showChildrenIfParentPasses)
     {
-      object propVal = item.GetSubPropertyValue(property);
+      object propVal = OldReflectionHelper.GetSubPropertyValue(item, property);
       if (propVal == null)
         return string.IsNullOrWhiteSpace(filterString);
 

@@ -19,6 +19,14 @@ namespace Common.UI
 
         private Cursor _cursor;
 
+        /// <summary>
+        /// Shows the wait cursor.
+        /// </summary>
+        public OverrideCursor()
+            : this(Cursors.Wait)
+        {
+        }
+
         public OverrideCursor(Cursor changeToCursor)
         {
             // Without a WPF application, such as in tests, nothing is recorded or changed.

@@ -89,11 +89,11 @@ namespace Common.UI.ServiceLocator
     /// <summary>
     /// The closing callback receives CancelEventArgs, so it can keep the window open.
     /// </summary>
-    void ShowDialog(string title, object content, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase> callback, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase, global::System.ComponentModel.CancelEventArgs> closingCallback = default);
+    void ShowDialog(string title, object content, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase> callback = default, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase, global::System.ComponentModel.CancelEventArgs> closingCallback = default);
     void Show(string title, object content, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase> callback, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default, global::System.Action<global::System.Nullable<bool>, Common.UI.MVVM.ViewModelBase, global::System.ComponentModel.CancelEventArgs> closingCallback = default);
     void ShowDialog<TViewModel>(TViewModel viewModel, global::System.Action<global::System.Nullable<bool>, TViewModel> callback = default, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default, bool canResize = true, bool rememberWindowBounds = true, global::System.Action<global::System.Nullable<bool>, TViewModel, global::System.ComponentModel.CancelEventArgs> closingCallback = default) where TViewModel : Common.UI.MVVM.ViewModelBase;
     void Show<TViewModel>(TViewModel viewModel, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default, bool canResize = true, bool rememberWindowBounds = true, global::System.Action<global::System.Nullable<bool>, TViewModel> callback = default, global::System.Action<global::System.Nullable<bool>, TViewModel, global::System.ComponentModel.CancelEventArgs> closingCallback = default) where TViewModel : Common.UI.MVVM.ViewModelBase;
-    void ShowDialog(Common.UI.MVVM.ViewModelBase viewModel, global::System.Nullable<int> width, global::System.Nullable<int> height);
+    void ShowDialog(Common.UI.MVVM.ViewModelBase viewModel, global::System.Nullable<int> width, global::System.Nullable<int> height = default);
     /// <summary>
     /// Asks a question and returns the text entered; defaultText fills the box at the start.
     /// </summary>
@@ -104,7 +104,7 @@ namespace Common.UI.ServiceLocator
     /// </summary>
     public interface IFileChooser
 {
-    string ChooseFile(string filter);
+    string ChooseFile(string filter = default);
     string SaveAs(string filter);
     string ChooseFolder();
 }
@@ -114,7 +114,7 @@ namespace Common.UI.ServiceLocator
     public interface IMessage
 {
     global::System.Nullable<Common.UI.Windows.MessageWindowResult> ShowDialog(string text);
-    global::System.Nullable<Common.UI.Windows.MessageWindowResult> ShowDialog(string text, Common.UI.Windows.MessageType type);
+    global::System.Nullable<Common.UI.Windows.MessageWindowResult> ShowDialog(string text, Common.UI.Windows.MessageType icon);
     global::System.Nullable<Common.UI.Windows.MessageWindowResult> ShowDialog(string text, Common.UI.Windows.MessageType type, global::System.Nullable<int> width = default, global::System.Nullable<int> height = default);
     /// <summary>
     /// Options is a flags enum, so several buttons can be combined.
@@ -160,6 +160,14 @@ namespace Common.UI.Windows
     Close = 0,
     YesNo = 1,
     YesNoCancel = 2,
+    /// <summary>
+    /// Yes and Cancel; Yes answers OK (MessageWindowResult.OK).
+    /// </summary>
+    OKCancel = 3,
+    // Names callers use for the presets above.
+    CloseButton = Close,
+    OK = Close,
+    YesNoButtons = YesNo,
     }
     public enum MessageType
 {
@@ -168,6 +176,14 @@ namespace Common.UI.Windows
     Warning = 2,
     Error = 3,
     Question = 4,
+    // Names callers use for the types above.
+    Alert = Warning,
+    AlertYesNo = Warning,
+    Critical = Error,
+    Info = Information,
+    Inform = Information,
+    InfoQuestion = Question,
+    Query = Question,
     }
     public enum MessageWindowResult
 {
@@ -177,6 +193,10 @@ namespace Common.UI.Windows
     NoToAll = 3,
     Cancel = 4,
     Close = 5,
+    /// <summary>
+    /// The answer of the first button of CommonButtonTypes.OKCancel.
+    /// </summary>
+    OK = Yes,
     }
     /// <summary>
     /// Bit values, so buttons combine; Yes | No equals 3.
@@ -190,5 +210,9 @@ namespace Common.UI.Windows
     NoToAll = 8,
     Cancel = 16,
     Close = 32,
+    /// <summary>
+    /// Yes, No and Cancel with No as the default button (bit 64 marks the default).
+    /// </summary>
+    YESNOCANCELDEFAULTNO = Yes | No | Cancel | 64,
     }
 }

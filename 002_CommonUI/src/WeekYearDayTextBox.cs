@@ -61,11 +61,11 @@ namespace Common.UI
                 // The caret at the end of a field, e.g. index 4 after a four-digit year, still
                 // counts as that field.
                 if (CaretIndex <= yearFormat.Length)
-                    return YearWeekDayTimePosition.Year;
+                    return YearWeekDayTimePosition.Years;
                 else if (CaretIndex <= yearFormat.Length + weekFormat.Length)
-                    return YearWeekDayTimePosition.Week;
+                    return YearWeekDayTimePosition.Weeks;
                 else
-                    return YearWeekDayTimePosition.Day;
+                    return YearWeekDayTimePosition.Days;
             }
             set
             {
@@ -131,13 +131,13 @@ namespace Common.UI
                 if (Keyboard.GetKeyStates(Key.LeftShift).HasFlag(KeyStates.Down) ||
                        Keyboard.GetKeyStates(Key.RightShift).HasFlag(KeyStates.Down))
                 {
-                    if (Position != YearWeekDayTimePosition.Year)
+                    if (Position != YearWeekDayTimePosition.Years)
                     {
                         PrevTimePosition();
                         e.Handled = true;
                     }
                 }
-                else if (Position != YearWeekDayTimePosition.Day)
+                else if (Position != YearWeekDayTimePosition.Days)
                 {
                     NextTimePosition();
                     e.Handled = true;
@@ -179,13 +179,13 @@ namespace Common.UI
             {
                 switch (Position)
                 {
-                    case YearWeekDayTimePosition.Year:
+                    case YearWeekDayTimePosition.Years:
                         Year = 0;
                         break;
-                    case YearWeekDayTimePosition.Week:
+                    case YearWeekDayTimePosition.Weeks:
                         Week = 1;
                         break;
-                    case YearWeekDayTimePosition.Day:
+                    case YearWeekDayTimePosition.Days:
                        Day = 1;
                         break;
                 }

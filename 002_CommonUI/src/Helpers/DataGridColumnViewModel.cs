@@ -21,7 +21,9 @@ namespace Common.UI.Helpers
         {
             Text,
             Combo,
-            Template
+            Template,
+            // The name callers also use for Template.
+            DataTemplate = Template
         }
 
         #region Single column creation properties

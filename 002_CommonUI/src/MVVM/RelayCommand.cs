@@ -49,8 +49,8 @@ namespace Common.UI.MVVM
         /// <summary>
         /// Through these overloads, Text defaults to an empty string rather than null.
         /// </summary>
-        public RelayCommand(Action<object> execute, Predicate<object> canExecute, ObservableCollection<ICommand> subCommands = null)
-            : this(execute, canExecute, string.Empty, subCommands)
+        public RelayCommand(Action<object> execute, Predicate<object> canExecute, ObservableCollection<ICommand> subCommands = null, InputGesture inputGesture = null)
+            : this(execute, canExecute, string.Empty, null, inputGesture, CommandButtonStyle.Default, subCommands)
         {
         }
 

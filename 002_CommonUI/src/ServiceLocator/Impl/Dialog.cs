@@ -30,7 +30,7 @@ namespace Common.UI.ServiceLocator.Impl
         /// <param name="callback">Provide a method to be called when the user closes the window.</param>
         /// <param name="width">The width of the dialog window.</param>
         /// <param name="height">The height of the dialog window.</param>
-        public void ShowDialog(string title, object content, Action<bool?, ViewModelBase> callback, int? width = null, int? height = null, Action<bool?, ViewModelBase, CancelEventArgs> closingCallback = null)
+        public void ShowDialog(string title, object content, Action<bool?, ViewModelBase> callback = null, int? width = null, int? height = null, Action<bool?, ViewModelBase, CancelEventArgs> closingCallback = null)
         {
             // The untyped overload always forces resizing and remembered bounds on, and passes
             // ViewModelBase so the callback receives the content only when it derives from it.
@@ -94,7 +94,7 @@ namespace Common.UI.ServiceLocator.Impl
         /// used unless the XAML resolution code supports the type (which it does for example by default for DateTime).</param>
         /// <param name="width">The width of the window.</param>
         /// <param name="height">The height of the window.</param>
-        public void ShowDialog(ViewModelBase viewModel, int? width, int? height)
+        public void ShowDialog(ViewModelBase viewModel, int? width, int? height = null)
         {
             // Goes through the public generic overload, which resolves to the service's own
             // ShowDialog when called on this instance.

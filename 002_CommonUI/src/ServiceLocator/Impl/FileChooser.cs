@@ -13,7 +13,7 @@ namespace Common.UI.ServiceLocator.Impl
         /// </summary>
         /// <param name="filter">Custom filter. If null or empty, it will be reset to "All Files (*.*)|*.*".</param>
         /// <returns>Selected file path or null if the user has cancelled the operation.</returns>
-        public string ChooseFile(string filter)
+        public string ChooseFile(string filter = null)
         {
             // An empty filter is replaced because the dialog would otherwise show no file types to
             // choose.

@@ -83,6 +83,8 @@ namespace Common.UI.ServiceLocator.Impl
                     return Options.Yes | Options.No;
                 case CommonButtonTypes.YesNoCancel:
                     return Options.Yes | Options.No | Options.Cancel;
+                case CommonButtonTypes.OKCancel:
+                    return Options.Yes | Options.Cancel;
                 case CommonButtonTypes.Close:
                     return Options.Close;
                 default:
@@ -173,6 +175,8 @@ namespace Common.UI.ServiceLocator.Impl
         /// <returns>Message result</returns>
         public MessageWindowResult? ShowDialog(string text, MessageType type, Options buttons)
         {
+            if (buttons == Options.YESNOCANCELDEFAULTNO)
+                return ShowDialog(text, type, Options.Yes | Options.No | Options.Cancel, string.Empty, defaultButton: Options.No);
             return ShowDialog(text, type, buttons, string.Empty);
         }
         /// <summary>

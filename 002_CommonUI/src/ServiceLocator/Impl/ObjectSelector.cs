@@ -8,7 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Data;
-using FilteringDataGrid;
+using static Common.UI.FilteringDataGrid;
 using Common.UI.Helpers;
 
 namespace Common.UI.ServiceLocator.Impl

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using Common.UI.VOs;
 using System.Collections.Generic;
 
 namespace Common.UI.ServiceLocator.Impl
