@@ -54,7 +54,7 @@ namespace Common.Utils
             foreach (var ret in PrivateFlattenAndTransformAndGroup(obj, getChildren, transform, groupTransformedChildren, 0))
                 yield return ret;
         }
-        public static IEnumerable<TOut> FlattenAndTransformAndGroupMany<TIn, TOut>(IEnumerable<TIn> objects, Func<TIn, IEnumerable<TIn>> getChildren, Func<TIn, int, TOut> transform, Func<IEnumerable<TOut>, IEnumerable<TOut>> groupTransformedChildren)
+        public static IEnumerable<TOut> FlattenAndTransformAndGroupMany<TIn, TOut>(this IEnumerable<TIn> objects, Func<TIn, IEnumerable<TIn>> getChildren, Func<TIn, int, TOut> transform, Func<IEnumerable<TOut>, IEnumerable<TOut>> groupTransformedChildren)
         {
             foreach (var obj in objects)
             {

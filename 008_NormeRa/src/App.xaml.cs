@@ -47,7 +47,6 @@ using NormeRa.UserManagement;
 using NormeRa.ViewModels;
 using NormeRa.Views;
 using Microsoft.Reporting.WinForms;
-using Microsoft.ReportingServices.Diagnostics.Internal;
 using Microsoft.VisualBasic;
 using Tomers.WPF.Localization;
 using IDialog = Common.UI.ServiceLocator.IDialog;
@@ -260,7 +259,7 @@ namespace NormeRa
 
 			// The rest are here so that report dll will have these in the same assembly / file
 			GC.KeepAlive(typeof(ReportViewer));
-			GC.KeepAlive(typeof(DataSet));
+			GC.KeepAlive(typeof(System.Data.DataSet));
 			GC.KeepAlive(typeof(VBMath));
 
 			var publicSettings = new PublicSettings(Settings.Default);
@@ -325,7 +324,7 @@ namespace NormeRa
 			var iniFile = new IniFile(Path.Combine(IOHelper.GetUIConfigFolder(GetType().Assembly), "usersettings.ini"));
 			var userSettings = new UserSettings(iniFile);
 			Services.RegisterSingleton<IUserSettings>(userSettings);
-			UserSetting.SetupUserSettings(userSettings);
+			Common.UI.UserSetting.SetupUserSettings(userSettings);
 
 			// Requires an installed runtime newer than 4.0.0.0. A registered DesktopRuntimeVersion
 			// such as 4.0.8876.1 passes.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.Data.Models;

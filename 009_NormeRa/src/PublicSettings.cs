@@ -3,6 +3,7 @@ using NormeRa.PelviVan.Data.Models;
 using NormeRa.Pricing.Database;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;

@@ -7,14 +7,9 @@ using NormeRa.PelviVan;
 using NormeRa.PelviVan.Data;
 using System.Windows;
 using ZALRIRO.Common.Utils;
-using NormeRa.Reporting.Common;
-using NormeRa.Reporting.Common.Enums;
-using NormeRa.Reporting.Common.Text;
 using NormeRa.Reporting.Proxies;
 using NormeRa.Reporting.RdlcReports;
 using Microsoft.Reporting.WinForms;
-using NormeRa.PelviVan.Pricing.DiscountEstimation;
-using NormeRa.Reporting.Localisations;
 using TemplateEngine.Docx;
 using Tomers.WPF.Localization;
 

@@ -10,7 +10,6 @@ using NormeRa.PelviVan.Data;
 using NormeRa.Reporting.Proxies;
 using Microsoft.Reporting.WinForms;
 using Tomers.WPF.Localization;
-using TransactionData = NormeRa.Reporting.Proxies.TransactionData;
 
 namespace NormeRa.Reporting
 {
@@ -333,7 +332,7 @@ namespace NormeRa.Reporting
 					if (!showDetailedStructure)
 					{
 						//add the units which are extrudes or belong to another catalogue than the root
-						if (unit.LinkType == LinkType.Extrude || unit.IsCatalogueDifferentFromRoot())
+						if (unit.LinkType == (short)Unit.LinkTypes.Extrude || unit.IsCatalogueDifferentFromRoot())
 						{
 							var row = new OrderRowProxy(unit, unitDisplayFormat, showPriceWithoutVat)
 							{

@@ -13,7 +13,6 @@ using Common.Utils;
 
 using ZALRIRO.Common.Utils;
 using ZALRIRO.Common.Utils.Extensions;
-using Common.Utils.IfComponents;
 
 using NormeRa.PelviVan.Data;
 using NormeRa.Pricing;
@@ -21,10 +20,8 @@ using NormeRa.Pricing.Database;
 using NormeRa.Pricing.ViewModels;
 using NormeRa.Reporting;
 using System.ComponentModel.Composition;
-using NormeRa.Pricing.Database.ExtensionMethods;
 using NormeRa.Reporting.ExcelReports;
 using System.Text.RegularExpressions;
-using Common.Utils.DocumentModel;
 using Common;
 using Tomers.WPF.Localization;
 using System.Collections;

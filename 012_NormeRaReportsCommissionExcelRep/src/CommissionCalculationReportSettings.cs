@@ -44,7 +44,7 @@ namespace NormeRa.Reports.Commission.ExcelReports
 				if (setting.IsChanged) setting.Save(reportSettingManager);
 			
 			// Individual settings are written first and committed once here, after the loop.
-			reportSettingManager.Save();
+			reportSettingManager.Save(null);
 		}
 
 	}

@@ -44,7 +44,7 @@ namespace NormeRa.Reports.FactoryOrder.MixedReports
             // limited to the selected order.
             FusionCataloguesToInclude = new ReportCollectionSetting<int>(trFusionCatalogues, ReportGuid.ToString() + " {fusion_catalogues}", SettingDisplayType.Name, () => _knownFusionCatalogues);
 
-            _addressesStr = new ReportCollectionSetting<string>("Addresses", ReportGuid.ToString() + " {addresses}", SettingDisplayType.Name);
+            _addressesStr = new ReportCollectionSetting<string>("Addresses", ReportGuid.ToString() + " {addresses}", SettingDisplayType.Name, null);
 
             string trShowDeliveryTo = LanguageDictionary.Current.Translate<string>("Loc.Sales.FactoryOrderReportSettings.DeliveryTo", "Text", "Delivery to");
             List<ReportSettingRadioOption<string>> addressOptions = CreateDeliveryAddressOptions().ToList();

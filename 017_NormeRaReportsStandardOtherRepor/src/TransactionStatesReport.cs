@@ -10,7 +10,6 @@ using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan;
 using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.Data.Helpers;
-using NormeRa.PelviVan.Data.Provider;
 using NormeRa.PelviVan.Data.Repositories;
 using NormeRa.Reporting;
 using NormeRa.Reporting.RdlcReports;
@@ -132,7 +131,7 @@ namespace NormeRa.Reports.Standard.OtherReports
             // choosing 10.3.2020 keeps everything up to 10.3.2020 23:59:59.
             DateTime dateEndNextDay = dateEnd.AddDays(1);
             List<Transaction> transactions = context.TransactionRepository
-                .GetAllTransactions(TransactionQueryOptions.IncludeHidden, user.Username, t => t.DateAdded >= dateStart && t.DateAdded < dateEndNextDay)
+                .GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, user.Username, t => t.DateAdded >= dateStart && t.DateAdded < dateEndNextDay)
                 .OrderByDescending(o => o.DateAdded)
                 .ToList();
 

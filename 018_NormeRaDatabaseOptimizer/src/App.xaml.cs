@@ -20,6 +20,7 @@ namespace NormeRa.DatabaseOptimizer
             Services.RegisterSingleton<IFileChooser>(new FileChooser());
             Services.RegisterSingleton<IObjectSelector>(new ObjectSelector());
             Services.RegisterSingleton<IProgress>(new Progress());
+            Services.RegisterSingleton<IPublicSettings>(new PublicSettings(DatabaseOptimizer.Properties.Settings.Default));
 
             // Sets the |DataDirectory| substitution used in connection strings to the common
             // application data path; it must run before any database context is created.

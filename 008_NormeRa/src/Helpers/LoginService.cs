@@ -142,7 +142,7 @@ namespace NormeRa.Helpers
         {
             try
             {
-                return new Tuple<String, String>(Settings.Default.RememberUsername, StringProtector.Decrypt(Settings.Default.RememberPassword));
+                return new Tuple<String, String>(Properties.Settings.Default.RememberUsername, StringProtector.Decrypt(Properties.Settings.Default.RememberPassword));
             }
             catch (Exception)
             {
@@ -154,16 +154,16 @@ namespace NormeRa.Helpers
 
         public void SetRememberMeLoginInfo(String username, String password)
         {
-            Settings.Default.RememberUsername = username;
-            Settings.Default.RememberPassword = password;
-            Settings.Default.Save();
+            Properties.Settings.Default.RememberUsername = username;
+            Properties.Settings.Default.RememberPassword = password;
+            Properties.Settings.Default.Save();
         }
 
         public void ForgetRememberMeLoginInfo()
         {
-            Settings.Default.RememberUsername = String.Empty;
-            Settings.Default.RememberPassword = String.Empty;
-            Settings.Default.Save();
+            Properties.Settings.Default.RememberUsername = String.Empty;
+            Properties.Settings.Default.RememberPassword = String.Empty;
+            Properties.Settings.Default.Save();
         }
         
     }

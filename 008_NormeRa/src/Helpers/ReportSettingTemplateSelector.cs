@@ -48,11 +48,11 @@ namespace NormeRa.Helpers
 
             switch (rs.ValueType)
             {
-                case SettingDisplayType.Boolean:
+                case SettingDisplayType.CheckBox:
                     return BooleanTemplate;
-                case SettingDisplayType.String:
+                case SettingDisplayType.Text:
                     return StringTemplate;
-                case SettingDisplayType.MultiString:
+                case SettingDisplayType.Collection:
                     return CollectionTemplate;
                 case SettingDisplayType.Choice:
                     return ChoiceTemplate;

@@ -245,8 +245,8 @@ namespace NormeRa.Helpers
 		/// </summary>
 		public static void TakeBackupIfNeeded()
 		{
-			var backuper = new SqlCeDatabaseBackuper(Settings.Default.SqlCeBackupMode,
-				Settings.Default.SqlCeBackupFolder, Services.Get<ILogWriter>());
+			var backuper = new SqlCeDatabaseBackuper(Properties.Settings.Default.SqlCeBackupMode,
+				Properties.Settings.Default.SqlCeBackupFolder, Services.Get<ILogWriter>());
 			backuper.PrivateTakeBackupIfNeeded();
 		}
 		#endregion

@@ -154,7 +154,7 @@ namespace NormeRa.Helpers
 									if (transaction.TransactionId.HasValue)
 									{
 										// The ref argument receives the supplier's ERP state text.
-										var currentState = FromComState(supplier.GetTransactionState(ref futuraPlanState, transaction.TransactionId.Value));
+										var currentState = FromComState(supplier.GetTransactionState(out futuraPlanState, transaction.TransactionId.Value));
 
 										ResultStruct resultStruct = new ResultStruct();
 										resultStruct.Guid = transaction.Id;
@@ -194,16 +194,16 @@ namespace NormeRa.Helpers
 		{
 			switch (state)
 			{
-				case PelviVan.NormeRaService.TransactionComState.Pending:
-					return Transaction.StatusEnum.Pending;
+				case PelviVan.NormeRaService.TransactionComState.Queued:
+					return Transaction.StatusEnum.Queued;
 				case PelviVan.NormeRaService.TransactionComState.Processing:
-					return Transaction.StatusEnum.Processing;
+					return Transaction.StatusEnum.Calculating;
 				case PelviVan.NormeRaService.TransactionComState.Processed:
-					return Transaction.StatusEnum.Processed;
-				case PelviVan.NormeRaService.TransactionComState.Rejected:
-					return Transaction.StatusEnum.Rejected;
-				case PelviVan.NormeRaService.TransactionComState.Faulted:
-					return Transaction.StatusEnum.Faulted;
+					return Transaction.StatusEnum.Sent;
+				case PelviVan.NormeRaService.TransactionComState.CalculationError:
+					return Transaction.StatusEnum.CalculationError;
+				case PelviVan.NormeRaService.TransactionComState.Error:
+					return Transaction.StatusEnum.Error;
 				default:
 					return Transaction.StatusEnum.Unknown;
 			}
@@ -231,7 +231,7 @@ namespace NormeRa.Helpers
 					{
 						if (transaction.TransactionId.HasValue)
 						{
-							var currentState = FromComState(supplier.GetTransactionState(ref futuraPlanState, transaction.TransactionId.Value));
+							var currentState = FromComState(supplier.GetTransactionState(out futuraPlanState, transaction.TransactionId.Value));
 
 							if (transaction.Status != (int)currentState)
 							{

@@ -22,9 +22,11 @@ using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.Data.Helpers;
 using NormeRa.PelviVan.Data.Models;
 using NormeRa.PelviVan.Data.Repositories;
+using NormeRa.PelviVan.Interfaces;
 using NormeRa.Licencing;
 using NormeRa.Pricing;
 using NormeRa.Pricing.Database;
+using Group = NormeRa.PelviVan.Data.Group;
 using NormeRa.UserManagement;
 using Tomers.WPF.Localization;
 
@@ -746,7 +748,7 @@ namespace NormeRa.Helpers
                     transaction.OfferValidUntil = transaction.DateAdded
                                                     .AddDays(_publicSettings.OfferValidUntilDays);
 					transaction.IsDeleted = false;
-					transaction.Status = TransactionStatus.SentToFusion;
+					transaction.Status = (int)Transaction.StatusEnum.NotSent;
 					transaction.SetOwner(_loggedInUser, _context);
 					transaction.Vat = _publicSettings.Vat;
 
@@ -910,7 +912,7 @@ namespace NormeRa.Helpers
 
 							generalTextValue.Index = fusionUnit.Index;
 
-							switch (dbGenText.FieldType)
+							switch ((TextFieldType)dbGenText.Type)
 							{
 								case TextFieldType.SingleLine:
 									if (string.IsNullOrWhiteSpace(fusionUnit.Value))
@@ -1019,7 +1021,7 @@ namespace NormeRa.Helpers
 						continue;
 					if (ignoreUnitsByDescriptionRegex != null && fusionUnit.Description != null && ignoreUnitsByDescriptionRegex.IsMatch(fusionUnit.Description))
 						continue;
-					if (graphicalUnitsAction == GraphicalUnitsAction.Ignore && IsGraphicUnit(fusionUnit))
+					if (graphicalUnitsAction == GraphicalUnitsAction.Skip && IsGraphicUnit(fusionUnit))
 						continue;
 
 					bool isCustomPricesFeatureEnabled = Services.Get<ILicenseService>().IsFeatureEnabled(Features.CustomPriceLists);
@@ -1030,15 +1032,15 @@ namespace NormeRa.Helpers
 					{
 						if (!ignoreZeroPricedUnits.HasValue)
 						{
-							switch (_publicSettings.ZeroPriceUnitsAction)
+							switch (_publicSettings.ZeroPriceUnitsAction.ValueInt)
 							{
-								case ZeroPriceUnitsAction.GiveError:
+								case ZeroPriceUnitsAction.CodeInclude:
 									// GiveError keeps zero-priced units without asking, the same
 									// as NoToAll.
 									ignoreZeroPricedUnits = false;
 									break;
 
-								case ZeroPriceUnitsAction.Ignore:
+								case ZeroPriceUnitsAction.CodeSkip:
 									ignoreZeroPricedUnits = true;
 									break;
 
@@ -1137,7 +1139,7 @@ namespace NormeRa.Helpers
 						if (IsGraphicUnit(fusionUnit))
 						{
 							newUnit.IsGraphicItem = true;
-							if (graphicalUnitsAction == GraphicalUnitsAction.Hide)
+							if (graphicalUnitsAction == GraphicalUnitsAction.ImportAsRemoved)
 								newUnit.IsRemoved = true;
 						}
 
@@ -1352,11 +1354,11 @@ namespace NormeRa.Helpers
 				// update: status SentToFusion, and either no union or an unsent union.
 				if (sendingDoesNotLockTransactions)
 				{
-					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.IncludeDeleted, null, o => o.FusionId == fusionId);
+					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, null, o => o.FusionId == fusionId);
 				}
                 else
 				{
-					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.IncludeDeleted, null, o => o.FusionId == fusionId && o.Status == TransactionStatus.SentToFusion);
+					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, null, o => o.FusionId == fusionId && o.Status == (int)Transaction.StatusEnum.NotSent);
 					transactions = transactions.Where(o => o.TransactionUnion == null || !o.TransactionUnion.IsSent).ToList();
 				}
 				return transactions;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Common.UI.MVVM;
-using Common.UI.Settings;
 using Common.Utils;
 using NormeRa.UserManagement;
 using NormeRa.Views;

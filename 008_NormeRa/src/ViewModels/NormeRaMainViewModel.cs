@@ -345,14 +345,14 @@ namespace NormeRa.ViewModels
             if (OrderManager.SelectedOrder is TransactionUnionDataGridItem transactionUnionItem)
             {
                 if (_publicSettings.SendingDoesNotLockTransactions) return true;
-                return transactionUnionItem.Status == Transaction.StatusEnum.Open;
+                return transactionUnionItem.Status == Transaction.StatusEnum.NotSent;
             }
             if (OrderManager.SelectedOrder is TransactionDataGridItem transactionItem)
             {
                 if (transactionItem.Level > 0) return false;
 
                 if (_publicSettings.SendingDoesNotLockTransactions) return true;
-                return transactionItem.Status == Transaction.StatusEnum.Open;
+                return transactionItem.Status == Transaction.StatusEnum.NotSent;
             }
             return false;
         }
@@ -517,12 +517,12 @@ namespace NormeRa.ViewModels
                         // Preload is called on each child before GetUnits reads its units.
                         calculatedChildren.ForEach(o => o.Preload());
 
-                        units = calculatedChildren.SelectMany(o => o.GetUnits(Transaction.GetUnitsOptions.None)).ToList();
+                        units = calculatedChildren.SelectMany(o => o.GetUnits(Transaction.GetUnitsOptions.All)).ToList();
                     }
                     else
                     {
                         transaction.Preload();
-                        units = transaction.GetUnits(Transaction.GetUnitsOptions.None).ToList();
+                        units = transaction.GetUnits(Transaction.GetUnitsOptions.All).ToList();
                     }
                 }
                 else if (orderDataGridItem is TransactionUnionDataGridItem tunDataGridItem)
@@ -531,7 +531,7 @@ namespace NormeRa.ViewModels
                     var calculatedChildren = tun.CalculatedChildren.ToList();
                     calculatedChildren.ForEach(o => o.Preload());
 
-                    units = calculatedChildren.SelectMany(o => o.GetUnits(Transaction.GetUnitsOptions.None)).ToList();
+                    units = calculatedChildren.SelectMany(o => o.GetUnits(Transaction.GetUnitsOptions.All)).ToList();
                 }
                 else return;
 
@@ -667,7 +667,7 @@ namespace NormeRa.ViewModels
             var setting = param as ReportSettingsViewModel;
             if (setting == null) return false;
 
-            if (setting.Report.ReportType == ReportType.AllTransactions) return true;
+            if (setting.Report.ReportType.GetCategory() == ReportType.NotTransactionSpecificReport) return true;
 
             if(OrderManager.SelectedOrder == null) return false;
             var transaction = OrderManager.SelectedOrder as TransactionDataGridItem;
@@ -681,17 +681,17 @@ namespace NormeRa.ViewModels
             if (!CanReportExecute(transactionState, setting.Report.ReportGuid))
                 return false;
 
-            switch (setting.Report.ReportType)
+            switch (setting.Report.ReportType.GetCategory())
             {
-                case ReportType.OfferReports:
+                case ReportType.SingleAndUnionTransactionReport:
                     return true;
                 // Allowed for a union row or for the main transaction of a union.
-                case ReportType.UnionReports:
+                case ReportType.UnionTransactionReport:
                     if (tun != null) return true;
                     if (transaction.IsMainUnionTransaction) return true;
                     break;
                 // Allowed only for a top-level transaction (Level 0) that is not inside a union.
-                case ReportType.TransactionReports:
+                case ReportType.SingleTransactionReport:
                     if (transaction != null)
                     {
                         if (transaction.Level == 0)
@@ -700,7 +700,7 @@ namespace NormeRa.ViewModels
                         }
                     }
                     break;
-                case ReportType.AllTransactions:
+                case ReportType.NotTransactionSpecificReport:
                     return true;
             }
 
@@ -882,7 +882,7 @@ namespace NormeRa.ViewModels
                 return transactionUnion != null;
             }
 
-            return transactionUnion != null && transactionUnion.Status == Transaction.StatusEnum.Open;
+            return transactionUnion != null && transactionUnion.Status == Transaction.StatusEnum.NotSent;
         }
 
         #endregion
@@ -919,7 +919,7 @@ namespace NormeRa.ViewModels
             else
             {
                 filtered = OrderManager.OrderTree.GetRoots().OfType<TransactionDataGridItem>()
-                    .Where(o => o.Level == 0 && o.Status == Transaction.StatusEnum.Open).ToList();
+                    .Where(o => o.Level == 0 && o.Status == Transaction.StatusEnum.NotSent).ToList();
             }
             var result = _objectSelectorService.Show(typeof(TransactionDataGridItem), filtered,
                 new[]
@@ -1013,7 +1013,7 @@ namespace NormeRa.ViewModels
             else
             {
                 filtered = OrderManager.OrderTree.GetRoots().OfType<TransactionDataGridItem>()
-                    .Where(o => o.Level == 0 && o.Status == Transaction.StatusEnum.Open).ToList();
+                    .Where(o => o.Level == 0 && o.Status == Transaction.StatusEnum.NotSent).ToList();
             }
             
             var list = _objectSelectorService.Show(typeof(TransactionDataGridItem), filtered,
@@ -1069,7 +1069,7 @@ namespace NormeRa.ViewModels
             {
                 return unionParent != null;
             }
-            return unionParent != null && unionParent.Status == Transaction.StatusEnum.Open;
+            return unionParent != null && unionParent.Status == Transaction.StatusEnum.NotSent;
         }
 
         #endregion
@@ -1139,7 +1139,7 @@ namespace NormeRa.ViewModels
             if (dataGridItem == null) return false;
             if (dataGridItem.Level == 0) return false;
 
-            if (dataGridItem.Status != Transaction.StatusEnum.Open && !_publicSettings.SendingDoesNotLockTransactions)
+            if (dataGridItem.Status != Transaction.StatusEnum.NotSent && !_publicSettings.SendingDoesNotLockTransactions)
             {
                 return false;
             }
@@ -1185,7 +1185,7 @@ namespace NormeRa.ViewModels
                     LanguageDictionary.Current.Translate("Loc.Sales.ColumnState", "Header", "State"),
                     LanguageDictionary.Current.Translate("Loc.Sales.ColumnAddedOn", "Header", "Date added")
                 },
-                title: title);
+                header: title);
 
             if (chosenItems == null) return;
 
@@ -1676,12 +1676,12 @@ namespace NormeRa.ViewModels
         }
 
         /// <summary>
-        /// Pending means any status except Open, Accepted, Signed, Rejected and Cancelled; those
-        /// five are treated as settled and are not polled.
+        /// Pending means any status except NotSent, Sent, CalculationError and Error; those four
+        /// are treated as settled and are not polled.
         /// </summary>
         internal static bool IsPendingState(Transaction.StatusEnum status)
         {
-            return status != Transaction.StatusEnum.Open && status != Transaction.StatusEnum.Accepted && status != Transaction.StatusEnum.Signed && status != Transaction.StatusEnum.Rejected && status != Transaction.StatusEnum.Cancelled;
+            return status != Transaction.StatusEnum.NotSent && status != Transaction.StatusEnum.Sent && status != Transaction.StatusEnum.CalculationError && status != Transaction.StatusEnum.Error;
         }
     }
 }

@@ -8,34 +8,6 @@ namespace NormeRa.Reporting
 {
 
     /// <summary>
-    /// Defines setting interface that allows application to manage unknown collection reports. Used by Fusion. Programmers using the library should use classes implementing this interface
-    /// </summary> 
-    public interface IReportCollectionSetting
-    {
-        /// <summary>
-        /// Provides the list of possible values of this setting
-        /// </summary> 
-        IEnumerable<object> PossibleValues { get; }
-
-        /// <summary>
-        /// Returns the collection of currently picked values
-        /// </summary> 
-        IEnumerable<object> ActualValues { get; }
-
-        /// <summary>
-        /// Used when a single value is picked from the possible values to this setting
-        /// </summary> 
-        /// <param name="values">Value to add</param>
-        void AddValues(IEnumerable values);
-
-        /// <summary>
-        /// Used when a value is removed from this setting value (removed from the current values)
-        /// </summary> 
-        /// <param name="values">Value to remove</param>
-        void DeleteValues(IEnumerable values);
-    }
-
-    /// <summary>
     /// Report setting, where you can define collection of possible values and collection of real values.
     /// </summary> 
     /// <typeparam name="TDatabase">Type of the setting value that will be saved in the database</typeparam>

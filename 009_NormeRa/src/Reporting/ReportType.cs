@@ -27,6 +27,58 @@ namespace NormeRa.Reporting
         /// For reports that do not need a parent transaction.
         /// </summary>
         [Description("For reports that do not need a parent transaction.")]
-        NotTransactionSpecificReport = 3
+        NotTransactionSpecificReport = 3,
+        // The types the report plug-ins give; GetCategory maps each to one of the four above.
+        StandardReport = 4,
+        SpecificPriceReport = 5,
+        Offer = 6,
+        ExcelSingle = 7,
+        ExcelUnion = 8,
+        ExcelMisc = 9,
+        PowerPointMisc = 10,
+        TransactionSingle = 11,
+        Email = 12,
+        MixedReport = 13,
+        Renlabex = 14,
+        Overview = 15,
+        List = 16,
+        TransactionAndMiscReports = 17,
+        Defect = 18,
+        Order = 19
+    }
+
+    public static class ReportTypeExtensions
+    {
+        /// <summary>
+        /// The transaction shape (one of the first four members) that a report of this type works on.
+        /// </summary>
+        public static ReportType GetCategory(this ReportType reportType)
+        {
+            switch (reportType)
+            {
+                case ReportType.StandardReport:
+                case ReportType.SpecificPriceReport:
+                case ReportType.ExcelSingle:
+                case ReportType.Renlabex:
+                case ReportType.Overview:
+                case ReportType.Defect:
+                case ReportType.Order:
+                    return ReportType.SingleTransactionReport;
+                case ReportType.Offer:
+                case ReportType.ExcelUnion:
+                    return ReportType.UnionTransactionReport;
+                case ReportType.TransactionSingle:
+                case ReportType.Email:
+                case ReportType.MixedReport:
+                case ReportType.TransactionAndMiscReports:
+                    return ReportType.SingleAndUnionTransactionReport;
+                case ReportType.ExcelMisc:
+                case ReportType.PowerPointMisc:
+                case ReportType.List:
+                    return ReportType.NotTransactionSpecificReport;
+                default:
+                    return reportType;
+            }
+        }
     }
 }

@@ -66,11 +66,13 @@ namespace NormeRa.Reporting.ExcelReports
                 switch (this.ReportType)
                 {
                     case ReportType.ExcelSingle:
+                    case ReportType.TransactionSingle:
                         return WellKnownReportGroups.SingleReports;
                     case ReportType.ExcelUnion:
                         return WellKnownReportGroups.UnionReports;
                     case ReportType.ExcelMisc:
                     case ReportType.PowerPointMisc:
+                    case ReportType.Email:
                         return WellKnownReportGroups.MiscReports;
                     default:
                         throw new InvalidOperationException(string.Format("Unknown report type {0}", this.ReportType));

@@ -3,7 +3,6 @@ namespace NormeRa.Reporting.ExcelReports
     using System.Globalization;
     using System.Linq;
     using System.Text.RegularExpressions;
-    using NormeRa.PelviVan.Helpers;
 
     public static class ExcelReportHelpers
     {

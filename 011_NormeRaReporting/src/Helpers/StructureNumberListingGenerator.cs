@@ -1,4 +1,3 @@
-using ZALRIRO.Common.LinqHelpers;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan;
 using NormeRa.PelviVan.Data;
@@ -34,7 +33,7 @@ namespace NormeRa.Reporting.Helpers
 
                 // Generic units are grouped by their calculated catalogue, because whether codes
                 // are shown is decided per catalogue.
-                foreach (var pair in transaction.GetUnits(Transaction.GetUnitsOptions.Generics).Where(o => o.StructureNumber == number).ToList().GroupBy(x => x.GetCalculatedFusionCatalogue()))
+                foreach (var pair in transaction.GetUnits(Transaction.GetUnitsOptions.ExcludeRemoved).Where(o => o.StructureNumber == number).ToList().GroupBy(x => x.GetCalculatedFusionCatalogue()))
                 {
                     if (structureNumber.CalculatedShowCode(pair.Key).CalculatedValue)
                     {

@@ -3,7 +3,6 @@ namespace NormeRa.Reporting.RdlcReports
     using System.Collections.Generic;
     using System.IO;
     using Common.UI.ServiceLocator;
-    using ZALRIRO.Common.LinqHelpers;
     using ZALRIRO.Common.Utils;
     using NormeRa.PelviVan;
     using NormeRa.Reporting.BaseClasses;

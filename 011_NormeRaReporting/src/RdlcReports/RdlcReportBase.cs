@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan;
-using ZALRIRO.Common.UserInterface;
 using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.NormeRaService;
 using NormeRa.PelviVan.ReportBasedSupplier;
@@ -78,11 +77,11 @@ namespace NormeRa.Reporting.RdlcReports
 
         public Bitmap LargeIcon
         {
-            get { return Resources.IconRdlcReportLarge; }
+            get { return Properties.Resources.IconRdlcReportLarge; }
         }
         public Bitmap SmallIcon
         {
-            get { return Resources.IconRdlcReportSmall; }
+            get { return Properties.Resources.IconRdlcReportSmall; }
         }
         public abstract void CleanUp();
         public abstract Stream GetReportStream();

@@ -20,7 +20,7 @@ using ZALRIRO.Common.Utils;
 using NormeRa.Pricing;
 using TemplateEngine.Docx;
 using TemplateEngine.Docx.Helpers;
-using IReportManager = NormeRa.Reporting.Designer.IReportManager;
+using IReportManager = NormeRa.Reporting.IReportManager;
 
 namespace NormeRa.Reporting.RdlcReports
 {
@@ -95,7 +95,7 @@ namespace NormeRa.Reporting.RdlcReports
         private void LocalReport_SubreportProcessing(object sender, SubreportProcessingEventArgs e)
         {
             Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
-            var dataSourceResolver = Services.Get<Reporting.Designer.IReportManager>().GetDataSourceResolver(e.ReportPath);
+            var dataSourceResolver = Services.Get<IReportManager>().GetDataSourceResolver(e.ReportPath);
 
             // Without a resolver, the subreport is given no data sources.
             if (dataSourceResolver == null) return;

@@ -10,7 +10,6 @@ using System.Windows;
 using Common.UI.ServiceLocator;
 
 using Common.Utils;
-using Common.Utils.Extensions;
 
 using ZALRIRO.Common.Utils;
 using ZALRIRO.Common.Utils.Extensions;

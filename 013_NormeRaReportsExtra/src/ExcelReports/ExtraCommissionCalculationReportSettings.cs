@@ -66,7 +66,7 @@ namespace NormeRa.Reports.Extra.ExcelReports
 			}
 
 			// The manager is saved once, after all changed settings have been written.
-			reportSettingManager.Save();
+			reportSettingManager.Save(null);
 		}
 	}
 }

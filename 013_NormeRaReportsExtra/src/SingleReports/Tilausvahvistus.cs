@@ -1,4 +1,3 @@
-using NormeRa.PelviVan.Data.Extensions;
 using NormeRa.Reporting;
 using NormeRa.Reports.Extra.Properties;
 using Microsoft.Reporting.WinForms;

@@ -28,16 +28,16 @@ namespace NormeRa.Reports.Extra.Union
             _isTilausVahvistus = isTilausVahvistus;
             // Every setting key is prefixed with the report guid, so each report stores its own
             // values.
-            ShowRoomPricesAfterStructureNumberListings = new ReportSetting<bool>("Huoneen kokonaishinta materiaalivalinnat sivulla", ReportGuid + " {show_room_totals_after_structure_number_listings}", SettingDisplayType.Checkbox, true, null, true, false);
+            ShowRoomPricesAfterStructureNumberListings = new ReportSetting<bool>("Huoneen kokonaishinta materiaalivalinnat sivulla", ReportGuid + " {show_room_totals_after_structure_number_listings}", SettingDisplayType.CheckBox, true, null, true, false);
 
             // Stores the id of the cover image in the database file table. Guid.Empty means no
             // image has been saved yet.
             GlobalCoverImageDbFileId = new ReportSetting<Guid>("Cover image", ReportGuid + " {cover_image_db_file_id}", SettingDisplayType.Text, Guid.Empty, null, false, true);
 
-            ShowCoverPage = new ReportSetting<bool>("Näytä kansilehti", ReportGuid + " {show_cover_page}", SettingDisplayType.Checkbox, true, null, true, false);
+            ShowCoverPage = new ReportSetting<bool>("Näytä kansilehti", ReportGuid + " {show_cover_page}", SettingDisplayType.CheckBox, true, null, true, false);
 
             AskToSendToServer = new ReportSetting<bool>("Kysytään käyttäjältä lähetetäänkö tarjous raportin näyttämisen yhteydessä", ReportGuid + " {ask_to_send_to_server}",
-                SettingDisplayType.Checkbox);
+                SettingDisplayType.CheckBox, false);
 
             // Lists transaction-scope general texts as number to "name (number)", sorted by
             // number. The list is built each time it is called. Add throws if two texts share a
@@ -60,7 +60,7 @@ namespace NormeRa.Reports.Extra.Union
                 generalTextFieldsEmpty) { IsUserSpecific = false };
 
             PDFAttachment = new ReportSetting<bool>("Liitä PDF tiedostona tilaukseen", ReportGuid + " {pdf_attachment}",
-                SettingDisplayType.Checkbox);
+                SettingDisplayType.CheckBox, false);
 
             PDFAttachmentName = new ReportSetting<string>("PDF liitetiedoston nimi", ReportGuid + " {pdf_attachment_name}",
                 SettingDisplayType.Text, "Tarjous.pdf");

@@ -109,7 +109,7 @@ namespace NormeRa.Reports.Extra.UnionReports
         {
             // Computes the options for the given version; the returned rows come from the same
             // version.
-            PriceRowOptions priceRowOptions = SingleTransaction.PriceRowOptions.GetOptionsFromReportVersionNumber(reportVersion);
+            SingleTransaction.PriceRowOptions priceRowOptions = SingleTransaction.PriceRowOptions.GetOptionsFromReportVersionNumber(reportVersion);
 
             return SingleTransaction.GetPriceRows(base.TransactionUnionData.UnionRowProvider, reportVersion);
         }
@@ -158,7 +158,7 @@ namespace NormeRa.Reports.Extra.UnionReports
                 {
                     // Only one transaction is checked, as an order or an offer depending on the
                     // report type.
-                    TransactionData transactionData = dataProvider.GetOneTransaction(((RdlcReportBase)this).ReportType == ReportType.Order, fillLines: true);
+                    TransactionData transactionData = dataProvider.GetOneTransaction(((RdlcReportBase)this).ReportType == ReportType.Order, showDialog: true);
                     foreach (var kvp in (((RdlcReportBase)this).Settings as UnionReportSettings).MandatoryGeneralTextFields.ActualValues)
                     {
                         var gtNumber = kvp.Key;

@@ -343,7 +343,7 @@ namespace NormeRa.Reports.Standard.SingleReports
                         setting.Save(reportSettingManager);
                 }
 
-                reportSettingManager.Save();
+                reportSettingManager.Save(null);
             }
         }
     }

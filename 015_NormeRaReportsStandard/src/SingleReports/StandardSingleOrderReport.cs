@@ -41,7 +41,7 @@ namespace NormeRa.Reports.Standard.SingleReports
             base.PopulateReportDataSourcePool(dataProvider);
 
             var defaultText = LanguageDictionary.Current.Translate<string>("Loc.Reports.Standard.Pricing.OtherPricingRows", "Report", "Muut");
-            var priceRows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(TransactionData.RoomRowProvider, false, defaultText, true);
+            var priceRows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(TransactionData.RoomRowProvider, false, defaultText, true, null, false, false);
 
             ReportDataSourcePool.AddOrReplaceDataSource(TransactionData.Transaction.Id, "PriceRows", priceRows);
 

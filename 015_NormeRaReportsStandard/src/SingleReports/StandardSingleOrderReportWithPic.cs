@@ -71,7 +71,7 @@ namespace NormeRa.Reports.Standard.SingleReports
             base.PopulateReportDataSourcePool(dataProvider);
 
             var defaultText = LanguageDictionary.Current.Translate<string>("Loc.Reports.Standard.Pricing.OtherPricingRows", "Report", "Muut");
-            var priceRows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(TransactionData.RoomRowProvider, false, defaultText, true);
+            var priceRows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(TransactionData.RoomRowProvider, false, defaultText, true, null, false, false);
 
             if (settings.ShowOnlyTotalPrice.DefaultValueT)
             {

@@ -229,7 +229,7 @@ namespace NormeRa.Reports.StandardZeroALV.UnionReports
                 (
                     LanguageDictionary.Current.Translate<string>("Loc.Sales.ReportSettings.ShowOnlyTotalPrice", "Text", "Show only total price"),
                     ReportGuid + " {show_only_total_price}",
-                    SettingDisplayType.QuickSetting, defaultValue: false, defaultValuesSetter: null
+                    SettingDisplayType.QuickSetting, defaultValue: false, tag: null
                 );
         }
 

@@ -23,6 +23,20 @@ namespace NormeRa.ViewModels.OrderSettings
             _value = initialValue;
         }
 
+        public Cell()
+            : this(false, false)
+        {
+        }
+
+        /// <summary>
+        /// A cell over an entity value. A locked cell (one that belongs to another entity) is shown
+        /// empty, and is read-only only when readOnlyWhenLocked is set.
+        /// </summary>
+        public Cell(bool locked, bool readOnlyWhenLocked, T entityValue)
+            : this(locked && readOnlyWhenLocked, locked, null, null, entityValue)
+        {
+        }
+
         public T Value
         {
             get { return _value; }

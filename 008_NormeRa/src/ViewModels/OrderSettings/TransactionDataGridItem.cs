@@ -3,28 +3,17 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Common.Licensing.License;
-using Common.Licensing.Utils;
 using Common.UI.Helpers;
 using Common.UI.MVVM;
-using ZALRIRO.Common.UI;
 using ZALRIRO.Common.Utils;
-using Fusion.Decoder.Decoder;
 using NormeRa.PelviVan;
 using NormeRa.PelviVan.Data;
-using NormeRa.FusionStandard;
-using Common.UI.FilteringDataGrid;
 using Common.UI.ServiceLocator;
 using System.Collections;
-using NormeRa.Logic;
-using NormeRa.ViewModels.Base;
 using NormeRa.Reporting;
 using CommonUI = Common.UI;
-using FusionUI = NormeRa.UI ;
 using NormeRa.ViewModels.OrderSettings.TransactionEditor;
 using NormeRa.UserManagement;
-using NormeRa.Logic.StandardWeighingMachineReading;
-using NormeRa.Weighing;
 
 namespace NormeRa.ViewModels.OrderSettings
 {
@@ -318,7 +307,7 @@ namespace NormeRa.ViewModels.OrderSettings
                 return false;
             }
 
-            if (sendType != Transaction.SendTransactionType.Default)
+            if (sendType != Transaction.SendTransactionType.NewTransaction)
             {
                 // When one of the advanced send types are specified don't show these menuitems based on the statuscode
                 return true;
@@ -329,9 +318,9 @@ namespace NormeRa.ViewModels.OrderSettings
                 return false;
             }
 
-            // Created, ErrorSend and Committed can always be sent. Any other status can be sent
+            // NotSent, Error and CalculationError can always be sent. Any other status can be sent
             // only when sending does not lock transactions.
-            if (Status == Transaction.StatusEnum.Created || Status == Transaction.StatusEnum.ErrorSend || Status == Transaction.StatusEnum.Committed)
+            if (Status == Transaction.StatusEnum.NotSent || Status == Transaction.StatusEnum.Error || Status == Transaction.StatusEnum.CalculationError)
             {
                 return true;
             }

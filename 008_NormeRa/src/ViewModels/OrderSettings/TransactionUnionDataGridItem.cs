@@ -273,13 +273,13 @@ namespace NormeRa.ViewModels.OrderSettings
         {
             switch (sendType)
             {
-                case Transaction.SendTransactionType.OpenTransaction:
+                case Transaction.SendTransactionType.NewTransaction:
                     {
-                        var canSend = TransactionState.CanSend && Status == Transaction.StatusEnum.Created;
+                        var canSend = TransactionState.CanSend && Status == Transaction.StatusEnum.NotSent;
 
                         // A non-created status normally blocks sending, but the
                         // SendingDoesNotLockTransactions setting allows resending.
-                        if (Status != Transaction.StatusEnum.Created && Services.Get<IPublicSettings>("CanSend", "D:\\BuildAgent\\work\\8cb7be7996c8e0c6\\NormeRa.MainUI\\ViewModels\\OrderSettings\\TransactionUnionDataGridItem.cs", 278).SendingDoesNotLockTransactions)
+                        if (Status != Transaction.StatusEnum.NotSent && Services.Get<IPublicSettings>("CanSend", "D:\\BuildAgent\\work\\8cb7be7996c8e0c6\\NormeRa.MainUI\\ViewModels\\OrderSettings\\TransactionUnionDataGridItem.cs", 278).SendingDoesNotLockTransactions)
                         {
                             canSend = true;
                         }

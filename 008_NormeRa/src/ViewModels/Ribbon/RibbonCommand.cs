@@ -11,11 +11,11 @@ namespace NormeRa.ViewModels.Ribbon
 	/// </summary>
 	public class RibbonCommand : RelayCommand
 	{
-		public RibbonCommand(Action<object> execute, Predicate<object> canExecute, string text, string iconUri, string smallIconUri, string qatId)
+		public RibbonCommand(Action<object> execute, Predicate<object> canExecute, string text, string iconUri, string smallIconUri, string innerText)
 			: base(execute, canExecute, text, iconUri)
 		{
 			SmallIconUri = smallIconUri;
-			QuickAccessToolbarId = qatId;
+			QuickAccessToolbarId = innerText;
 		}
 
 		private string _quickAccessToolbarId;

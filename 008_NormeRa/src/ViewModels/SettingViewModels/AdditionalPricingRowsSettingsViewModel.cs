@@ -1,7 +1,6 @@
 using Common.UI.MVVM;
 using ZALRIRO.Common.Utils;
 using ZALRIRO.Common.Utils.Extensions;
-using ZALRIRO.Common.Utils.NetFramework.UI;
 using NormeRa.PelviVan.Data;
 using NormeRa.Pricing.Database;
 using NormeRa.UserManagement;
@@ -97,7 +96,7 @@ namespace NormeRa.ViewModels.SettingViewModels
 
         public ICommand DeleteRowCommand
         {
-            get { return _deleteRowCommand ?? (_deleteRowCommand = new RelayCommand(DeleteRowCommandExecuted, DeleteRowCommandCanExecute, null)); }
+            get { return _deleteRowCommand ?? (_deleteRowCommand = new RelayCommand(DeleteRowCommandExecuted, DeleteRowCommandCanExecute, (string)null)); }
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace NormeRa.ViewModels.SettingViewModels
         }
         public ICommand AddRowCommand
         {
-            get { return _addRowCommand ?? (_addRowCommand = new RelayCommand(AddRowCommandExecuted, AddRowCommandCanExecute, null)); }
+            get { return _addRowCommand ?? (_addRowCommand = new RelayCommand(AddRowCommandExecuted, AddRowCommandCanExecute, (string)null)); }
         }
 
         /// <summary>

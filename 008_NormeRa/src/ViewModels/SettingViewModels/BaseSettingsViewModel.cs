@@ -15,6 +15,15 @@ namespace NormeRa.ViewModels.SettingViewModels
 
         #endregion
 
+        /// <summary>
+        ///     Which settings a view edits: a mix of user and global settings, or global settings only.
+        /// </summary>
+        public enum SettingsTabScopes
+        {
+            Mixed,
+            OnlyGlobalSettings
+        }
+
         #region constructors
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Common.UI.MVVM;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
-using NormeRa.Localization;
 using Tomers.WPF.Localization;
 
 namespace NormeRa.ViewModels.SettingViewModels

@@ -9,7 +9,6 @@ using Common.UI.MVVM;
 using Common.UI.ViewModels;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
-using NormeRa.Localization;
 
 namespace NormeRa.ViewModels.SettingViewModels
 {

@@ -6,7 +6,7 @@ using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
 using NormeRa.UserManagement;
 using NormeRa.ViewModels.SettingViewModels.Auxiliary;
-using NormeRa.ViewModels.SettingViewModels.Auxiliary.FusionCatalogueDetector;
+using static NormeRa.ViewModels.SettingViewModels.Auxiliary.FusionCatalogueDetector;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -191,7 +191,7 @@ namespace NormeRa.ViewModels.SettingViewModels
                 return _addFusionCatalogueCommand
                        ?? (_addFusionCatalogueCommand = new RelayCommand(AddFusionCatalogueCommandExecuted,
                                                                      AddFusionCatalogueCommandCanExecute,
-                                                                     null)
+                                                                     (string)null)
                           );
             }
         }
@@ -220,7 +220,7 @@ namespace NormeRa.ViewModels.SettingViewModels
                 return _deleteFusionCatalogueCommand
                        ?? (_deleteFusionCatalogueCommand = new RelayCommand(DeleteFusionCatalogueCommandExecuted,
                                                                         DeleteFusionCatalogueCommandCanExecute,
-                                                                        null)
+                                                                        (string)null)
                           );
             }
         }
@@ -252,7 +252,7 @@ namespace NormeRa.ViewModels.SettingViewModels
                 return _detectCataloguesCommand
                        ?? (_detectCataloguesCommand = new RelayCommand(DetectCataloguesCommandExecuted,
                                                                        DetectCataloguesCommandCanExecute,
-                                                                       null)
+                                                                       (string)null)
                           );
             }
         }

@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Windows;
 using NormeRa.PelviVan.Data.Models;
 using NormeRa.PelviVan.Data;
-using NormeRa.PelviVan.Helpers.Currency;
-using NormeRa.PelviVan.Models;
 using NormeRa.Helpers.Settings;
 using NormeRa.Properties;
 using NormeRa.Pricing.Database;

@@ -2,7 +2,6 @@ using Common.UI.MVVM;
 using Common.UI.ServiceLocator;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
-using NormeRa.Localization;
 using NormeRa.UserManagement;
 using Tomers.WPF.Localization;
 

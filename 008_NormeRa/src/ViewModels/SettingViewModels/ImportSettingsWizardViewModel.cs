@@ -5,7 +5,6 @@ using Common.UI.MVVM;
 using Tomers.WPF.Localization;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
-using NormeRa.Localization;
 using NormeRa.ViewModels.SettingViewModels.Auxiliary;
 using Common.UI.ServiceLocator;
 

@@ -101,7 +101,7 @@ namespace NormeRa.ViewModels.SettingViewModels
             NumberRangeEnd = _user.NumberRangeEnd;
             NextOrderNumber = _user.NextTransactionNumber;
 
-            FuturaPlanUsername = _user.FuturaPlanUsername;
+            FuturaPlanUsername = _user.ValvaRoUsername;
 
             SalespersonName = _user.SalespersonName;
             SalespersonPhone = _user.SalespersonPhone;
@@ -531,10 +531,10 @@ namespace NormeRa.ViewModels.SettingViewModels
                 // An empty value keeps the existing stored password.
                 if (!string.IsNullOrEmpty(NewFuturaPlanProtectedPassword))
                 {
-                    _user.FuturaPlanPassword = NewFuturaPlanProtectedPassword;
+                    _user.ValvaRoPassword = NewFuturaPlanProtectedPassword;
                 }
 
-                _user.FuturaPlanUsername = FuturaPlanUsername;
+                _user.ValvaRoUsername = FuturaPlanUsername;
             }
 
             // This option is stored in the application settings for this machine, not on the user.

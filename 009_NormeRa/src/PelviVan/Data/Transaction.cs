@@ -43,6 +43,8 @@ namespace NormeRa.PelviVan.Data
 
         public enum SendTransactionType
         {
+            // The plain send of a new order; the four below are the advanced send types.
+            NewTransaction,
             FactoryOrderNotification,
             Offer,
             OrderAgreement,
@@ -1491,7 +1493,7 @@ namespace NormeRa.PelviVan.Data
             this._validationErrors.Clear();
             this._validationErrors.AddRange(this.ValidateStringFields());
             // Complex properties that are entity objects have their string fields validated too.
-            foreach (var prop in this.GetComplexProperties())
+            foreach (var prop in ReflectionHelper.GetComplexProperties(this))
             {
                 if (prop.Value is EntityObject prop2)
                 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NormeRa.Pricing.Database;
 using System.Globalization;
-using ZALRIRO.Common.Utils.Exceptions;
 using System.Diagnostics;
 using System.Data.Entity;
 using System.Runtime.Caching;
@@ -45,7 +44,12 @@ namespace NormeRa.PelviVan.Data
         public enum LinkTypes : short
         {
             Default = 0,
-            ManuallyAdded = 1
+            ManuallyAdded = 1,
+            /// <summary>
+            /// The value the Fusion order export writes for a unit linked to its parent with a status
+            /// other than normal (an extruded part).
+            /// </summary>
+            Extrude = 1
         }
 
 		public StructureNumber GetCalculatedStructureNumber()

@@ -8,8 +8,6 @@ using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using ZALRIRO.Common.Utils;
-using NormeRa.Common;
-using NormeRa.PelviVan.Common;
 using NormeRa.PelviVan.Data.Helpers;
 using NormeRa.Reporting;
 using NormeRa.UserManagement;

@@ -19,14 +19,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Common.UI;
-using Common.UI.FilteringDataGrid;
+using static Common.UI.FilteringDataGrid;
 using Common.UI.Windows;
 using NormeRa.Helpers;
 using NormeRa.ViewModels.Wrappers;
 using Tomers.WPF.Localization;
 using MessageBox = System.Windows.MessageBox;
-using NormeRa.FuturaApi;
-using NormeRa.ViewModels.API4;
 using System.Threading.Tasks;
 
 namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
@@ -111,7 +109,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
                     return true;
                 }
 
-                return !Transaction.IsEditable(_sentTransactionsAreEditable);
+                return !Transaction.IsEditable(_sentTransactionsAreEditable, true);
             }
         }
 
@@ -703,7 +701,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
             ObservableCollection<CustomFieldEditorViewModel> collectionToAddTo = null;
 
             // Any location other than General goes to the customer section.
-            if (generalText.Location == GeneralTextLocation.General)
+            if (generalText.Location == (int)PelviVan.Data.Helpers.FieldLocation.LocationEnum.general)
             {
                 collectionToAddTo = GeneralCustomFields;
             }
@@ -1023,7 +1021,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
                                                                                                                         Type = DataGridColumnViewModel.ColumnType.Template,
                                                                                                                         CellTemplateKey = "ShowSupplierMetadata_TermsTemplate"
                                                                                                                     }
-                                                                                                                }, isReadOnly: true);
+                                                                                                                }, readOnly: true);
         }
 
         private bool ShowSupplierMetadataCommandCanExecute(object param)

@@ -107,7 +107,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 		{
 			get
 			{
-				return this._setSupplierCommand ?? (this._setSupplierCommand = new RelayCommand(new Action<object>(this.SetSupplierCommandExecuted), new Predicate<object>(this.SetSupplierCommandCanExecute), null));
+				return this._setSupplierCommand ?? (this._setSupplierCommand = new RelayCommand(new Action<object>(this.SetSupplierCommandExecuted), new Predicate<object>(this.SetSupplierCommandCanExecute), (string)null));
 			}
 		}
 
@@ -142,7 +142,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 		{
 			get
 			{
-				return _saveAttachmentCommand ?? (_saveAttachmentCommand = new RelayCommand(new Action<object>(this.SaveAttachmentCommandExecuted), new Predicate<object>(this.SaveAttachmentCommandCanExecute), null));
+				return _saveAttachmentCommand ?? (_saveAttachmentCommand = new RelayCommand(new Action<object>(this.SaveAttachmentCommandExecuted), new Predicate<object>(this.SaveAttachmentCommandCanExecute), (string)null));
 			}
 		}
 
@@ -166,7 +166,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 		{
 			get
 			{
-				return _openAttachmentCommand ?? (_openAttachmentCommand = new RelayCommand(new Action<object>(this.OpenAttachmentCommandExecuted), new Predicate<object>(this.OpenAttachmentCommandCanExecute), null));
+				return _openAttachmentCommand ?? (_openAttachmentCommand = new RelayCommand(new Action<object>(this.OpenAttachmentCommandExecuted), new Predicate<object>(this.OpenAttachmentCommandCanExecute), (string)null));
 			}
 		}
 

@@ -6,13 +6,8 @@ using Common.UI.MVVM;
 using System.Windows;
 using System.Globalization;
 using System.Windows.Threading;
-using Common.UI.Services;
-using NormeRa.Utils;
 using System.ComponentModel.Composition.Hosting;
 using NormeRa.Reporting;
-using Common.UI.Command;
-using NormeRa.SettingsViewModels;
-using NormeRa.Settings;
 
 namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 {

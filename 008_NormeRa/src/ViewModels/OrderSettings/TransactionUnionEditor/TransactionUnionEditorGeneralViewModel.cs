@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using Common.UI.FilteringDataGrid;
+using static Common.UI.FilteringDataGrid;
 using Common.UI.Helpers;
 using Common.UI.MVVM;
 using Common.UI.ServiceLocator;
@@ -148,14 +148,14 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionUnionEditor
               Binding = new Binding("SupplierMetadata.Supplier.Name"),
               Header = LanguageDictionary.Current.Translate<string>("Loc.Sales.ColumnSupplierName", "Header", "Supplier"),
               FilterField = "Supplier.Name",
-              FilterType = FilterType.ComboBox,
+              FilterType = FilterType.Checkboxes,
             },
             new DataGridColumnViewModel
             {
               Binding = new Binding("SupplierMetadata.Display"),
               Header = LanguageDictionary.Current.Translate<string>("Loc.Sales.ColumnSupplierMetadataName", "Header", "Name"),
               FilterField = "Display",
-              FilterType = FilterType.ComboBox,
+              FilterType = FilterType.Checkboxes,
             },
             new DataGridColumnViewModel
             {

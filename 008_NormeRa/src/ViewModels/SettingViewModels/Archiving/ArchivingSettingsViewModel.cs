@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Customization;
 using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
 using Tomers.WPF.Localization;

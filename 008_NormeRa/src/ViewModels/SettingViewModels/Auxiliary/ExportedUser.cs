@@ -25,8 +25,8 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             Password = user.PasswordHash;
             Culture = user.Culture;
             FusionExportPath = user.FusionExportPath;
-            FuturaPlanUsername = user.FuturaPlanUsername;
-            FuturaPlanPassword = user.FuturaPlanPassword;
+            FuturaPlanUsername = user.ValvaRoUsername;
+            FuturaPlanPassword = user.ValvaRoPassword;
             Group = user.Group;
             if (user.Logo != null)
                 Logo = Convert.ToBase64String(user.Logo);
@@ -75,8 +75,8 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             }
             dbUser.Culture = Culture;
             dbUser.FusionExportPath = FusionExportPath;
-            dbUser.FuturaPlanPassword = FuturaPlanPassword;
-            dbUser.FuturaPlanUsername = FuturaPlanUsername;
+            dbUser.ValvaRoPassword = FuturaPlanPassword;
+            dbUser.ValvaRoUsername = FuturaPlanUsername;
             dbUser.Logo = Logo == null ? null : Convert.FromBase64String(Logo);
             dbUser.ReportFooterText = ReportFooterText;
 

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using Common.UI.FilteringDataGrid;
 using Common.UI.MVVM;
 using Common.UI.ServiceLocator;
 using Common.UI.Windows;
 using ZALRIRO.Common.Utils;
 using ZALRIRO.Common.Utils.Extensions;
 using NormeRa.PelviVan.Data;
+using NormeRa.FusionDecoder;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NormeRa.PelviVan.Data.Helpers.GeneralSettings;
 using Common.UI.MVVM;
 using System.Collections.ObjectModel;
 

@@ -40,7 +40,7 @@ UPDATE [GlobalSettingSet] SET [Value]='1.4' WHERE [Key]='db_version';";
 
                 // Every existing transaction gets the VAT from the current public settings; the
                 // column default of 0 is written over.
-                foreach (var transaction in context.GetQuery<Transaction>())
+                foreach (var transaction in ((ISalesDataContext)context).GetQuery<Transaction>())
                 {
                     transaction.Vat = Services.Get<IPublicSettings>().Vat;
                 }

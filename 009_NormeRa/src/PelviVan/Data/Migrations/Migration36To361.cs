@@ -1,10 +1,7 @@
 using Common.Licensing;
-using Common.UI.Localization;
 using Common.UI.ServiceLocator;
-using Common.UI.Util;
 using Common.Utils;
 using ZALRIRO.Common.Utils;
-using NormeRa.PelviVan.BusinessLogic;
 using NormeRa.PelviVan.Data.Helpers;
 using System;
 using System.Collections.Generic;

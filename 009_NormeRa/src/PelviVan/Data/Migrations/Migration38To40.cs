@@ -4,8 +4,6 @@ using System.Data.Common;
 using System.Data.Entity;
 using System.Transactions;
 using Common.Utils;
-using Common.UI.Util;
-using NormeRa.PelviVan.BusinessLogic;
 using NormeRa.PelviVan.Data.Helpers;
 using ZALRIRO.Common.Utils;
 

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Transactions;
 using ZALRIRO.Common.Utils;
 using ZALRIRO.Common.Utils.Extensions;
-using ZALRIRO.Common.Utils.ServiceLocator;
-using ZALRIRO.Common.Utils.Tasks;
 using NormeRa.PelviVan.Data.Helpers;
 using NormeRa.Pricing;
 using NormeRa.Pricing.ViewModels;

@@ -4,8 +4,7 @@ using System.Threading.Tasks;
 using System.Transactions;
 using Common.UI.ServiceLocator;
 using ZALRIRO.Common.Utils;
-using ZALRIRO.Common.Utils.ServiceLocator;
-using ZALRIRO.Common.Utils.Tasks;
+using ZALRIRO.Common.Utils.Extensions;
 using NormeRa.PelviVan.Data.Helpers;
 using Tomers.WPF.Localization;
 

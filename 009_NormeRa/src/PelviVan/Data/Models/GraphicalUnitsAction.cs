@@ -67,13 +67,13 @@ namespace NormeRa.PelviVan.Data.Models
 				switch (ValueInt)
 				{
 					case CodeImport:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Import, "Text", "Always import");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Import", "Text", "Always import");
 					case CodeSkip:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Skip, "Text", "Always skip");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Skip", "Text", "Always skip");
 					case CodeImportAsRemoved:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.ImportAsRemoved, "Text", "Always import as removed");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.ImportAsRemoved", "Text", "Always import as removed");
 					default:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Unknown, "Text", "Unknown");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.GraphicalUnitsAction.Unknown", "Text", "Unknown");
 				}
 			}
 		}

@@ -61,9 +61,9 @@ namespace NormeRa.PelviVan.Data.Models
 				switch (ValueInt)
 				{
 					case CodeSendNever:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.SendAttachmentsWithTransactionOption.SendNever, "Text", "Never");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.SendAttachmentsWithTransactionOption.SendNever", "Text", "Never");
 					case CodeSendAlways:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.SendAttachmentsWithTransactionOption.SendAlways, "Text", "Always");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.SendAttachmentsWithTransactionOption.SendAlways", "Text", "Always");
 					default:
 						return "--unknown action--";
 				}

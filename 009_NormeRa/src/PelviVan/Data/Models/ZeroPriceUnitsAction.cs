@@ -62,12 +62,12 @@ namespace NormeRa.PelviVan.Data.Models
 				switch (ValueInt)
 				{
 					case CodeAsk:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Ask, "Text", "Always ask");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Ask", "Text", "Always ask");
 					case CodeInclude:
 						// CodeInclude uses the localization key named Import.
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Import, "Text", "Always import");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Import", "Text", "Always import");
 					case CodeSkip:
-						return LanguageDictionary.Current.Translate<string>(Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Skip, "Text", "Always skip");
+						return LanguageDictionary.Current.Translate<string>("Loc.NormeRa.PelviVan.Data.Models.ZeroPriceUnitsAction.Skip", "Text", "Always skip");
 					default:
 						return "--unknown action--";
 				}

@@ -1,4 +1,3 @@
-using NormeRa.PelviVan.Exceptions;
 
 namespace NormeRa.PelviVan.Data.Repositories
 {

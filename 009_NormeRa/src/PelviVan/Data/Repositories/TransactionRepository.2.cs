@@ -24,7 +24,23 @@ namespace NormeRa.PelviVan.Data.Repositories
         /// <summary>
         /// return single and union transactions
         /// </summary>
-        SingleAndUnionTransactions
+        SingleAndUnionTransactions,
+
+        /// <summary>
+        /// return single and union transactions (the same as SingleAndUnionTransactions)
+        /// </summary>
+        All = SingleAndUnionTransactions,
+
+        /// <summary>
+        /// return single and union transactions, deleted ones included
+        /// </summary>
+        IncludeDeleted,
+
+        /// <summary>
+        /// return single and union transactions with every revision, not only the newest revision
+        /// of each transaction number
+        /// </summary>
+        IncludeHidden
     }
 
     /// <summary>

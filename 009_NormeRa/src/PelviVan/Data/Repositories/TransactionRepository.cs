@@ -67,10 +67,14 @@ namespace NormeRa.PelviVan.Data.Repositories
             // Keeps only the newest revision per transaction number, chosen by DateAdded, before
             // the caller's filter and the deleted check. So a number whose latest revision is
             // deleted is dropped entirely, even when older revisions are not.
-            var ids = metaTransactions
-                .GroupBy(o => o.TransactionNumber).Select
-                    (o => o.OrderByDescending(o2 => o2.DateAdded).FirstOrDefault())
-                .ToList()
+            // IncludeHidden keeps the older revisions too.
+            var revisions = options == TransactionQueryOptions.IncludeHidden
+                ? metaTransactions
+                : metaTransactions
+                    .GroupBy(o => o.TransactionNumber).Select
+                        (o => o.OrderByDescending(o2 => o2.DateAdded).FirstOrDefault())
+                    .ToList();
+            var ids = revisions
                 .Where(whereFunc.Compile())
                 .Select(
                     o => new
@@ -82,7 +86,7 @@ namespace NormeRa.PelviVan.Data.Repositories
                         o.TransactionUnionId,
                         o.IsMainInTransactionUnion
                     })
-                    .Where(o => !o.IsDeleted);
+                    .Where(o => options == TransactionQueryOptions.IncludeDeleted || !o.IsDeleted);
 
             // A null or blank username means transactions of all owners.
             if (!string.IsNullOrWhiteSpace(ownerUsername))
@@ -96,6 +100,8 @@ namespace NormeRa.PelviVan.Data.Repositories
                 case TransactionQueryOptions.SingleTransactions:
                     return ids.Where(o => o.TransactionUnionId == null).Select(o => o.Id).ToList();
                 case TransactionQueryOptions.SingleAndUnionTransactions:
+                case TransactionQueryOptions.IncludeDeleted:
+                case TransactionQueryOptions.IncludeHidden:
                     return ids.Select(o => o.Id).ToList();
                 // Single transactions plus only the main member of each union, so each union
                 // appears once.

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Data.Common;
 using System.Data.Entity.Infrastructure.DependencyResolution;
 using ZALRIRO.Common.Utils;
-using ZALRIRO.Common.Utils.Constant;
 using ZALRIRO.Common.Utils.Extensions;
 using NormeRa.PelviVan.Data.Helpers;
 

@@ -1,0 +1,156 @@
+extern alias PelviVan;
+
+using System;
+using System.Linq;
+using PelviVan::NormeRa.PelviVan.Data;
+using PelviVan::NormeRa.PelviVan.Interfaces;
+using Xunit;
+
+namespace NormeRa.Tests
+{
+    /// <summary>
+    /// The data layer's own rules on entities held in memory, not attached to a context. The
+    /// entities come from the test-side build of 009 (alias PelviVan), which EF can load under Mono.
+    /// </summary>
+    public class DataTests
+    {
+        private static DLTType NewDltType(int id, string description, params string[] colours)
+        {
+            var type = new DLTType { Id = Guid.NewGuid(), DLTTypeId = id, Description = description, DLTEntry = new DLTEntry { Id = 7, Name = "Oak" } };
+            for (int i = 0; i < colours.Length; i++)
+                type.Colors.Add(new Color { Id = Guid.NewGuid(), FusionId = 100 + i, Name = colours[i], Type = "Front", Index = i + 1 });
+            return type;
+        }
+
+        private static DLTTypeType NewXmlDltType(int id, string description, params string[] colours)
+        {
+            return new DLTTypeType
+            {
+                Id = id,
+                Description = description,
+                DLTEntry = new DLTTypeTypeDLTEntry { Id = 7, Value = "Oak" },
+                Colours = new DLTTypeTypeColours
+                {
+                    Colour = colours.Select((c, i) => new DLTTypeTypeColoursColour { Id = 100 + i, Value = c, Type = "Front", Index = i + 1 }).ToArray()
+                }
+            };
+        }
+
+        private static DltTypeDefaults NewDefaults(params DLTType[] types)
+        {
+            var defaults = new DltTypeDefaults { Id = Guid.NewGuid() };
+            foreach (var type in types)
+                defaults.DLTTypes.Add(type);
+            return defaults;
+        }
+
+        [Fact]
+        public void DltDefaultsHashOfStoredTypesEqualsTheHashOfTheOrderFileInAnyOrder()
+        {
+            var stored = NewDefaults(NewDltType(1, "Door", "White", "Black"), NewDltType(2, "Handle", "Steel"));
+            var file = new[] { NewXmlDltType(2, "Handle", "Steel"), NewXmlDltType(1, "Door", "White", "Black") };
+
+            var hash = DltTypeDefaults.GetHash(stored);
+
+            Assert.Equal(64, hash.Length);
+            Assert.Equal(hash, DltTypeDefaults.GetHash(file));
+            Assert.NotEqual(hash, DltTypeDefaults.GetHash(new[] { NewXmlDltType(2, "Handle", "Steel"), NewXmlDltType(1, "Door", "White", "Grey") }));
+        }
+
+        [Fact]
+        public void FindDltTypeNeedsTheSameColoursInTheSameOrder()
+        {
+            var door = NewDltType(1, "Door", "White", "Black");
+            var defaults = NewDefaults(NewDltType(2, "Handle", "Steel"), door);
+
+            Assert.Same(door, defaults.FindDltType(NewXmlDltType(1, "Door", "White", "Black")));
+            Assert.Null(defaults.FindDltType(NewXmlDltType(1, "Door", "Black", "White")));
+            Assert.Null(defaults.FindDltType(NewXmlDltType(1, "Drawer", "White", "Black")));
+            // A file type without colours cannot be compared and matches nothing.
+            Assert.Null(defaults.FindDltType(new DLTTypeType { Id = 1, Description = "Door", DLTEntry = new DLTTypeTypeDLTEntry { Id = 7, Value = "Oak" } }));
+        }
+
+        [Fact]
+        public void UserHasExactlyThePrivilegesOfItsGroup()
+        {
+            var user = User.CreateUser();
+            Assert.False(user.HasPrivilege("Settings_Users"));
+
+            var group = UserGroup.CreateUserGroup(Guid.NewGuid(), "Sellers");
+            group.Privileges.Add(UserPrivilege.CreateUserPrivilege("Edit users", "Settings_Users"));
+            user.UserGroup = group;
+
+            Assert.True(user.HasPrivilege("Settings_Users"));
+            Assert.False(user.HasPrivilege("Settings_Archiving"));
+        }
+
+        [Fact]
+        public void SnapshotCloneCopiesGroupsAndStructureNumbersUnderNewKeys()
+        {
+            var snapshot = TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
+            var parent = Group.CreateGroup(Guid.NewGuid(), "Kitchen", new PriceModifiers(), 1, snapshot.Id);
+            var child = Group.CreateGroup(Guid.NewGuid(), "Doors", new PriceModifiers(), 2, snapshot.Id);
+            parent.Children.Add(child);
+            snapshot.Groups.Add(parent);
+            snapshot.Groups.Add(child);
+            var number = StructureNumber.CreateStructureNumber(Guid.NewGuid(), 120, "Doors", snapshot.Id);
+            snapshot.StructureNumbers.Add(number);
+            number.StructureNumberSettings.Add(new StructureNumberSettings { Id = Guid.NewGuid(), Group = child, DefaultPrinted = false });
+
+            var clone = (TransactionSettingsSnapshot)snapshot.Clone();
+
+            Assert.NotEqual(snapshot.Id, clone.Id);
+            Assert.Equal(new[] { "Doors", "Kitchen" }, clone.Groups.Select(o => o.Name).OrderBy(o => o));
+            Assert.DoesNotContain(clone.Groups, o => o.Id == parent.Id || o.Id == child.Id);
+            var clonedNumber = clone.StructureNumbers.Single();
+            Assert.Equal(120, clonedNumber.Number);
+            Assert.NotEqual(number.Id, clonedNumber.Id);
+            // The copied settings point at the copy of the group, not at the original.
+            var clonedGroup = clonedNumber.CalculatedGroup(null).CalculatedValue;
+            Assert.Equal("Doors", clonedGroup.Name);
+            Assert.Same(clone.Groups.Single(o => o.Name == "Kitchen"), clonedGroup.Parent);
+        }
+
+        [Fact]
+        public void StructureNumberTakesTheCatalogueSettingOverTheDefaultRow()
+        {
+            var number = StructureNumber.CreateStructureNumber(Guid.NewGuid(), 120, "Doors", Guid.NewGuid());
+            var catalogue = new FusionCatalogue { Id = Guid.NewGuid(), FusionId = 5 };
+            var otherCatalogue = new FusionCatalogue { Id = Guid.NewGuid(), FusionId = 6 };
+
+            // Without any settings row the built-in defaults apply: printed, not removed.
+            Assert.True(number.CalculatedPrinted(catalogue).CalculatedValue);
+            Assert.False(number.CalculatedRemoved(catalogue).CalculatedValue);
+
+            number.StructureNumberSettings.Add(new StructureNumberSettings { Id = Guid.NewGuid(), DefaultPrinted = false, DefaultRemoved = true });
+            number.StructureNumberSettings.Add(new StructureNumberSettings { Id = Guid.NewGuid(), FusionCatalogue = catalogue, DefaultPrinted = true });
+
+            Assert.True(number.CalculatedPrinted(catalogue).CalculatedValue);
+            Assert.False(number.CalculatedPrinted(otherCatalogue).CalculatedValue);
+            // The catalogue row leaves Removed unset, so the default row decides.
+            Assert.True(number.CalculatedRemoved(catalogue).CalculatedValue);
+        }
+        [Fact]
+        public void ArchivedFileReusesTheDestinationFileWithTheSameHash()
+        {
+            var file = new DbFile { Id = Guid.NewGuid(), Hash = "0A1B", Data = new byte[] { 1, 2 } };
+            var stored = new DbFile { Id = Guid.NewGuid(), Hash = "0A1B", Data = new byte[] { 1, 2 } };
+
+            Assert.Same(stored, file.ArchiveClone(new[] { stored }.AsQueryable()));
+
+            var copy = file.ArchiveClone(Enumerable.Empty<DbFile>().AsQueryable());
+            Assert.NotEqual(file.Id, copy.Id);
+            Assert.Equal(file.Hash, copy.Hash);
+            Assert.Equal(file.Data, copy.Data);
+        }
+
+        [Fact]
+        public void ArchiveDatabaseThatCannotBeOpenedHasNoVersion()
+        {
+            ArchiveDatabase.DatabaseError error;
+
+            Assert.Null(ArchiveDatabase.GetDatabaseVersion("No.Such.Provider", "Data Source=archive.sdf", out error));
+            Assert.Equal(ArchiveDatabase.DatabaseError.ErrorCouldNotConnectToDatabase, error);
+        }
+    }
+}
