@@ -86,6 +86,8 @@ namespace NormeRa.Helpers
 		private SqlCeDatabaseBackuper(string backupMode, string backupDir,
 			ILogWriter log)
 		{
+			// Set first: parsing logs an unrecognised mode.
+			_log = log;
 			Init(ParseBackupModeString(backupMode), backupDir, log);
 		}
 
