@@ -1,16 +1,14 @@
-extern alias PelviVan;
 
 using System;
 using System.Linq;
-using PelviVan::NormeRa.PelviVan.Data;
-using PelviVan::NormeRa.PelviVan.Interfaces;
+using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.Interfaces;
 using Xunit;
 
 namespace NormeRa.Tests
 {
     /// <summary>
-    /// The data layer's own rules on entities held in memory, not attached to a context. The
-    /// entities come from the test-side build of 009 (alias PelviVan), which EF can load under Mono.
+    /// The data layer's own rules on entities held in memory, not attached to a context.
     /// </summary>
     public class DataTests
     {

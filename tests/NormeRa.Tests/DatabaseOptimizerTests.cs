@@ -1,11 +1,10 @@
-extern alias PelviVan;
 using System;
 using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using PelviVan::NormeRa.DatabaseOptimizer.Utils;
-using PelviVan::NormeRa.PelviVan.Data;
+using NormeRa.DatabaseOptimizer.Utils;
+using NormeRa.PelviVan.Data;
 using Xunit;
 
 namespace NormeRa.Tests

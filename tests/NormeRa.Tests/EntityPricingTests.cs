@@ -1,4 +1,3 @@
-extern alias PelviVan;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -7,8 +6,8 @@ using System.Runtime.Caching;
 using NormeRa.Pricing;
 using NormeRa.Pricing.Database;
 using NormeRa.Pricing.ViewModels;
-using PelviVan::NormeRa.PelviVan.Data;
-using PelviVan::NormeRa.PelviVan.Data.Helpers;
+using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.Data.Helpers;
 using Xunit;
 
 namespace NormeRa.Tests

@@ -1,4 +1,3 @@
-extern alias PelviVan;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -9,8 +8,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using PelviVan::NormeRa.PelviVan.Data;
-using PelviVan::NormeRa.PelviVan.Data.Repositories;
+using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.Data.Repositories;
 using Xunit;
 
 namespace NormeRa.Tests
