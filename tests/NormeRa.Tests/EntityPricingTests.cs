@@ -19,7 +19,7 @@ namespace NormeRa.Tests
 	/// </summary>
 	public class EntityPricingTests
 	{
-		private class CountingPricingDatabase : IPricingDatabase
+		internal class CountingPricingDatabase : IPricingDatabase
 		{
 			private readonly PricingDatabase _database;
 			public int Saves;
@@ -47,7 +47,7 @@ namespace NormeRa.Tests
 			new AdditionalPricingRow { Id = Guid.NewGuid(), Name = "Freight", IsEnabled = true, VatPercent = 24, DefaultPrice = 10, CalculationMode = AdditionalRowCalcMode.Percentage, PercentCalculationBaseHelper = AdditionalRowCalcBase.CustomerPrice, TransactionSettingsSnapshotId = _snapshot.Id, TransactionSettingsSnapshot = _snapshot };
 		}
 
-		private Transaction CreateTransaction(long number, params (string Name, int Qty, double RetailCents, bool InGroup)[] units)
+		internal Transaction CreateTransaction(long number, params (string Name, int Qty, double RetailCents, bool InGroup)[] units)
 		{
 			var transaction = new Transaction { Id = Guid.NewGuid(), Name = "Room " + number, TransactionNumber = number, Vat = 24, TransactionSettingsSnapshot = _snapshot };
 			foreach (var u in units)
@@ -60,7 +60,7 @@ namespace NormeRa.Tests
 			return transaction;
 		}
 
-		private static NormeRaEntities CreateContext()
+		internal static NormeRaEntities CreateContext()
 		{
 			NormeRaEntities.Setup("System.Data.SqlClient", "Data Source=nowhere;Initial Catalog=NormeRa");
 			var context = NormeRaEntities.GetContext();

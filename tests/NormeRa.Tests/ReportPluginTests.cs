@@ -3,11 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Xml.Linq;
 using Common.Utils;
 using NormeRa.PelviVan.Data;
+using NormeRa.Pricing;
 using NormeRa.Reporting;
+using NormeRa.Reporting.Proxies;
 using NormeRa.Reporting.RdlcReports;
+using NormeRa.Reports.Extra.SingleReports;
+using ZALRIRO.Common.Utils;
 using Xunit;
 
 namespace NormeRa.Tests
@@ -16,16 +22,29 @@ namespace NormeRa.Tests
 	// they cannot load under Mono: Execute/CacheData/CanShowReport of the reports are not run here.
 	public class ReportPluginTests
 	{
-		private sealed class DataProvider : INormeRaDataProvider
+		internal sealed class DataProvider : INormeRaDataProvider
 		{
 			public Transaction Transaction;
+			public TransactionUnion Union;
 			public ISalesDataContext Context => null;
 			public IReportManager ReportManager => null;
 			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => new TransactionData(Transaction, null);
 			public TransactionData GetOneTransaction(Guid transactionGuid) => null;
 			public TransactionUnionData GetOneTransactionUnion(bool showDialog = true) => null;
-			public TransactionUnionData GetOneTransactionUnion(Guid transactionUnionGuid) => null;
+			public TransactionUnionData GetOneTransactionUnion(Guid transactionUnionGuid) => Union?.Id == transactionUnionGuid ? new TransactionUnionData(Union, null) : null;
 			public User GetUser() => null;
+		}
+
+		// The public settings answer only the currency, the one setting the price tables name.
+		private sealed class CurrencySettings : RealProxy
+		{
+			public CurrencySettings() : base(typeof(IPublicSettings)) { }
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				if (call.MethodName != "get_Currency") throw new NotSupportedException(call.MethodName);
+				return new ReturnMessage("EUR", null, 0, call.LogicalCallContext, call);
+			}
 		}
 
 		private static XDocument Load(Stream stream)
@@ -145,6 +164,46 @@ namespace NormeRa.Tests
 			Assert.Same(generalData, ((object[])answered["OrderGeneralDataProxy"]).Single());
 			Assert.Null(((object[])answered["GeneralReportDataProxy"]).Single());
 			Assert.Null(unknown["PriceRows"]);
+		}
+
+		// 013's front-page price table of one priced room: Cabinets (group, 337.5), Worktop (own row,
+		// 200) and Freight (10 % additional row, 53.75), laid out by the version in general text 603.
+		[Fact]
+		public void SingleTransactionPriceTable_IsLaidOutByTheReportVersion()
+		{
+			Services.OverrideSingleton((IPublicSettings)new CurrencySettings().GetTransparentProxy());
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Wall cabinet", 1, 5000, true), ("Worktop", 1, 20000, false));
+				context.TransactionSet.Attach(transaction);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(transaction, database, null, true, false).Generate();
+				var provider = new RoomRowProvider(transaction, database);
+				provider.ProvideRows();
+				var getPriceRows = typeof(SingleTransaction).GetMethod("GetPriceRows", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IRowProvider), typeof(int) }, null);
+
+				Func<int, List<TableHelper>> table = version => (List<TableHelper>)getPriceRows.Invoke(null, new object[] { provider, version });
+				Func<List<TableHelper>, IEnumerable<string>> names = rows => rows.Select(o => o.Column01 ?? "");
+
+				// 0 (no version) is the legacy table: a row a group, the additional rows summed, no retail prices.
+				var legacy = table(0);
+				Assert.Equal(new[] { "Cabinets", "Ungrouped", "Lisärivit", "", "<b>Yhteensä</b>" }, names(legacy));
+				Assert.All(legacy, o => Assert.True(string.IsNullOrEmpty(o.Column06)));
+				Assert.Contains(591.25.ToString("F2") + " EUR", legacy.Last().Column04);
+				// 2 adds the recommended retail prices (the units' list prices) beside the customer prices.
+				var retail = table(2);
+				Assert.Equal(names(legacy), names(retail));
+				Assert.Equal(250.ToString("F2"), retail[0].Column06);
+				Assert.Equal("<b>" + 503.75.ToString("F2") + " EUR</b>", retail.Last().Column06);
+				// 3 closes the goods with a subtotal and lists each additional row after it.
+				var separate = table(3);
+				Assert.Equal(new[] { "Cabinets", "Ungrouped", "<b>Tavararivit yhteensä</b>", "", "Freight", "", "<b>Yhteensä</b>" }, names(separate));
+				Assert.Equal("<b>" + 537.5.ToString("F2") + "</b>", separate[2].Column04);
+				// 5 sums the groups into one accessories row.
+				var accessories = table(5);
+				Assert.Equal(new[] { "Oheistuotteet", "Lisärivit", "", "<b>Yhteensä</b>" }, names(accessories));
+				Assert.Equal(537.5.ToString("F2"), accessories[0].Column04);
+			}
 		}
 	}
 }

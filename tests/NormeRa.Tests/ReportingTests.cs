@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Common.Utils;
+using NormeRa.PelviVan.Data;
 using NormeRa.Reporting;
 using NormeRa.Reporting.ExcelReports;
 using NormeRa.Reporting.Proxies;
@@ -112,6 +113,22 @@ namespace NormeRa.Tests
             Assert.Same(proxy, ((object[])result["OrderGeneralDataProxy"]).Single());
             Assert.Same(priceRows, result["PriceRows"]);
             Assert.Null(((object[])result["GeneralReportDataProxy"]).Single());
+        }
+
+        [Fact]
+        public void OrderGeneralData_WithUnion_AnswersByTheUnionsMainOrder()
+        {
+            var main = new Transaction { Id = Guid.NewGuid() };
+            var union = new TransactionUnion { Id = Guid.NewGuid(), MainTransaction = main };
+            var otherOrder = Guid.NewGuid();
+            var proxy = new OrderGeneralData.DummyGeneralDataProxy();
+            ReportDataSourcePool.AddOrReplaceDataSource(main.Id, "OrderGeneralDataProxy", proxy);
+            ReportDataSourcePool.AddOrReplaceDataSource(otherOrder, "OrderGeneralDataProxy", new OrderGeneralData.DummyGeneralDataProxy());
+
+            // The subreport of any order of the union gets the union's general data.
+            var result = new OrderGeneralData().ResolveDataSets(new List<string>(), new ReportPluginTests.DataProvider { Union = union }, Parameters(otherOrder.ToString(), union.Id.ToString()));
+
+            Assert.Same(proxy, ((object[])result["OrderGeneralDataProxy"]).Single());
         }
 
         [Theory]
