@@ -6,6 +6,11 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
+using Xunit;
+
+// The program keeps its services and open contexts in static state, so the tests run one after
+// another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
 {
