@@ -1623,7 +1623,7 @@ namespace Fusion.Scripting
                         roomAttrs.AddItem( "Room" );
                         roomAttrs.AddItem( _object.RoomTitle );
                         roomAttrs.AddItem( "Deposit" );
-                        roomAttrs.AddItem( Convert.ToString( _object.Deposit, CultureInfo.InvariantCulture ) );
+                        roomAttrs.AddItem( Convert.ToString( _object.Deposit ) );
                         roomAttrs.AddItem( "DepositDate" );
                         roomAttrs.AddItem( _object.DepositDate );
                         roomAttrs.AddItem( "SellerLogin" );

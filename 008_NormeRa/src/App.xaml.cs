@@ -735,9 +735,6 @@ namespace NormeRa
 				700,
 				true,
 				true);
-
-			// Orders exported while the program was closed, or left by a failed import.
-			CheckFusionExportFolder();
 		}
 
 		private void RibbonDialogServiceOnClosed(object sender, EventArgs eventArgs)

@@ -560,7 +560,7 @@ namespace NormeRa.Pricing
 
                 // Deletion goes ahead only on an explicit Yes. Without a message service it
                 // proceeds without asking.
-                confirmDelete = _messageService.ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.RowProvider.ConfirmDeleteAllRows", "Text", "Are you sure you want to delete all pricing rows?"), MessageType.Information, CommonButtonTypes.YesNo, buttonContent) == MessageWindowResult.Yes;				
+                confirmDelete = _messageService.ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.RowProvider.ConfirmDeleteAllRows", "Text", "Are you sure you want to delete all pricing rows?"), MessageType.Information, CommonButtonTypes.YesNoButtons, buttonContent) == MessageWindowResult.Yes;				
 		    }
             
 			if (confirmDelete)

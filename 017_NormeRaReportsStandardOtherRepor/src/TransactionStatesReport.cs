@@ -131,7 +131,7 @@ namespace NormeRa.Reports.Standard.OtherReports
             // choosing 10.3.2020 keeps everything up to 10.3.2020 23:59:59.
             DateTime dateEndNextDay = dateEnd.AddDays(1);
             List<Transaction> transactions = context.TransactionRepository
-                .GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, user.Username, t => t.DateAdded >= dateStart && t.DateAdded < dateEndNextDay)
+                .GetAllTransactions(TransactionQueryOptions.IncludeHidden, user.Username, t => t.DateAdded >= dateStart && t.DateAdded < dateEndNextDay)
                 .OrderByDescending(o => o.DateAdded)
                 .ToList();
 

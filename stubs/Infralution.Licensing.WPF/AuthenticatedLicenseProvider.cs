@@ -31,13 +31,11 @@ namespace Infralution.Licensing.WPF
     {
         public AuthenticatedLicenseProvider(string parameters, string licenseFile)
         {
-            Parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
-            LicenseFile = licenseFile ?? throw new ArgumentNullException(nameof(licenseFile));
+            if (parameters == null)
+                throw new ArgumentNullException(nameof(parameters));
+            if (licenseFile == null)
+                throw new ArgumentNullException(nameof(licenseFile));
         }
-
-        public string Parameters { get; }
-
-        public string LicenseFile { get; }
 
         /// <summary>
         /// The installed licence; always null, because no licence file is valid here.

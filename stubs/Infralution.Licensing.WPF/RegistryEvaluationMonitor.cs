@@ -1,49 +1,27 @@
-// Stand-in for Infralution.Licensing.WPF (licence server client and dialogs): the per-user day counter kept in
-// the registry (HKCU\Software\Infralution.Licensing.WPF, one value per monitor key holding the first day of use).
+// Stand-in for Infralution.Licensing.WPF (licence server client and dialogs): the per-user day counter. This
+// stand-in refuses like the rest: every period it counts is already used up, and it stores nothing.
 using System;
-using System.Globalization;
-using Microsoft.Win32;
 
 namespace Infralution.Licensing.WPF
 {
     public class RegistryEvaluationMonitor
     {
-        private const string RegistryPath = @"Software\Infralution.Licensing.WPF";
-        private readonly string _key;
-
         public RegistryEvaluationMonitor(string key)
         {
-            _key = key ?? throw new ArgumentNullException(nameof(key));
+            if (key == null)
+                throw new ArgumentNullException(nameof(key));
         }
 
         /// <summary>
-        /// Days since the first use (or the last reset); the first day counts as day 1.
+        /// Days since the first use; always more than any trial or offline period allows.
         /// </summary>
-        public int DaysInUse
-        {
-            get
-            {
-                using (var registryKey = Registry.CurrentUser.CreateSubKey(RegistryPath))
-                {
-                    DateTime firstUse;
-                    if (!DateTime.TryParseExact(registryKey.GetValue(_key) as string, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out firstUse))
-                    {
-                        firstUse = DateTime.UtcNow;
-                        registryKey.SetValue(_key, firstUse.ToString("o", CultureInfo.InvariantCulture));
-                    }
-                    return (int)(DateTime.UtcNow - firstUse).TotalDays + 1;
-                }
-            }
-        }
+        public int DaysInUse => int.MaxValue;
 
         /// <summary>
-        /// Starts the count again from today. The stand-in keeps no trial extensions, so
-        /// <paramref name="resetExtension"/> changes nothing more.
+        /// Nothing is counted, so there is nothing to start again.
         /// </summary>
         public void Reset(bool resetExtension)
         {
-            using (var registryKey = Registry.CurrentUser.CreateSubKey(RegistryPath))
-                registryKey.SetValue(_key, DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture));
         }
     }
 }

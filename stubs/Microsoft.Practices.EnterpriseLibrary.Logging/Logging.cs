@@ -30,7 +30,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 	public class LogWriter
 	{
 		private readonly object _lock = new object();
-		private readonly Dictionary<string, object> _contextItems = new Dictionary<string, object>();
 
 		public LogWriter(string fileName)
 		{
@@ -39,32 +38,21 @@ namespace Microsoft.Practices.EnterpriseLibrary.Logging
 
 		public string FileName { get; }
 
-		public void SetContextItem(string key, object value)
-		{
-			lock (_lock)
-				_contextItems[key] = value;
-		}
-
 		public void Write(LogEntry entry)
 		{
 			lock (_lock)
 			{
-				foreach (var item in _contextItems)
-				{
-					if (entry.ExtendedProperties == null)
-						entry.ExtendedProperties = new Dictionary<string, object>();
-					entry.ExtendedProperties[item.Key] = item.Value;
-				}
 				string line = entry.ToString();
 				Trace.WriteLine(line);
 				File.AppendAllText(FileName, line + Environment.NewLine);
 			}
 		}
 
+		/// <summary>
+		/// No context items are kept here, so there is nothing to flush.
+		/// </summary>
 		public void FlushContextItems()
 		{
-			lock (_lock)
-				_contextItems.Clear();
 		}
 	}
 

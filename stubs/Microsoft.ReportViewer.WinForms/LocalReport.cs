@@ -106,13 +106,11 @@ namespace Microsoft.Reporting.WinForms
 
 		public ReportDataSourceCollection DataSources { get; } = new ReportDataSourceCollection();
 
-		private PermissionSet _sandboxPermissions;
-
 		public event SubreportProcessingEventHandler SubreportProcessing;
 
+		/// <summary>The stand-in runs no report code, so there is no sandbox for the permissions to restrict.</summary>
 		public void SetBasePermissionsForSandboxAppDomain(PermissionSet permissions)
 		{
-			_sandboxPermissions = permissions;
 		}
 
 		public void LoadReportDefinition(Stream stream)

@@ -58,10 +58,7 @@ namespace System.Data.SqlServerCe
 	{
 		public SqlCeEngine(string connectionString)
 		{
-			LocalConnectionString = connectionString;
 		}
-
-		public string LocalConnectionString { get; set; }
 
 		public void Upgrade() { throw SqlCeEngineMissing.Error(); }
 	}

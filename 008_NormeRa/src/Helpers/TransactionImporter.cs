@@ -1354,11 +1354,11 @@ namespace NormeRa.Helpers
 				// update: status SentToFusion, and either no union or an unsent union.
 				if (sendingDoesNotLockTransactions)
 				{
-					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, null, o => o.FusionId == fusionId);
+					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.IncludeDeleted, null, o => o.FusionId == fusionId);
 				}
                 else
 				{
-					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.SingleAndUnionTransactions, null, o => o.FusionId == fusionId && o.Status == (int)Transaction.StatusEnum.NotSent);
+					transactions = _context.TransactionRepository.GetAllTransactions(TransactionQueryOptions.IncludeDeleted, null, o => o.FusionId == fusionId && o.Status == (int)Transaction.StatusEnum.NotSent);
 					transactions = transactions.Where(o => o.TransactionUnion == null || !o.TransactionUnion.IsSent).ToList();
 				}
 				return transactions;

@@ -257,7 +257,7 @@ namespace NormeRa.ViewModels
 
             //Basic simple two step querying (to be able to use Linq)
             //First step gets the ids of the Transactions (in a single query)
-            List<Guid> allTransactionIds = context.TransactionRepository.GetAllTransactionIds(TransactionQueryOptions.SingleAndUnionTransactions, ownerUsername, null);
+            List<Guid> allTransactionIds = context.TransactionRepository.GetAllTransactionIds(TransactionQueryOptions.All, ownerUsername, null);
 
             //Transactions are then queried from the DB using wrapper LoadOrdersTransactionMetadata without the Detail lines (step two)
             var transactions = context.GetQuery<Transaction>().Select(t => new LoadOrdersTransactionMetadata
