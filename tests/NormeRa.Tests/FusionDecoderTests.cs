@@ -19,7 +19,9 @@ namespace NormeRa.Tests
 		{
 			string orders = NewFusionFolder();
 			Assert.True(NormeRaOrderExport.Main(ExampleRoom.Build()));
-			return Directory.GetFiles(orders).Single();
+			string file = Directory.GetFiles(orders).Single();
+			Assert.Equal(ExampleFileName, Path.GetFileName(file));
+			return file;
 		}
 
 		[Fact]

@@ -31,16 +31,6 @@ namespace NormeRa.Tests
 		}
 
 		[Fact]
-		public void ExportWritesTheOrderFileIntoTheFolderTheIniNames()
-		{
-			string orders = NewFusionFolder();
-
-			Assert.True(NormeRaOrderExport.Main(ExampleRoom.Build()));
-
-			Assert.Equal(new[] { ExampleFileName }, Directory.GetFiles(orders).Select(Path.GetFileName));
-		}
-
-		[Fact]
 		public void RoomThatIsNotSavedIsRefused()
 		{
 			string orders = NewFusionFolder();

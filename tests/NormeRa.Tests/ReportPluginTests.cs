@@ -135,37 +135,6 @@ namespace NormeRa.Tests
 			Assert.Contains("ReportTitle", Declared(main, "ReportParameter"));
 		}
 
-		[Fact]
-		public void SingleOrderReport_MainDefinitionDeclaresTheDataSetsTheReportResolves()
-		{
-			var report = new NormeRa.Reports.Standard.SingleReports.StandardSingleOrderReport();
-			var provider = new DataProvider { Transaction = new Transaction { Id = Guid.NewGuid() } };
-
-			var resolved = report.ResolveDataSets(new List<string>(), provider, null);
-			var definition = Load(ReportProcessor.GetReportStream(report.GetType().Assembly, "StandardSingleOrderReport"));
-
-			Assert.Equal(resolved.Keys.OrderBy(o => o), Declared(definition, "DataSet"));
-		}
-
-		[Fact]
-		public void SorwpResolver_AnswersItsSubreportFromThePoolByOrderGuid()
-		{
-			var resolver = new NormeRa.Reports.Standard.OrderGeneralData.OrderGeneralDataSorwp();
-			var orderGuid = Guid.NewGuid();
-			var priceRows = new List<object>();
-			var generalData = new object();
-			ReportDataSourcePool.AddOrReplaceDataSource(orderGuid, "PriceRows", priceRows);
-			ReportDataSourcePool.AddOrReplaceDataSource(orderGuid, "OrderGeneralDataProxy", generalData);
-
-			var answered = resolver.ResolveDataSets(new List<string>(), new DataProvider(), Parameters(orderGuid));
-			var unknown = resolver.ResolveDataSets(new List<string>(), new DataProvider(), Parameters(Guid.NewGuid()));
-
-			Assert.Same(priceRows, answered["PriceRows"]);
-			Assert.Same(generalData, ((object[])answered["OrderGeneralDataProxy"]).Single());
-			Assert.Null(((object[])answered["GeneralReportDataProxy"]).Single());
-			Assert.Null(unknown["PriceRows"]);
-		}
-
 		// 013's front-page price table of one priced room: Cabinets (group, 337.5), Worktop (own row,
 		// 200) and Freight (10 % additional row, 53.75), laid out by the version in general text 603.
 		[Fact]

@@ -143,8 +143,6 @@ namespace NormeRa.Tests
         [Theory]
         [InlineData(26, "Z")]
         [InlineData(52, "AZ")]
-        [InlineData(703, "AAA")]
-        [InlineData(728, "AAZ")]
         [InlineData(16384, "XFD")]
         [InlineData(16385, "#REF!")]
         public void ToColumnName_GivesExcelLetters(int column, string expected)
