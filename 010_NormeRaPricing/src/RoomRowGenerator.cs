@@ -118,7 +118,8 @@ namespace NormeRa.Pricing
 		private void ApplyPriceModifiers(IEnumerable<IPriceRowBase> newRows)
 		{
 			// Rows with no parent group, or whose parent is the ungrouped header, share the ""
-			// key, so modifiers with an empty group identifier line up with them.
+			// key, so modifiers with an empty group identifier line up with them; those rows take
+			// only an exact match.
 			var newRows_GroupedByGroupIdentifier = newRows.GroupBy(x => (x.Parent as IPriceRowGroup)?.Group != null ? (x.Parent as IPriceRowGroup).Group.PricingIdentifier : "")
 				.ToDictionary(x => x.Key, x => x.ToList());
 
@@ -129,8 +130,8 @@ namespace NormeRa.Pricing
 
 			foreach (var groupIdentifier in priceModifiers_ForThisRoom_GroupedByPricingIdentifier.Keys)
 			{
-				// The first modifier of a group acts as a fallback for rows in that group that
-				// have no modifier of their own.
+				// The first modifier of a real group acts as a fallback for unit rows in that group
+				// that have no modifier of their own.
 				PriceModifierInfo groupModifier = priceModifiers_ForThisRoom_GroupedByPricingIdentifier[groupIdentifier].First();
 
 				var priceModifiers_GroupedByFullPricingIdentifier = priceModifiers_ForThisRoom_GroupedByPricingIdentifier[groupIdentifier]
@@ -153,8 +154,9 @@ namespace NormeRa.Pricing
 						}
 						else
 						{
-							// Group header rows only take an exact match and never the fallback.
-							if (!(newRow is IPriceRowGroup))
+							// Group header rows, and rows under the "" key, only take an exact match
+							// and never the fallback.
+							if (newRow is IPriceRowUnit && groupIdentifier != "")
 							{
 								groupModifier.Apply(newRow, true, _adjustSellerTotalToMatchFusionPrice);
 							}
@@ -283,6 +285,8 @@ namespace NormeRa.Pricing
 				additionalRow.AdditionalRow = null;
 				additionalRow.CalcBase = AdditionalRowCalcBase.FusionPrice;
 				additionalRow.CalcMode = AdditionalRowCalcMode.Absolute;
+				additionalRow.Vat = room != null ? room.Vat : union.Vat;
+				userAddedModifier.Apply(additionalRow, true, adjustSellerTotalToMatchFusionPrice);
 
 				return additionalRow;
 			}

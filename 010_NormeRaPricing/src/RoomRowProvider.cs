@@ -487,7 +487,7 @@ namespace NormeRa.Pricing
 		private IEnumerable<PriceRowViewModel> GetGroupRowVms(string groupName)
 		{
 			IEnumerable<PriceRowViewModel> allScopeRows = this.PriceRows.OfType<PriceRowGroupViewModel>().Where(o => o.Header == groupName).
-				SelectMany(groupRowVm => this.GetScopeRows(this.Room, groupRowVm.GroupPriceRow.Group.Name, false)).Distinct();
+				SelectMany(groupRowVm => this.GetScopeRows(this.Room, groupRowVm.GroupPriceRow.Header, false)).Distinct();
 			return allScopeRows;
 		}
 

@@ -49,6 +49,8 @@ namespace NormeRa.Pricing
 			foreach (var additonalRow in Union.AllAdditionalRows)
 			{
 				var additionalPriceRow = RoomRowGenerator.CreatePriceRowAdditional(additonalRow, _pricingDatabase, null, Union);
+				var priceModifier = _priceModifiers?.FirstOrDefault(o => o.RoomIdentifier == null && o.FullPriceModifierIdentifier == PriceModifierInfo.GetFullIdentifier(additionalPriceRow));
+				priceModifier?.Apply(additionalPriceRow, false, _adjustSellerTotalToMatchFusionPrice);
 				allRows.Add(additionalPriceRow);
 			}
 
@@ -60,8 +62,7 @@ namespace NormeRa.Pricing
 			if (_priceModifiers != null)
 			{
 				// Modifiers without a room identifier belong to the union; only those with a
-				// user-added header become rows. Unlike room rows, no CreatedOn is set and stored
-				// modifiers are not applied to the union rows here.
+				// user-added header become rows. Unlike room rows, no CreatedOn is set.
 				foreach (var priceModifier in _priceModifiers.Where(o => o.RoomIdentifier == null && o.UserAddedRowHeader != null))
 				{
 					var userAddedPriceRow = RoomRowGenerator.CreatePriceRowUserAdded(allRows, priceModifier, _pricingDatabase, null, Union, _adjustSellerTotalToMatchFusionPrice);

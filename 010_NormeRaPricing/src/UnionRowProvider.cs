@@ -332,8 +332,10 @@ namespace NormeRa.Pricing
             foreach (var room in this.Union.Rooms)
             {
                 double totalFromUnitsInRoom = room.AllUnits.Where(o => o.Parent == null).Sum(o => RoomRowProvider.CalculateUnitFusionPrice(o, room.AllUnits));
+                // Unit rows with no unit were added by hand and have no counterpart among the
+                // room's units, so they are left out, as in the room view.
                 double totalFromRows =
-                    this.GetScopeRows(room, null, false).Sum(o => o.FusionTotal.GetValueOrDefault());
+                    this.GetScopeRows(room, null, false).Where(o => !(o is PriceRowUnitViewModel unitRow && unitRow.UnitPriceRow.Unit == null)).Sum(o => o.FusionTotal.GetValueOrDefault());
 
                 // The 0.001 tolerance absorbs floating-point rounding. For example, 100.0004
                 // against 100.0 gives no warning, while 100.002 does.
@@ -421,7 +423,7 @@ namespace NormeRa.Pricing
         {
             // Several group rows can share a header, and nested groups can overlap, so the same
             // row may be returned more than once.
-            var groupRows = this.PriceRows.OfType<PriceRowGroupViewModel>().Where(o => o.Header == groupName).SelectMany(groupRowVm => this.GetScopeRows(null, groupRowVm.GroupPriceRow.Group.Name, false));
+            var groupRows = this.PriceRows.OfType<PriceRowGroupViewModel>().Where(o => o.Header == groupName).SelectMany(groupRowVm => this.GetScopeRows(null, groupRowVm.GroupPriceRow.Header, false));
 
             // Distinct ensures each row is counted only once in the group sums.
             var distinct = groupRows.Distinct();

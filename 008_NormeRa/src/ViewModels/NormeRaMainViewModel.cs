@@ -1105,10 +1105,10 @@ namespace NormeRa.ViewModels
                     var parent = transaction.TransactionUnion;
                     if (parent == null) throw new InvalidOperationException("Cannot find parent union");
                     // Removing the last remaining child breaks the whole union instead of leaving
-                    // it empty.
+                    // it empty; the break command works on the union's own list row.
                     if (parent.CalculatedChildren.Count() == 1)
                     {
-                        OrderManager.SelectedOrder = parent;
+                        OrderManager.SelectedOrder = OrderManager.OrderTree.Collection.OfType<TransactionUnionDataGridItem>().Single(o => o.TransactionUnionId == parent.Id);
                         BreakTransactionUnionCommand.Execute(null);
                         return;
                     }

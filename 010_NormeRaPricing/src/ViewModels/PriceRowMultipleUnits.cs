@@ -243,9 +243,9 @@ namespace NormeRa.Pricing.ViewModels
             }
         }
 
-        public override double? CargoUnitTotal => GroupedUnitRows.Sum(o => o.CargoUnits);
-        public override double? InstallUnitTotal => GroupedUnitRows.Sum(o=>o.InstallUnits);
-        public override double? ManufacturingUnitTotal => GroupedUnitRows.Sum(o=>o.ManufacturingUnits);
+        public override double? CargoUnitTotal => GroupedUnitRows.Sum(o => o.CargoUnits * o.Amount);
+        public override double? InstallUnitTotal => GroupedUnitRows.Sum(o=>o.InstallUnits * o.Amount);
+        public override double? ManufacturingUnitTotal => GroupedUnitRows.Sum(o=>o.ManufacturingUnits * o.Amount);
         
         /// <summary>
         /// Takes the VAT share out of a VAT-inclusive total, using the first row's rate for all

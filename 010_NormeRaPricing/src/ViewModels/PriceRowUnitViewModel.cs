@@ -408,7 +408,7 @@ namespace NormeRa.Pricing.ViewModels
         {
             get
             {
-                return UnitPriceRow.CargoUnits;
+                return UnitPriceRow.CargoUnits*UnitPriceRow.Amount;
             }
         }
 
@@ -416,7 +416,7 @@ namespace NormeRa.Pricing.ViewModels
         {
             get
             {
-                return UnitPriceRow.InstallUnits;
+                return UnitPriceRow.InstallUnits*UnitPriceRow.Amount;
             }
         }
 
@@ -424,7 +424,7 @@ namespace NormeRa.Pricing.ViewModels
         {
             get
             {
-                return UnitPriceRow.ManufacturingUnits;
+                return UnitPriceRow.ManufacturingUnits*UnitPriceRow.Amount;
             }
         }
 

@@ -78,8 +78,8 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionUnionEditor
         return;
       }
 
-      // Locking for pricing is worked out again here from the main transaction and the setting;
-      // the isReadOnly passed to the constructor is not used.
+      // Pricing is locked when the tab was opened read-only, or else by the main transaction's
+      // sent state and the setting.
       var isSent = _transactionUnion.MainTransaction.IsSent;
 
       if (Services.Get<IPublicSettings>().SendingDoesNotLockTransactions)
@@ -87,7 +87,7 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionUnionEditor
 
       var rowProvider = new UnionRowProvider(_transactionUnion, new PricingDatabase(_context),
         Services.Get<IMessage>(),
-        isSent)
+        _isReadOnly || isSent)
       {
         CanUserEditFactoryDiscounts = ((User) Services.Get<ILoginService>().LoggedInUser).HasPrivilege("Settings_OrderFactoryDiscountEditing"),
         ProfitCalculationBase = Services.Get<IPublicSettings>().ProfitCalculationBase,
