@@ -74,7 +74,15 @@ namespace NormeRa.Helpers.Settings
 				_context.AddObject(setting);
 			}
 
-			setting.Value = Convert.ToString(_value, CultureInfo.InvariantCulture) ?? string.Empty;
+			// A number typed in the user's culture for a numeric setting (a VAT of "25,5" in
+			// Finnish) is stored invariantly ("25.5"), as the program reads the values back.
+			double number;
+			var text = _value as string;
+			if (text != null && double.TryParse(setting.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
+				&& double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
+				setting.Value = number.ToString(CultureInfo.InvariantCulture);
+			else
+				setting.Value = Convert.ToString(_value, CultureInfo.InvariantCulture) ?? string.Empty;
 		}
 	}
 }

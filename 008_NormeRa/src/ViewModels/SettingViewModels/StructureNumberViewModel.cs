@@ -33,11 +33,12 @@ namespace NormeRa.ViewModels.SettingViewModels
             Name = new Cell<string>();
             Number = new Cell<int?>();
 
-            // Both the value and its default start equal, so a blank instance reports every
-            // setting as default.
+            // Each setting starts with an own value equal to its default, and a commit stores the
+            // own values: a new number is printed and not removed, as StructureNumber's built-in
+            // defaults are.
             IgnoreOnImport = new ValueWithDefault<bool>(false, false);
             ShowCode = new ValueWithDefault<bool>(false, false);
-            Removed = new ValueWithDefault<bool>(true, true);
+            Removed = new ValueWithDefault<bool>(false, false);
             Printed = new ValueWithDefault<bool>(true, true);
             // A group may be set but never cleared to null by the user; this rule is applied again
             // in LoadFromEntity because that method replaces Group.
@@ -49,7 +50,7 @@ namespace NormeRa.ViewModels.SettingViewModels
             FactoryDiscountPercent1 = new ValueWithDefault<double>(default(double), default(double));
             FactoryDiscountPercent2 = new ValueWithDefault<double>(default(double), default(double));
             FactoryDiscountPercent3 = new ValueWithDefault<double>(default(double), default(double));
-            SellerMultiplier = new ValueWithDefault<double>(1, 1);
+            SellerMultiplier = new ValueWithDefault<double>(1d, 1);
             Order = new ValueWithDefault<int>(0, 0);
         }
 

@@ -87,8 +87,8 @@ namespace NormeRa.ViewModels.SettingViewModels
                 // EndEdit runs before the state check, which reads the supplier entity.
                 supplierViewModel.EndEdit();
 
-                // Entities still in the Added state are attached to the context here.
-                if (supplierViewModel.Supplier.EntityState == EntityState.Added)
+                // A supplier that EndEdit has just created is still detached; it is added here.
+                if (supplierViewModel.Supplier.EntityState == EntityState.Detached)
                 {
                     Context.AddObject(supplierViewModel.Supplier);
                 }

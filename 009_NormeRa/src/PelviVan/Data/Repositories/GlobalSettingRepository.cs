@@ -62,9 +62,10 @@ namespace NormeRa.PelviVan.Data.Repositories
             if (value == null) return default(T);
             // Strings are returned as is, skipping the type converter.
             if (typeof(string) == typeof(T)) return (T) (object) value;
-            // Conversion uses the type's TypeConverter, for example "42" to int 42 or "true" to
-            // bool; text the converter rejects throws, which the caller catches.
-            return (T) TypeDescriptor.GetConverter(typeof (T)).ConvertFrom(value);
+            // Conversion uses the type's TypeConverter in the invariant culture the values are
+            // stored in, for example "42" to int 42 or "25.5" to double 25.5 under any UI culture;
+            // text the converter rejects throws, which the caller catches.
+            return (T) TypeDescriptor.GetConverter(typeof (T)).ConvertFromInvariantString(value);
         }
 
         #endregion

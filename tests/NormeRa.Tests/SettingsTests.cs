@@ -1,0 +1,141 @@
+using System;
+using System.Data.Entity;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
+using System.Threading;
+using NormeRa.Helpers.Settings;
+using NormeRa.PelviVan.Data;
+using NormeRa.ViewModels.SettingViewModels;
+using NormeRa.ViewModels.SettingViewModels.Auxiliary;
+using Xunit;
+
+namespace NormeRa.Tests
+{
+	/// <summary>
+	/// The settings tabs as SettingsViewModel builds them, edited and ended as on saving. There is no
+	/// database here: the program's context answers its queries and repositories from the objects
+	/// it tracks.
+	/// </summary>
+	public class SettingsTests
+	{
+		private sealed class TrackedObjectsContext : RealProxy
+		{
+			private readonly NormeRaEntities _entities;
+
+			private TrackedObjectsContext(NormeRaEntities entities) : base(typeof(ISalesDataContext)) { _entities = entities; }
+
+			public static ISalesDataContext Over(NormeRaEntities entities) => (ISalesDataContext)new TrackedObjectsContext(entities).GetTransparentProxy();
+
+			private IQueryable<T> Tracked<T>() => _entities.ObjectStateManager
+				.GetObjectStateEntries(EntityState.Added | EntityState.Modified | EntityState.Unchanged)
+				.Select(o => o.Entity).OfType<T>().ToList().AsQueryable();
+
+			private object Query(Type type) => GetType().GetMethod("Tracked", BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(type).Invoke(this, null);
+
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				var method = (MethodInfo)call.MethodBase;
+				object result;
+				if (method.Name == "GetQuery")
+					result = Query(method.GetGenericArguments()[0]);
+				else if (method.Name.EndsWith("Repository"))
+				{
+					// The program's own repository class, over the tracked objects instead of an ObjectSet.
+					var type = typeof(NormeRaEntities).Assembly.GetType(method.ReturnType.Namespace + "." + method.ReturnType.Name.Substring(1));
+					result = FormatterServices.GetUninitializedObject(type);
+					type.BaseType.GetField("_objectSet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, Query(type.BaseType.GetGenericArguments()[0]));
+					type.BaseType.GetField("Context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, GetTransparentProxy());
+				}
+				else
+					result = method.Invoke(_entities, call.Args);
+				return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		private static User Administrator(string privilegeKey)
+		{
+			var group = new UserGroup { Id = Guid.NewGuid(), Name = "Administrators" };
+			group.Privileges.Add(new UserPrivilege { Key = privilegeKey, Name = privilegeKey });
+			return new User { Id = Guid.NewGuid(), Username = "admin", UserGroup = group };
+		}
+
+		[Fact]
+		public void SupplierAddedOnTheSuppliersTabIsAddedToTheContext()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				var tab = new SupplierSettingsViewModel(entities);
+				// What the add command does (Common.UI's RelayCommand holds a WPF InputGesture, so it
+				// can't load here).
+				var row = new SupplierViewModel { Name = "Valvaro", IsDefault = true };
+				tab.Suppliers.Add(row);
+
+				tab.EndEdit();
+
+				Assert.Contains(row.Supplier, entities.ObjectStateManager.GetObjectStateEntries(EntityState.Added).Select(o => o.Entity));
+			}
+		}
+
+		[Fact]
+		public void StructureNumberAddedOnItsTabIsSavedNotRemoved()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				var snapshot = TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
+				new StructureNumber { Id = Guid.NewGuid(), Number = NormeRaEntities.DefaultStructureNumber, Name = "Default", TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot };
+				var doors = new Group { Id = Guid.NewGuid(), Name = "Doors", TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot };
+				entities.TransactionSettingsSnapshotSet.Attach(snapshot);
+				var tab = new StructureNumbersSettingsViewModel(TrackedObjectsContext.Over(entities), Administrator("Settings_StructureNumberEditing"), null, snapshot);
+				tab.IsActive = true;
+
+				// What the add command does.
+				var row = new StructureNumberViewModel();
+				tab.Tree.AddRoot(row);
+				row.BeginEdit(); // as the tree list does when a row is edited
+				row.Number.Value = 120;
+				row.Name.Value = "Doors";
+				row.Group.CalculatedValue = doors;
+				tab.EndEdit();
+
+				var number = entities.ObjectStateManager.GetObjectStateEntries(EntityState.Added).Select(o => o.Entity).OfType<StructureNumber>().Single();
+				Assert.Equal(120, number.Number);
+				Assert.NotEqual(Guid.Empty, number.Id);
+				Assert.Same(doors, number.CalculatedGroup(null).CalculatedValue);
+				Assert.False(number.CalculatedRemoved(null).CalculatedValue);
+				Assert.True(number.CalculatedPrinted(null).CalculatedValue);
+			}
+		}
+
+		[Fact]
+		public void VatWithDecimalsTypedInFinnishReadsBackTheSame()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+			try
+			{
+				using (var entities = EntityPricingTests.CreateContext())
+				{
+					entities.GlobalSettingSet.Attach(new GlobalSetting { Id = Guid.NewGuid(), Key = "vat", Value = "24" });
+					var context = TrackedObjectsContext.Over(entities);
+					var vat = new DatabaseGlobalSetting("vat", "Settings_GlobalSettingsEditing", Administrator("Settings_GlobalSettingsEditing"), context);
+					vat.Load();
+
+					vat.Value = "25,5";
+					vat.Save();
+
+					Assert.Equal("25.5", context.GlobalSettingRepository.GetValueByKey("vat"));
+					Assert.Equal(25.5, context.GlobalSettingRepository.GetValueByKey("vat", 24d));
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+	}
+}
