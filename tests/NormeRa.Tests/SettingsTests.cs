@@ -1,6 +1,7 @@
 using System;
 using System.Data.Entity;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
@@ -136,6 +137,23 @@ namespace NormeRa.Tests
 			{
 				Thread.CurrentThread.CurrentCulture = culture;
 			}
+		}
+
+		// The creation script's admin, the user the README logs in as, gets a reseller address as
+		// the user manager's users do (the import, the settings export and sending use it).
+		[Fact]
+		public void CreationScriptsAdminHasAResellerAddress()
+		{
+			string script;
+			using (var reader = new StreamReader(typeof(NormeRaEntities).Assembly.GetManifestResourceStream("NormeRa.PelviVan.Data.NormeRa_database_Creation.sql")))
+			{
+				script = reader.ReadToEnd();
+			}
+			var admin = System.Text.RegularExpressions.Regex.Match(script, @"INSERT INTO \[UserSet\] \((.*)\) VALUES \((.*)\);");
+			var columns = admin.Groups[1].Value.Split(',').Select(o => o.Trim()).ToList();
+			var address = admin.Groups[2].Value.Split(',').Select(o => o.Trim()).ElementAt(columns.IndexOf("[ResellerAddress_Id]"));
+
+			Assert.Matches(@"INSERT INTO \[AddressSet\] \(\[Id\][^)]*\) VALUES \(" + address + ",", script.Substring(0, admin.Index));
 		}
 	}
 }
