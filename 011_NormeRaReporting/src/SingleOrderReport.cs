@@ -86,7 +86,7 @@ namespace NormeRa.Reporting
 			}
 
 			dsParameters.Add("GeneralReportDataProxy", new object[] { ReportDataSourcePool.GetDataSource(TransactionData.Transaction.Id, "GeneralReportDataProxy") });
-			dsParameters.Add("OrderGuid", new object[] { ReportDataSourcePool.GetDataSource(TransactionData.Transaction.Id, "OrderGuid") });
+			dsParameters.Add("OrderGuid", ReportDataSourcePool.GetDataSource(TransactionData.Transaction.Id, "OrderGuid"));
 			dsParameters.Add("SingleOrderReportProxy", new object[] { ReportDataSourcePool.GetDataSource(TransactionData.Transaction.Id, "SingleOrderReportProxy") });
 
 			return dsParameters;

@@ -236,8 +236,8 @@ namespace NormeRa.Reports.Commission.ExcelReports
             // becomes A5.
             int rowShiftAmount = rowIndexTo - rowIndexFrom; // e.g. -4
             const int maxColumn = 100;
-            // Only the first 100 column indexes are copied. Cells without a formula are skipped.
-            for (int columnIndex = 0; columnIndex < maxColumn; columnIndex++) {
+            // Only the first 100 columns (EPPlus counts from 1) are copied. Cells without a formula are skipped.
+            for (int columnIndex = 1; columnIndex <= maxColumn; columnIndex++) {
                 string fromCell = document.Cells[rowIndexFrom, columnIndex].Formula;
                 if (fromCell == null)
                     continue;
@@ -471,13 +471,16 @@ namespace NormeRa.Reports.Commission.ExcelReports
             CommissionPricingRow returnValue = null;
             // _examplePath _exampleGroup _exampleSubGroup
             // roots -> _examplePath (other) _examplePath
+            var rows = roots;
             foreach (string pathPiece in groupRow.GroupPath.ParentPath)
             {
-                // Each parent name is looked up among the root rows only. The match for the last
-                // name is returned, and any name that is not found gives null.
-                returnValue = roots.FirstOrDefault(o => o.GroupPath != null && o.GroupPath.OwnName == pathPiece);
+                // The first parent name is looked up among the root rows, each next one among the
+                // children of the previous match. The match for the last name is returned, and
+                // any name that is not found gives null.
+                returnValue = rows.FirstOrDefault(o => o.GroupPath != null && o.GroupPath.OwnName == pathPiece);
                 if (returnValue == null)
                     return null;
+                rows = returnValue.Children;
             }
 
             return returnValue; // rootGroup
@@ -487,8 +490,9 @@ namespace NormeRa.Reports.Commission.ExcelReports
         {
             var path = new List<string>();
             var group = priceRowGroupViewModel.GroupPriceRow.Group;
-            string name = group.Name;
-            group = group.Parent;
+            // The row of the units without a group has no group; its header is its name.
+            string name = group == null ? priceRowGroupViewModel.Header : group.Name;
+            group = group?.Parent;
             while (group != null) {
                 path.Add(group.Name);
                 group = group.Parent;

@@ -60,16 +60,16 @@ namespace NormeRa.Reporting
                 case ReportType.SpecificPriceReport:
                 case ReportType.ExcelSingle:
                 case ReportType.Renlabex:
-                case ReportType.Overview:
                 case ReportType.Defect:
                 case ReportType.Order:
+                case ReportType.Email:
+                case ReportType.MixedReport:
                     return ReportType.SingleTransactionReport;
                 case ReportType.Offer:
                 case ReportType.ExcelUnion:
                     return ReportType.UnionTransactionReport;
                 case ReportType.TransactionSingle:
-                case ReportType.Email:
-                case ReportType.MixedReport:
+                case ReportType.Overview:
                 case ReportType.TransactionAndMiscReports:
                     return ReportType.SingleAndUnionTransactionReport;
                 case ReportType.ExcelMisc:

@@ -56,8 +56,8 @@ namespace NormeRa.Reporting.ExcelReports
         }
 
         /// <summary>
-        /// Maps the report type to its menu group; any type other than the listed spreadsheet and
-        /// PowerPoint kinds throws.
+        /// Maps the report type to its menu group; any type other than the listed spreadsheet,
+        /// PowerPoint, single-transaction and e-mail kinds throws.
         /// </summary>
         public virtual ReportGroup Group
         {

@@ -225,9 +225,9 @@ namespace NormeRa.Reports.Extra.ExcelReports
 		private void CopyRowFormulas(ExcelWorksheet document, int rowIndexFrom, int rowIndexTo)
 		{
 			var shift = rowIndexTo - rowIndexFrom;
-			// Reads columns 0 through 99 only; formulas in any later column of the source row are
-			// not copied.
-			for (int columnIndex = 0; columnIndex < 100; columnIndex++)
+			// Reads columns 1 through 100 only (EPPlus counts from 1); formulas in any later column
+			// of the source row are not copied.
+			for (int columnIndex = 1; columnIndex <= 100; columnIndex++)
 			{
 				string formula = document.Cells[rowIndexFrom, columnIndex].Formula;
 
@@ -501,14 +501,17 @@ namespace NormeRa.Reports.Extra.ExcelReports
 
 			ExtraCommissionPricingRow totalParent = null;
 
-			// Logic is "root parent" will be at lowest level of fusion order. Find its parent using path.
+			// Logic is "root parent" will be at lowest level of fusion order. Find its parent using path:
+			// the first name among the roots, each next one among the children of the previous match.
+			var rows = roots;
 			foreach (string pathPiece in groupRow.GroupPath.ParentPath)
 			{
-				totalParent = roots.FirstOrDefault(o => o.GroupPath != null && o.GroupPath.OwnName == pathPiece);
+				totalParent = rows.FirstOrDefault(o => o.GroupPath != null && o.GroupPath.OwnName == pathPiece);
 				if (totalParent == null)
 				{
 					return null;
 				}
+				rows = totalParent.Children;
 			}
 
 			return totalParent;
@@ -519,8 +522,9 @@ namespace NormeRa.Reports.Extra.ExcelReports
 			var groupNames = new List<string>();
 
 			IGroup currGroup = priceRowGroupViewModel.GroupPriceRow.Group;
-			string groupName = currGroup.Name;
-			currGroup = currGroup.Parent;
+			// The row of the units without a group has no group; its header is its name.
+			string groupName = currGroup == null ? priceRowGroupViewModel.Header : currGroup.Name;
+			currGroup = currGroup?.Parent;
 
 			while (currGroup != null)
 			{

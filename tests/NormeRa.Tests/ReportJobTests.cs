@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Common.Utils;
+using Microsoft.Reporting.WinForms;
+using NormeRa.PelviVan.Data;
+using NormeRa.Pricing;
+using NormeRa.Reporting;
+using NormeRa.Reporting.ExcelReports;
+using NormeRa.Reporting.Proxies;
+using NormeRa.Reporting.RdlcReports;
+using OfficeOpenXml;
+using Xunit;
+
+namespace NormeRa.Tests
+{
+	// Report jobs as the program runs them: a report's data through the ReportViewer stand-in, the
+	// commission workbooks, and which selection enables which report button.
+	public class ReportJobTests
+	{
+		// ReportView's join: the main definition and its subreports are loaded, the report resolves the
+		// main data sets, and each subreport asks the resolver named by its definition.
+		private static string Render(IRdlcReport report, INormeRaDataProvider provider, params IReportDataSourceResolver[] resolvers)
+		{
+			using (var localReport = new LocalReport())
+			{
+				localReport.LoadReportDefinition(report.GetReportStream());
+				foreach (var name in report.GetSubreports())
+					localReport.LoadSubreportDefinition(name, report.GetReportStream(name));
+				foreach (var dataSet in report.ResolveDataSets(new List<string>(), provider, null))
+					localReport.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
+				// The parameters the report hands over with its settings at their defaults.
+				localReport.SetParameters(new[] { new ReportParameter("ReportTitle", "OFFER"), new ReportParameter("ShowCustomerPrices", "False") });
+				localReport.SubreportProcessing += (sender, e) =>
+				{
+					var parameters = e.Parameters.ToDictionary(o => o.Name, o => (object)o.Values);
+					foreach (var dataSet in resolvers.Single(o => o.RdlcName == e.ReportPath).ResolveDataSets(e.DataSourceNames, provider, parameters))
+						e.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
+				};
+				return Encoding.UTF8.GetString(localReport.Render("PDF"));
+			}
+		}
+
+		[Fact]
+		public void SingleOrderReport_FillsItsSubreportsFromTheOrder()
+		{
+			var order = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Worktop", 1, 20000, false));
+			// The pool as the report's CacheData leaves it for this order.
+			ReportDataSourcePool.AddOrReplaceDataSource(order.Id, "OrderGuid", new[] { new GuidWrapper(order.Id) });
+			ReportDataSourcePool.AddOrReplaceDataSource(order.Id, "Rows", SingleOrderReport.GetRows(order.Unit, "{name}", false, false, false));
+			ReportDataSourcePool.AddOrReplaceDataSource(order.Id, "StructureNumberListings", new List<TableHelper>());
+			ReportDataSourcePool.AddOrReplaceDataSource(order.Id, "TotalPrice", new[] { new DoubleWrapper(400) });
+			ReportDataSourcePool.AddOrReplaceDataSource(order.Id, "OrderGeneralDataProxy", new OrderGeneralData.DummyGeneralDataProxy());
+			var report = new NormeRa.Reports.Standard.SingleReports.StandardSingleOrderReport();
+			typeof(SingleOrderReport).GetProperty("StringTemplate").SetValue(report, new StringTemplate());
+
+			var text = Render(report, new ReportPluginTests.DataProvider { Transaction = order }, new OrderRows(), new OrderGeneralData());
+
+			Assert.Contains("  OrderRows\n    @OrderGuid = " + order.Id, text.Replace("\r", ""));
+			Assert.Contains("UnitDisplay=Base cabinet;", text);
+			Assert.Contains("UnitDisplay=Worktop;", text);
+			Assert.Contains("CustomerName=CustName;", text);
+		}
+
+		// A room with Cabinets > Drawers > Handles, Cabinets > Doors and a unit without a group, priced
+		// by 010 and written into a template whose marker row carries a formula, as Execute hands it
+		// over once the user group's template is copied (that look-up needs the database).
+		[Theory]
+		[InlineData(typeof(NormeRa.Reports.Commission.ExcelReports.CommissionCalculationReport))]
+		[InlineData(typeof(NormeRa.Reports.Extra.ExcelReports.ExtraCommissionCalculationReport))]
+		public void CommissionReport_WritesThePricingIntoTheTemplate(Type reportType)
+		{
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var room = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 1, 10000, true), ("Worktop", 1, 20000, false));
+				var snapshot = room.TransactionSettingsSnapshot;
+				var cabinets = snapshot.Groups.Single();
+				Func<string, Group, int, Group> group = (name, parent, order) => new Group { Id = Guid.NewGuid(), Name = name, Order = order, Parent = parent, TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot, PriceModifiers = new PriceModifiers() };
+				var drawers = group("Drawers", cabinets, 2);
+				var handles = group("Handles", drawers, 3);
+				var doors = group("Doors", cabinets, 4);
+				foreach (var g in new[] { (handles, "Handle"), (doors, "Door"), (drawers, "Drawer") })
+					new Unit { Id = Guid.NewGuid(), Name = g.Item2, Qty = 1, StructureNumber = NormeRaEntities.DefaultStructureNumber, Price = new UnitPrice { Retail = 1000 }, Transaction = room, PricingGroup = g.Item1 };
+				context.TransactionSet.Attach(room);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(room, database, null, true, false).Generate();
+				var rows = new RoomRowProvider(room, database);
+				rows.ProvideRows();
+
+				var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+				try
+				{
+					using (var template = new ExcelPackage())
+					{
+						var sheet = template.Workbook.Worksheets.Add("Commission");
+						sheet.Cells["A1"].Value = "Commission";
+						sheet.Cells["B3"].Value = "{pricing}";
+						sheet.Cells["R3"].Formula = "C3*2";
+						sheet.Cells["A5"].Value = "End";
+						var insert = reportType.GetMethod("InsertPricingInCell", BindingFlags.NonPublic | BindingFlags.Instance);
+						insert.Invoke(Activator.CreateInstance(reportType), new object[] { rows, sheet, new Coordinate(3, 2) });
+						template.SaveAs(new FileInfo(path));
+					}
+
+					using (var written = new ExcelPackage(new FileInfo(path)))
+					{
+						var sheet = written.Workbook.Worksheets[1];
+						var headers = Enumerable.Range(3, 9).Select(o => sheet.Cells[o, 2].Text.Trim()).ToList();
+						Assert.Equal(new[] { "Cabinets", "Drawers", "Handles", "Doors", "Ungrouped", "Worktop", "", "Freight", "" }, headers);
+						Assert.EndsWith("C4*2", sheet.Cells[4, 18].Formula);
+						Assert.Equal("End", sheet.Cells[14, 1].Text);
+					}
+				}
+				finally
+				{
+					File.Delete(path);
+				}
+			}
+		}
+
+		// The main view enables a report's button by its type's category: 014 takes a union's main
+		// order (GetOneTransaction(true, …)); TradeAgreement (through SingleOrderReport.CacheData) and
+		// 013's Excel report (GetExcelTemplatePath) take only a selected order.
+		[Theory]
+		[InlineData(typeof(NormeRa.Reports.FactoryOrder.MixedReports.FactoryOrderReport), ReportType.SingleAndUnionTransactionReport)]
+		[InlineData(typeof(NormeRa.Reports.Extra.MixedReports.TradeAgreement), ReportType.SingleTransactionReport)]
+		[InlineData(typeof(NormeRa.Reports.Extra.ExcelReports.ExtraCommissionCalculationReport), ReportType.SingleTransactionReport)]
+		public void ReportButton_IsEnabledForTheSelectionItsReportAccepts(Type reportType, ReportType category)
+		{
+			Assert.Equal(category, ((IReport)Activator.CreateInstance(reportType)).ReportType.GetCategory());
+		}
+	}
+}
