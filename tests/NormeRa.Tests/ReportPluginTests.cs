@@ -18,8 +18,8 @@ using Xunit;
 
 namespace NormeRa.Tests
 {
-	// Report plug-ins 012-017. Report settings derive from Common.UI's ViewModelBase (a WPF Window field), so
-	// they cannot load under Mono: Execute/CacheData/CanShowReport of the reports are not run here.
+	// Report plug-ins 012-017: their definitions and data-set resolvers. CacheData and Execute need the
+	// database, so the reports' own jobs are run in ReportJobTests and ReportFigureTests on pooled data.
 	public class ReportPluginTests
 	{
 		internal sealed class DataProvider : INormeRaDataProvider
