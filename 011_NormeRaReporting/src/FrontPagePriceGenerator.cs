@@ -98,6 +98,10 @@ namespace NormeRa.Reporting
 			bool putVatAfterTotal, bool excludeVat, bool groupAdditionalRowsIntoOne, string additionalRowGroupName = null)
 		{
 			double unionTotal = unionRowProvider.GetUnionTotal();
+			if (excludeVat)
+			{
+				unionTotal = ExcludeVat(unionTotal, unionRowProvider.Union.MainRoom.Vat);
+			}
 			double roomsTotal = 0;
 			foreach (var room in unionRowProvider.Union.Rooms)
 			{
@@ -114,8 +118,6 @@ namespace NormeRa.Reporting
 					Column02 = String.Format(CultureInfo.CurrentCulture, "{0:0.00}", roomTotal),
 					Column11 = "modifiable_Selritro, modifiable_SORWP"
 				};
-				// roomsTotal adds up the VAT-free room totals when excludeVat is set, but
-				// unionTotal keeps VAT. The grouped "Misc" row below then mixes the two bases.
 				roomsTotal += roomTotal;
 			}
 
@@ -132,8 +134,7 @@ namespace NormeRa.Reporting
 			}
 			else
 			{
-				// Ungrouped unit rows and additional rows are printed with VAT included, even when
-				// excludeVat is set.
+				// Ungrouped unit rows and additional rows, without VAT when excludeVat is set.
 				var unitRows = unionRowProvider.PriceRows.OfType<PriceRowUnitViewModel>().
 					Where(o => o.Parent == null);
 				foreach (var unitRow in unitRows)
@@ -147,7 +148,7 @@ namespace NormeRa.Reporting
 					yield return new TableHelper
 					{
 						Column01 = unitRow.Header,
-						Column02 = unitRow.Total.GetValueOrDefault().ToString("F2"),
+						Column02 = (excludeVat ? ExcludeVat(unitRow.Total.GetValueOrDefault(), unionRowProvider.Union.MainRoom.Vat) : unitRow.Total.GetValueOrDefault()).ToString("F2"),
 						Column11 = "excluded_Selritro, modifiable_SORWP"
 					};
 				}
@@ -165,7 +166,7 @@ namespace NormeRa.Reporting
 					yield return new TableHelper
 					{
 						Column01 = additionalRow.Header,
-						Column02 = additionalRow.Total.GetValueOrDefault().ToString("F2"),
+						Column02 = (excludeVat ? ExcludeVat(additionalRow.Total.GetValueOrDefault(), unionRowProvider.Union.MainRoom.Vat) : additionalRow.Total.GetValueOrDefault()).ToString("F2"),
 						Column11 = "excluded_Selritro, modifiable_SORWP"
 					};
 				}
@@ -466,8 +467,8 @@ namespace NormeRa.Reporting
 					groupTotal += allRowsInCurrentGroup.Except(unitRows).Sum(o => o.Total.GetValueOrDefault());
 				}
 
-				// The group header doesn't make much sense if total is less that zero point blah blah.
-				if (groupTotal > 0.0001 || unitsTotal > 0.0001)
+				// A group whose total is zero either way is left out; a credit (negative) group stays.
+				if (!groupTotal.AlmostEquals(0, 0.0001) || !unitsTotal.AlmostEquals(0, 0.0001))
 				{
 					// Necessary for each case.
 					if (excludeVat)

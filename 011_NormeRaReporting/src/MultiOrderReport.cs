@@ -214,7 +214,7 @@ namespace NormeRa.Reporting
                 {
                     List<OrderRowProxy> rows = SingleOrderReport.GetTransactionRows(grouptransaction, fusionCatalogueList,
                         settings.ShowDetailedStructure.DefaultValueT,
-                        settings.ShowCustomerPrices.DefaultValueT, null, false);
+                        settings.ShowCustomerPrices.DefaultValueT, null, ExcludeVat);
                     ReportDataSourcePool.AddOrReplaceDataSource(grouptransaction.Id, "Rows", rows);
                 }
                 else

@@ -185,7 +185,7 @@ namespace NormeRa.Reporting
 				ReportDataSourcePool.AddOrReplaceDataSource(TransactionData.Transaction.Id, "StructureNumberListings", new List<TableHelper>());
 			}
 
-			ReportDataSourcePool.AddOrReplaceDataSource(TransactionData.Transaction.Id, "TotalPrice", new DoubleWrapper[] { new DoubleWrapper(generalDataProxy.TotalPrice) });
+			ReportDataSourcePool.AddOrReplaceDataSource(TransactionData.Transaction.Id, "TotalPrice", new DoubleWrapper[] { new DoubleWrapper(ShowRowPriceWithoutVat ? FrontPagePriceGenerator.ExcludeVat(generalDataProxy.TotalPrice, TransactionData.Transaction.Vat) : generalDataProxy.TotalPrice) });
 		}
 
 		/// <summary>

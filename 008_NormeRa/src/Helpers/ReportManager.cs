@@ -32,13 +32,9 @@ namespace NormeRa.Helpers
             {
                 foreach (var report in _reports.OrderBy(o => o.OrderHint))
                 {
-                    if (!report.IsLicensed)
-                        yield return report;
-
-                    if (_licenseService.IsFeatureEnabled(report.ReportGuid))
-                        yield return report;
-
-                    if (_licenseService.IsFeatureEnabled(Features.GarretraExtraReports) && report.ReportGuid == new Guid("8676c81f-8e6c-41c1-ae54-fb82827fd8ec"))
+                    if (!report.IsLicensed
+                        || _licenseService.IsFeatureEnabled(report.ReportGuid)
+                        || (_licenseService.IsFeatureEnabled(Features.GarretraExtraReports) && report.ReportGuid == new Guid("8676c81f-8e6c-41c1-ae54-fb82827fd8ec")))
                         yield return report;
                 }
             }

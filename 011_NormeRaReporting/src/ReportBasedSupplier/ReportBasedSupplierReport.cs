@@ -132,12 +132,9 @@ namespace NormeRa.Reporting.ReportBasedSupplier
             foreach (var r in list)
             {
                 // The first row of each group is reused and changed in place, so its other values
-                // stand for the whole group.
+                // stand for the whole group; CustomerPrice is per unit and stays as it is.
                 var newItem = r.First();
-                // CustomerPrice is per unit, so adding them gives the sum of unit prices, not a
-                // line total: two rows at 5.00 become 10.00.
                 newItem.TotalQty = r.Sum(o => o.TotalQty);
-                newItem.CustomerPrice = r.Sum(o => o.CustomerPrice);
                 yield return newItem;
             }
         }

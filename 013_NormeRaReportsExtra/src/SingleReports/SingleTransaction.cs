@@ -640,10 +640,8 @@ namespace NormeRa.Reports.Extra.SingleReports
 
 		internal static IEnumerable<TableHelper> GetExtraDoors(IEnumerable<Unit> allUnits, StructureNumber structureNumberDoors, ICollection<string> ignoredDltEntries)
 		{
-			// Only units with DoorsStructureNumber whose Name starts with "OVIVÄRI" are read, even
-			// when called for BulkDoorsStructureNumber. Rows are still labelled with the structure
-			// number passed in.
-			var doors = allUnits.Where(o => o.StructureNumber == DoorsStructureNumber && o.Name.StartsWith("OVIVÄRI")).ToList();
+			// Only units of the structure number passed in whose Name starts with "OVIVÄRI" are read.
+			var doors = allUnits.Where(o => o.StructureNumber == structureNumberDoors.Number && o.Name.StartsWith("OVIVÄRI")).ToList();
 
 			var result = new List<string>();
 			foreach (var door in doors)

@@ -193,8 +193,7 @@ namespace NormeRa.Reports.Standard.SingleReports
         }
 
         /// <summary>
-        /// ProductOrderSettings.Load does nothing, so the values come from the constructor
-        /// defaults.
+        /// The saved values replace the constructor defaults.
         /// </summary>
         protected override IReportSettingsBase LoadSettings(INormeRaDataProvider dataProvider)
         {
@@ -297,14 +296,12 @@ namespace NormeRa.Reports.Standard.SingleReports
             get { return "Product order report"; }
         }
 
-        /// <summary>
-        /// ShowDoors is in neither list, so only its default of false is used.
-        /// </summary>
         public override IEnumerable<ReportSettingBase> AllSettings
         {
             get
             {
                 yield return ShowAll;
+                yield return ShowDoors;
                 yield return ShowDescriptions;
             }
         }
@@ -314,17 +311,11 @@ namespace NormeRa.Reports.Standard.SingleReports
             get
             {
                 yield return ShowAll;
+                yield return ShowDoors;
                 yield return ShowDescriptions;
             }
         }
 
-
-        /// <summary>
-        /// Left empty on purpose so nothing saved earlier replaces the defaults.
-        /// </summary>
-        public override void Load(IReportManager reportSettingManager)
-        {
-        }
 
         /// <summary>
         /// The base settings are saved first; the manager is committed only when one of these

@@ -1,0 +1,329 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Text;
+using Common.Licensing;
+using Microsoft.Reporting.WinForms;
+using NormeRa.Helpers;
+using NormeRa.Licencing;
+using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.NormeRaService;
+using NormeRa.PelviVan.ReportBasedSupplier;
+using NormeRa.Pricing;
+using NormeRa.Reporting;
+using NormeRa.Reporting.Proxies;
+using NormeRa.Reporting.RdlcReports;
+using NormeRa.Reporting.ReportBasedSupplier;
+using ZALRIRO.Common.Utils;
+using Xunit;
+
+namespace NormeRa.Tests
+{
+	/// <summary>
+	/// Report figures and the report list: the plug-ins are composed as App.CreateReportManager composes
+	/// them, and reports are rendered through the ReportViewer stand-in as ReportView joins them.
+	/// </summary>
+	public class ReportFigureTests
+	{
+		private static readonly Guid TradeAgreementGuid = new Guid("8676c81f-8e6c-41c1-ae54-fb82827fd8ec");
+
+		// Grants the features the test names, in the test's own call; the licence stand-in still refuses.
+		private sealed class GrantedLicence : ILicenseService
+		{
+			public GrantedLicence(params Guid[] features) { LicenseAuthDataParameters = new LicenseAuthDataParameters("features=" + string.Join(",", features)); }
+			public LicenseAuthDataParameters LicenseAuthDataParameters { get; }
+			public bool IsFeatureEnabled(Guid featureId) => LicenseAuthDataParameters.IsFeatureEnabled(featureId);
+			public LicenseStatus GetLicenseStatus() => throw new NotSupportedException();
+			public void ShowLicenseDetailsDialog() => throw new NotSupportedException();
+			public bool CheckLicense() => throw new NotSupportedException();
+			public void ReleaseLicense() => throw new NotSupportedException();
+		}
+
+		// Outside services answering only the calls a test names.
+		private sealed class Answering<T> : RealProxy
+		{
+			private readonly Func<IMethodCallMessage, object> _answer;
+			public Answering(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
+			public static T Create(Func<IMethodCallMessage, object> answer) => (T)new Answering<T>(answer).GetTransparentProxy();
+			public override IMessage Invoke(IMessage msg)
+			{
+				var call = (IMethodCallMessage)msg;
+				return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
+			}
+		}
+
+		// The data context answers its queries from the given rows in memory.
+		private static ISalesDataContext Context(params object[] rows)
+		{
+			return Answering<ISalesDataContext>.Create(call =>
+			{
+				if (call.MethodName == "Dispose") return null;
+				if (call.MethodName != "GetQuery") throw new NotSupportedException(call.MethodName);
+				var type = ((MethodInfo)call.MethodBase).GetGenericArguments()[0];
+				return Queryable.AsQueryable((System.Collections.IEnumerable)typeof(Enumerable).GetMethod("OfType").MakeGenericMethod(type).Invoke(null, new object[] { rows }));
+			});
+		}
+
+		private static void PublicSettings()
+		{
+			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call =>
+			{
+				switch (call.MethodName)
+				{
+					case "get_Currency": return "EUR";
+					case "get_ReportUnitDisplayFormat": return "";
+					case "get_IgnoredDltEntries": return new List<string>().AsReadOnly();
+					default: throw new NotSupportedException(call.MethodName);
+				}
+			}));
+		}
+
+		private static User CreateUser(params (string Key, string Value)[] settings)
+		{
+			var user = new User { Id = Guid.NewGuid() };
+			foreach (var s in settings)
+			{
+				user.UserSetting.Add(new UserSetting { Id = Guid.NewGuid(), Key = s.Key, Value = s.Value, IsSingle = true });
+			}
+			return user;
+		}
+
+		private sealed class DataProvider : INormeRaDataProvider
+		{
+			public Transaction Transaction;
+			public RoomRowProvider RoomRowProvider;
+			public TransactionUnion Union;
+			public UnionRowProvider UnionRowProvider;
+			public ISalesDataContext Context { get; set; }
+			public IReportManager ReportManager { get; set; }
+			public User User;
+			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => Transaction == null ? null : new TransactionData(Transaction, RoomRowProvider);
+			public TransactionData GetOneTransaction(Guid transactionGuid) => null;
+			public TransactionUnionData GetOneTransactionUnion(bool showDialog = true) => Union == null ? null : new TransactionUnionData(Union, UnionRowProvider);
+			public TransactionUnionData GetOneTransactionUnion(Guid transactionUnionGuid) => null;
+			public User GetUser() => User;
+		}
+
+		private static DLTType Dlt(string entry, string colour)
+		{
+			var type = new DLTType { Id = Guid.NewGuid(), DLTEntry = new DLTEntry { Id = 1, Name = entry } };
+			type.Colors.Add(new Color { Id = Guid.NewGuid(), Name = colour, Type = "Front" });
+			return type;
+		}
+
+		// A printed front-page amount, read back as the current culture wrote it.
+		private static double Amount(TableHelper row) => double.Parse(row.Column02.Replace("<strong>", "").Replace("</strong>", ""));
+
+		// As App.CreateReportManager: the manager loads the user's settings, the NormeRa.Report*.dll files
+		// beside the program are composed into it, and it becomes the program's report manager. Only the
+		// classes that carry an export are listed: Mono can't read the WPF views' member signatures.
+		private static ReportManager Compose(ILicenseService licence, User user)
+		{
+			var manager = new ReportManager(user.Id, licence);
+			manager.Load(Context(user));
+			var catalog = new AggregateCatalog();
+			foreach (var file in new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).EnumerateFiles("NormeRa.Report*.dll"))
+			{
+				var types = Assembly.LoadFile(file.FullName).GetTypes().Where(o => o.IsDefined(typeof(ExportAttribute), false));
+				catalog.Catalogs.Add(new TypeCatalog(types));
+			}
+			var batch = new CompositionBatch();
+			batch.AddPart(manager);
+			new CompositionContainer(catalog).Compose(batch);
+			Services.OverrideSingleton<IReportManager>(manager);
+			return manager;
+		}
+
+		// As ReportView: the definitions, the report's data sets, the subreports' data sets from the
+		// resolvers the report manager finds, then rendered.
+		private static string Render(IRdlcReport report, INormeRaDataProvider provider)
+		{
+			using (var local = new LocalReport())
+			{
+				local.LoadReportDefinition(report.GetReportStream());
+				foreach (var name in report.GetSubreports())
+				{
+					local.LoadSubreportDefinition(name, report.GetReportStream(name));
+				}
+				foreach (var dataSet in report.ResolveDataSets(new List<string>(), provider, null))
+				{
+					local.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
+				}
+				local.SubreportProcessing += (sender, e) =>
+				{
+					var resolver = Services.Get<IReportManager>().GetDataSourceResolver(e.ReportPath);
+					var parameters = e.Parameters.ToDictionary(o => o.Name, o => (object)o.Values);
+					foreach (var dataSet in resolver.ResolveDataSets(e.DataSourceNames, provider, parameters))
+					{
+						e.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
+					}
+				};
+				return Encoding.UTF8.GetString(local.Render("PDF"));
+			}
+		}
+
+		// #24.4: a report whose licence conditions hold more than once is listed once; one the licence
+		// does not grant stays out.
+		[Fact]
+		public void ReportManager_ListsEachGrantedReportOnce()
+		{
+			var manager = Compose(new GrantedLicence(TradeAgreementGuid, Features.GarretraExtraReports), CreateUser());
+
+			var reports = manager.Reports.ToList();
+
+			Assert.Single(reports, o => o.ReportGuid == TradeAgreementGuid);
+			Assert.Equal(reports.Count, reports.Distinct().Count());
+			Assert.DoesNotContain(reports, o => o is NormeRa.Reports.Extra.SingleReports.SingleTransaction);
+			Assert.Contains(reports, o => o is NormeRa.Reports.Standard.SingleReports.ProductOrder);
+		}
+		// #24.3: the Doors list can be chosen, and the saved choices replace the defaults on the next start.
+		[Fact]
+		public void ProductOrderSettings_OfferDoorsAndLoadTheSavedChoices()
+		{
+			var guid = new NormeRa.Reports.Standard.SingleReports.ProductOrder().ReportGuid;
+			var user = CreateUser((guid + " {show_descriptions}", "False"), (guid + " {show_doors}", "True"));
+			var manager = Compose(new GrantedLicence(), user);
+			var report = manager.Reports.Single(o => o.ReportGuid == guid);
+
+			report.Initialize(new DataProvider { ReportManager = manager });
+
+			var settings = (NormeRa.Reports.Standard.SingleReports.ProductOrderSettings)report.Settings;
+			Assert.False(settings.ShowDescriptions.DefaultValueT);
+			Assert.True(settings.ShowDoors.DefaultValueT);
+			Assert.Contains(settings.ShowDoors, settings.AllQuickSettings);
+			Assert.Contains(settings.ShowDoors, settings.AllSettings);
+		}
+
+		// #22.3: a cabinet's two equal drawers, 2 pieces each at 68.40 a piece, print as one line of 4 at
+		// 68.40 a piece.
+		[Fact]
+		public void SupplierOrderReport_MergedLineKeepsThePiecePrice()
+		{
+			PublicSettings();
+			var user = CreateUser();
+			var manager = Compose(new GrantedLicence(), user);
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Cabinet", 1, 10000, true), ("Drawer", 2, 6840, false), ("Drawer", 2, 6840, false));
+				var units = transaction.Unit.ToList();
+				var cabinet = new UnitWrapper { Unit = units[0] };
+				for (int i = 0; i < units.Count; i++)
+				{
+					units[i].Index = i == 0 ? "1" : "1." + i;
+					units[i].OrderCode = i == 0 ? "C-60" : "D-40";
+					units[i].DLTType = Dlt("Oak", "White");
+					if (i == 0) continue;
+					units[i].Parent = units[0];
+					cabinet.AddChild(new UnitWrapper { Unit = units[i] });
+				}
+				context.TransactionSet.Attach(transaction);
+				new RoomRowGenerator(transaction, new EntityPricingTests.CountingPricingDatabase(context), null, true, false).Generate();
+				new RoomRowProvider(transaction, new EntityPricingTests.CountingPricingDatabase(context)).ProvideRows();
+				var report = (RdlcReportBase)manager.Reports.Single(o => o.ReportGuid == ReportBasedSupplierImpl.ReportGuid);
+				var settings = (ReportBasedSupplierReportSettings)report.Settings;
+				settings.Supplier = new Supplier { Name = "Nord", ResellerNumber = "R-1", DeliveryAddressType = SupplierDeliveryAddressType.ResellerAddress };
+				settings.UnitWrappers = new Dictionary<Transaction, IList<UnitWrapper>> { { transaction, new List<UnitWrapper> { cabinet } } };
+				var provider = new DataProvider { Transaction = transaction, User = user, ReportManager = manager };
+
+				Assert.True(report.CacheData(provider));
+				var text = Render(report, provider);
+
+				var line = Assert.Single(text.Split('\n'), o => o.Contains("OrderCode=D-40"));
+				Assert.Contains("TotalQty=4;", line);
+				Assert.Contains("CustomerPrice=68.4;", line);
+			}
+		}
+
+		// #22.1: the 0 % union front page (room totals) prints rooms, freight and the "Misc" line all
+		// without VAT, so the printed lines add up to the printed total.
+		[Fact]
+		public void ZeroVatUnionFrontPage_PrintsEveryLineWithoutVat()
+		{
+			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => "EUR"));
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var pricing = new EntityPricingTests();
+				var bathroom = pricing.CreateTransaction(1001, ("Mirror cabinet", 1, 8000, true));
+				var laundry = pricing.CreateTransaction(1002, ("Tall cabinet", 1, 20000, true));
+				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
+				bathroom.TransactionUnion = union;
+				laundry.TransactionUnion = union;
+				union.PriceRows.IsLoaded = true;
+				context.TransactionUnionSet.Attach(union);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new UnionRowGenerator(union, database, null, false).Generate();
+				var provider = new UnionRowProvider(union, database);
+				provider.ProvideRows();
+
+				foreach (var grouped in new[] { false, true })
+				{
+					// As TransactionUnionGeneralDataProxy builds the room totals of a report that leaves VAT out.
+					var rows = FrontPagePriceGenerator.GetRoomTotalsPriceRows(provider, true, true, grouped, "Misc").ToList();
+					var lines = rows.TakeWhile(o => !string.IsNullOrEmpty(o.Column01)).ToList();
+
+					Assert.Equal(3, lines.Count);
+					Assert.Equal(FrontPagePriceGenerator.ExcludeVat(provider.GetAdditionalRowsTotal(), 24), Amount(lines[2]), 2);
+					Assert.Equal(Amount(rows.Last()), lines.Sum(Amount), 2);
+					Assert.Equal(FrontPagePriceGenerator.ExcludeVat(provider.GetUnionTotal(), 24), Amount(rows.Last()), 2);
+				}
+			}
+		}
+
+		// #24.1: a credit group stays on the front page and in its total.
+		[Fact]
+		public void FrontPage_KeepsACreditGroup()
+		{
+			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => "EUR"));
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Credit", 1, -30000, true));
+				var snapshot = transaction.TransactionSettingsSnapshot;
+				var credit = new Group { Id = Guid.NewGuid(), Name = "Hyvitys", Order = 2, TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot, PriceModifiers = new PriceModifiers { SellerMultiplier = 1 } };
+				transaction.Unit.Single(o => o.Name == "Credit").PricingGroup = credit;
+				context.TransactionSet.Attach(transaction);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(transaction, database, null, true, false).Generate();
+				var provider = new RoomRowProvider(transaction, database);
+				provider.ProvideRows();
+
+				// As the single-order reports build their unified group totals.
+				var rows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(provider, false, "Muut", true, null, false, false);
+
+				Assert.Equal(-300, Amount(rows.Single(o => o.Column01 == "Hyvitys")), 2);
+				Assert.Equal(provider.GetRoomTotal(), Amount(rows.Single(o => o.Column01.Contains("Yhteensä"))), 2);
+			}
+		}
+
+		// #22.4: with bulk doors (15) chosen, 013's listing gives the bulk-door colours, not the doors' (5).
+		[Fact]
+		public void ExtraStructureListing_ListsBulkDoorsUnderBulkDoors()
+		{
+			PublicSettings();
+			var reportGuid = new NormeRa.Reports.Extra.SingleReports.SingleTransaction().ReportGuid;
+			Compose(new GrantedLicence(), CreateUser((reportGuid + " {report_structure_numbers}", "15")));
+			var snapshot = TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
+			foreach (var number in new[] { 5, 15 })
+			{
+				new StructureNumber { Id = Guid.NewGuid(), Number = number, Name = number == 5 ? "Ovet" : "Massaovet", TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot };
+			}
+			var units = new List<Unit>
+			{
+				new Unit { Id = Guid.NewGuid(), Name = "OVIVÄRI 1", StructureNumber = 5, DLTType = Dlt("Oak", "White") },
+				new Unit { Id = Guid.NewGuid(), Name = "OVIVÄRI 2", StructureNumber = 15, DLTType = Dlt("Birch", "Black") }
+			};
+			var listings = typeof(NormeRa.Reports.Extra.SingleReports.SingleTransaction).GetMethod("GetStructureNumberListings", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(ICollection<Unit>), typeof(TransactionSettingsSnapshot), typeof(Guid) }, null);
+
+			var rows = ((IEnumerable<TableHelper>)listings.Invoke(null, new object[] { units, snapshot, reportGuid })).ToList();
+
+			var row = Assert.Single(rows);
+			Assert.Equal("Massaovet", row.Column01);
+			Assert.Equal("Birch (Black)", row.Column02);
+		}
+	}
+}
