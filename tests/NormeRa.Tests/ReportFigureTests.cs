@@ -13,13 +13,13 @@ using Microsoft.Reporting.WinForms;
 using NormeRa.Helpers;
 using NormeRa.Licencing;
 using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.Data.Repositories;
 using NormeRa.PelviVan.NormeRaService;
 using NormeRa.PelviVan.ReportBasedSupplier;
 using NormeRa.Pricing;
 using NormeRa.Reporting;
 using NormeRa.Reporting.Proxies;
 using NormeRa.Reporting.RdlcReports;
-using NormeRa.Reporting.ReportBasedSupplier;
 using ZALRIRO.Common.Utils;
 using Xunit;
 
@@ -27,7 +27,8 @@ namespace NormeRa.Tests
 {
 	/// <summary>
 	/// Report figures and the report list: the plug-ins are composed as App.CreateReportManager composes
-	/// them, and reports are rendered through the ReportViewer stand-in as ReportView joins them.
+	/// them; a report's data is cached as the program caches it and read as ReportView reads it, through
+	/// the ReportViewer stand-in or the subreport resolvers the report manager finds.
 	/// </summary>
 	public class ReportFigureTests
 	{
@@ -63,10 +64,17 @@ namespace NormeRa.Tests
 		{
 			return Answering<ISalesDataContext>.Create(call =>
 			{
-				if (call.MethodName == "Dispose") return null;
-				if (call.MethodName != "GetQuery") throw new NotSupportedException(call.MethodName);
-				var type = ((MethodInfo)call.MethodBase).GetGenericArguments()[0];
-				return Queryable.AsQueryable((System.Collections.IEnumerable)typeof(Enumerable).GetMethod("OfType").MakeGenericMethod(type).Invoke(null, new object[] { rows }));
+				switch (call.MethodName)
+				{
+					case "Dispose": return null;
+					case "SaveChanges": case "SaveChangesSilent": return 0;
+					case "get_GeneralTextRepository": return Answering<IGeneralTextRepository>.Create(c => rows.OfType<GeneralText>().AsQueryable());
+					case "get_TransactionRepository": return Answering<ITransactionRepository>.Create(c => rows.OfType<Transaction>().Single(o => o.Id == (Guid)c.Args[0]));
+					case "GetQuery":
+						var type = ((MethodInfo)call.MethodBase).GetGenericArguments()[0];
+						return Queryable.AsQueryable((System.Collections.IEnumerable)typeof(Enumerable).GetMethod("OfType").MakeGenericMethod(type).Invoke(null, new object[] { rows }));
+					default: throw new NotSupportedException(call.MethodName);
+				}
 			});
 		}
 
@@ -79,9 +87,16 @@ namespace NormeRa.Tests
 					case "get_Currency": return "EUR";
 					case "get_ReportUnitDisplayFormat": return "";
 					case "get_IgnoredDltEntries": return new List<string>().AsReadOnly();
+					case "get_ReportFooterText": return "";
 					default: throw new NotSupportedException(call.MethodName);
 				}
 			}));
+		}
+
+		// The room's units are already in memory; no database is there to preload them from.
+		private static void Preloaded(Transaction transaction)
+		{
+			typeof(Transaction).GetField("_isPreloaded", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(transaction, true);
 		}
 
 		private static User CreateUser(params (string Key, string Value)[] settings)
@@ -118,7 +133,7 @@ namespace NormeRa.Tests
 		}
 
 		// A printed front-page amount, read back as the current culture wrote it.
-		private static double Amount(TableHelper row) => double.Parse(row.Column02.Replace("<strong>", "").Replace("</strong>", ""));
+		private static double Amount(TableHelper row) => double.Parse(row.Column02);
 
 		// As App.CreateReportManager: the manager loads the user's settings, the NormeRa.Report*.dll files
 		// beside the program are composed into it, and it becomes the program's report manager. Only the
@@ -140,32 +155,25 @@ namespace NormeRa.Tests
 			return manager;
 		}
 
-		// As ReportView: the definitions, the report's data sets, the subreports' data sets from the
-		// resolvers the report manager finds, then rendered.
+		// As ReportView: the report's definition and data sets, rendered.
 		private static string Render(IRdlcReport report, INormeRaDataProvider provider)
 		{
 			using (var local = new LocalReport())
 			{
 				local.LoadReportDefinition(report.GetReportStream());
-				foreach (var name in report.GetSubreports())
-				{
-					local.LoadSubreportDefinition(name, report.GetReportStream(name));
-				}
 				foreach (var dataSet in report.ResolveDataSets(new List<string>(), provider, null))
 				{
 					local.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
 				}
-				local.SubreportProcessing += (sender, e) =>
-				{
-					var resolver = Services.Get<IReportManager>().GetDataSourceResolver(e.ReportPath);
-					var parameters = e.Parameters.ToDictionary(o => o.Name, o => (object)o.Values);
-					foreach (var dataSet in resolver.ResolveDataSets(e.DataSourceNames, provider, parameters))
-					{
-						e.DataSources.Add(new ReportDataSource(dataSet.Key, dataSet.Value));
-					}
-				};
 				return Encoding.UTF8.GetString(local.Render("PDF"));
 			}
+		}
+
+		// A subreport's data sets as ReportView's SubreportProcessing asks the resolver for them, for one order.
+		private static Dictionary<string, object> Subreport(string name, Guid orderGuid, INormeRaDataProvider provider)
+		{
+			var parameters = new Dictionary<string, object> { { "OrderGuid", new List<string> { orderGuid.ToString() } }, { "TransactionUnionGuid", new List<string> { null } } };
+			return Services.Get<IReportManager>().GetDataSourceResolver(name).ResolveDataSets(new List<string>(), provider, parameters);
 		}
 
 		// #24.4: a report whose licence conditions hold more than once is listed once; one the licence
@@ -324,6 +332,92 @@ namespace NormeRa.Tests
 			var row = Assert.Single(rows);
 			Assert.Equal("Massaovet", row.Column01);
 			Assert.Equal("Birch (Black)", row.Column02);
+		}
+		// #24.2: a single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
+		[Fact]
+		public void ZeroVatSingleOrderReport_TotalsWithoutVat()
+		{
+			PublicSettings();
+			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
+			Services.OverrideSingleton(Answering<ILogWriter>.Create(call => null));
+			var user = CreateUser();
+			var manager = Compose(new GrantedLicence(), user);
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Worktop", 1, 20000, false));
+				transaction.StateReference.Value = new TransactionState { Id = Guid.NewGuid(), Name = "Tarjous" };
+				foreach (var unit in transaction.Unit)
+				{
+					unit.Index = unit.Name == "Worktop" ? "2" : "1";
+					unit.Description = unit.Name;
+					unit.DLTType = Dlt("Oak", "White");
+				}
+				context.TransactionSet.Attach(transaction);
+				Preloaded(transaction);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(transaction, database, null, true, false).Generate();
+				var rowProvider = new RoomRowProvider(transaction, database);
+				rowProvider.ProvideRows();
+				var report = (RdlcReportBase)manager.Reports.Single(o => o is NormeRa.Reports.StandardZeroALV.SingleReports.StandardSingleOrderReportZeroALV);
+				var provider = new DataProvider { Transaction = transaction, RoomRowProvider = rowProvider, User = user, ReportManager = manager, Context = Context(new GeneralText { Id = Guid.NewGuid(), Number = 1, Name = "Note" }) };
+				report.Initialize(provider);
+
+				Assert.True(report.CacheData(provider));
+
+				var total = ((DoubleWrapper[])Subreport("OrderRows", transaction.Id, provider)["TotalPrice"]).Single().Value;
+				var frontPage = (IEnumerable<TableHelper>)Subreport("OrderGeneralData", transaction.Id, provider)["PriceRows"];
+				Assert.Equal(FrontPagePriceGenerator.ExcludeVat(rowProvider.GetRoomTotal(), 24), total, 6);
+				Assert.Equal(Amount(frontPage.Single(o => o.Column01 == "<b>Yhteensä sis. alv 0%</b>")), total, 2);
+			}
+		}
+		// #22.2: a union 0 % report gives each room's product rows without VAT, as its room total.
+		[Fact]
+		public void ZeroVatUnionReport_GivesRoomRowsWithoutVat()
+		{
+			PublicSettings();
+			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
+			Services.OverrideSingleton(Answering<ILogWriter>.Create(call => null));
+			var user = CreateUser();
+			var manager = Compose(new GrantedLicence(), user);
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var pricing = new EntityPricingTests();
+				var bathroom = pricing.CreateTransaction(1001, ("Basin", 1, 13365, false), ("Mirror cabinet", 1, 33600, false));
+				var laundry = pricing.CreateTransaction(1002, ("Tall cabinet", 1, 20000, false));
+				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
+				foreach (var room in new[] { bathroom, laundry })
+				{
+					room.TransactionUnion = union;
+					room.StateReference.Value = new TransactionState { Id = Guid.NewGuid(), Name = "Tarjous" };
+					foreach (var unit in room.Unit)
+					{
+						unit.Index = unit.Name;
+						unit.Description = unit.Name;
+						unit.DLTType = Dlt("Oak", "White");
+					}
+				}
+				union.PriceRows.IsLoaded = true;
+				context.TransactionUnionSet.Attach(union);
+				Preloaded(bathroom);
+				Preloaded(laundry);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new UnionRowGenerator(union, database, null, false).Generate();
+				var rowProvider = new UnionRowProvider(union, database);
+				rowProvider.ProvideRows();
+				var report = (RdlcReportBase)manager.Reports.Single(o => o is NormeRa.Reports.StandardZeroALV.UnionReports.StandardMultiOrderReportZeroALV);
+				var provider = new DataProvider { Union = union, UnionRowProvider = rowProvider, User = user, ReportManager = manager, Context = Context(bathroom, new GeneralText { Id = Guid.NewGuid(), Number = 1, Name = "Note" }) };
+				report.Initialize(provider);
+
+				Assert.True(report.CacheData(provider));
+
+				foreach (var room in new[] { bathroom, laundry })
+				{
+					var rows = Subreport("OrderRows", room.Id, provider);
+					var total = ((DoubleWrapper[])rows["TotalPrice"]).Single().Value;
+					Assert.Equal(FrontPagePriceGenerator.ExcludeVat(rowProvider.GetRoomTotal(room), 24), total, 6);
+					Assert.Equal(total, ((IEnumerable<OrderRowProxy>)rows["Rows"]).Sum(o => o.CustomerPriceWithSubunitsTotal.Value), 6);
+				}
+			}
 		}
 	}
 }
