@@ -190,6 +190,7 @@ namespace NormeRa.Tests
 			Assert.DoesNotContain(reports, o => o is NormeRa.Reports.Extra.SingleReports.SingleTransaction);
 			Assert.Contains(reports, o => o is NormeRa.Reports.Standard.SingleReports.ProductOrder);
 		}
+
 		// #24.3: the Doors list can be chosen, and the saved choices replace the defaults on the next start.
 		[Fact]
 		public void ProductOrderSettings_OfferDoorsAndLoadTheSavedChoices()
@@ -231,8 +232,9 @@ namespace NormeRa.Tests
 					cabinet.AddChild(new UnitWrapper { Unit = units[i] });
 				}
 				context.TransactionSet.Attach(transaction);
-				new RoomRowGenerator(transaction, new EntityPricingTests.CountingPricingDatabase(context), null, true, false).Generate();
-				new RoomRowProvider(transaction, new EntityPricingTests.CountingPricingDatabase(context)).ProvideRows();
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(transaction, database, null, true, false).Generate();
+				new RoomRowProvider(transaction, database).ProvideRows();
 				var report = (RdlcReportBase)manager.Reports.Single(o => o.ReportGuid == ReportBasedSupplierImpl.ReportGuid);
 				var settings = (ReportBasedSupplierReportSettings)report.Settings;
 				settings.Supplier = new Supplier { Name = "Nord", ResellerNumber = "R-1", DeliveryAddressType = SupplierDeliveryAddressType.ResellerAddress };
@@ -253,7 +255,7 @@ namespace NormeRa.Tests
 		[Fact]
 		public void ZeroVatUnionFrontPage_PrintsEveryLineWithoutVat()
 		{
-			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => "EUR"));
+			PublicSettings();
 			using (var context = EntityPricingTests.CreateContext())
 			{
 				var pricing = new EntityPricingTests();
@@ -287,7 +289,7 @@ namespace NormeRa.Tests
 		[Fact]
 		public void FrontPage_KeepsACreditGroup()
 		{
-			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => "EUR"));
+			PublicSettings();
 			using (var context = EntityPricingTests.CreateContext())
 			{
 				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Credit", 1, -30000, true));
