@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Fusion.Scripting;
@@ -46,6 +48,19 @@ namespace NormeRa.Tests
 			Assert.Equal(new[] { "HY60", "VL60" }, baseUnit.Units.Select(o => o.Name));
 			Assert.Equal(350, FusionOrder.StringToDouble(baseUnit.Units[0].ParameterReplacements.Single().Value));
 			Assert.Null(order.Units[1].Units);
+		}
+
+		[Fact]
+		public void DepositExportedOnAFinnishMachineReadsBack()
+		{
+			string file;
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+			try { file = ExportExampleRoom(); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+			using (XmlTextReader reader = new XmlTextReader(new StringReader(FusionDecoder.FusionDecoder.ReadFusionFile(file))))
+				Assert.Equal(250.5m, ((FusionOrder) new XmlSerializer(typeof(FusionOrder)).Deserialize(reader)).Deposit);
 		}
 
 		[Fact]

@@ -26,8 +26,9 @@ namespace NormeRa.Tests
 	/// Mono has no WPF. EF6 reads the entity classes by listing every type of NormeRa.exe, and on
 	/// Mono that listing fails on the windows, converters and selectors, whose WPF base types can't
 	/// be found. Where WPF can't be loaded, this hands out empty shells of just those base types and
-	/// interfaces, read from the program's own metadata, so that the listing passes over them. Where
-	/// WPF is there, it is never asked.
+	/// interfaces, read from the program's own metadata, so that the listing passes over them, and a
+	/// CommandManager whose re-query does nothing, for the sending code. Where WPF is there, it is
+	/// never asked.
 	/// </summary>
 	internal static class MonoWpfShells
 	{
@@ -74,6 +75,13 @@ namespace NormeRa.Tests
 							module.DefineType(typeName, interfaces.Contains(handle) ? TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract : TypeAttributes.Public).CreateType();
 					}
 				}
+			}
+			// The supplier calls end by asking WPF to re-query its commands; without WPF there are none.
+			if (name == "PresentationCore")
+			{
+				var commandManager = module.DefineType("System.Windows.Input.CommandManager", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+				commandManager.DefineMethod("InvalidateRequerySuggested", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes).GetILGenerator().Emit(OpCodes.Ret);
+				commandManager.CreateType();
 			}
 			return assembly;
 		}

@@ -19,8 +19,11 @@ namespace NormeRa.FusionDecoder
 		/// </summary>
 		public string Name => Room;
 
-		[XmlAttribute]
-		public decimal Deposit { get; set; }
+		/// <summary>The deposit as the script writes it, in the exporting machine's culture.</summary>
+		[XmlAttribute("Deposit")]
+		public string DepositText { get; set; }
+
+		public decimal Deposit => (decimal) StringToDouble(DepositText);
 
 		/// <summary>Day, month and two-digit year, "d/M/yy".</summary>
 		[XmlAttribute]

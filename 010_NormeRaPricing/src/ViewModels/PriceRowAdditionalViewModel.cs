@@ -138,6 +138,8 @@ namespace NormeRa.Pricing.ViewModels
         {
             switch (PriceRowAdditional.CalcMode)
             {
+                // An archived row is frozen: it keeps the total it was archived with.
+                case AdditionalRowCalcMode.Nothing:
                 case AdditionalRowCalcMode.Absolute:
                     return PriceRowAdditional.FixedPrice;
 

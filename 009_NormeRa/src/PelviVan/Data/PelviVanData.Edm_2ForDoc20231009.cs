@@ -67,11 +67,11 @@ namespace NormeRa.PelviVan.Data
         public DLTType Clone()
         {
             // The copy gets a fresh Guid key, so it can sit next to the source in the same
-            // context. DLTTypeId is not copied and keeps its default of 0. DltTypeDefaults is not
-            // copied either.
+            // context. DltTypeDefaults is not copied.
             var result = new DLTType
             {
                 Id = Guid.NewGuid(),
+                DLTTypeId = DLTTypeId,
                 Description = Description,
                 PartOfPriceTable = PartOfPriceTable,
                 DLTEntry = (DLTEntry != null) ? (DLTEntry)DLTEntry.Clone() : null,

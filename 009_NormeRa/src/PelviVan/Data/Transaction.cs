@@ -1003,7 +1003,7 @@ namespace NormeRa.PelviVan.Data
                 res.Rooms = new RoomCom[1];
                 StopwatchHelper.StartNew("ROOMMMM");
                 // A transaction is sent as a single room, flagged as the main room.
-                res.Rooms[0] = GenerateRoomCom(provider.GetRoomTotalWithoutAdditionalRows(), provider.GetRoomProfitMoney(), publicSettings.Vat, units, context);
+                res.Rooms[0] = GenerateRoomCom(provider.GetRoomTotalWithoutAdditionalRows(), provider.GetRoomProfitMoney(), Vat, units, context);
                 res.Rooms[0].IsMain = true;
             }
 
@@ -1074,8 +1074,7 @@ namespace NormeRa.PelviVan.Data
                 Quantity = Quantity
             };
 
-            // Room totals are divided by this to send net prices; the vat argument is used rather
-            // than this transaction's Vat.
+            // Room totals are divided by this to send net prices; vat is the VAT they were priced with.
             var vatMultiplier = (1 + vat / 100);
 
             if (TransactionSettingsSnapshot != null)

@@ -395,7 +395,7 @@ namespace NormeRa.PelviVan.Data
                                      DeliveryMethod = MainTransaction.DeliveryMethod,
                                      PaymentTerms = MainTransaction.PaymentTerms,
                                      Comment = MainTransaction.Comments,
-                                     VatPercentage = publicSettings.Vat,
+                                     VatPercentage = MainTransaction.Vat,
                                      State = MainTransaction.State != null ? MainTransaction.State.Name : String.Empty
                                    };
 
@@ -480,7 +480,7 @@ namespace NormeRa.PelviVan.Data
                     var roomCom = transaction.GenerateRoomCom(
                         provider.GetRoomTotal(transaction),
                         provider.GetRoomSellerProfit(transaction),
-                        publicSettings.Vat,
+                        transaction.Vat,
                         units[transaction],
                         context);
 

@@ -100,9 +100,8 @@ namespace NormeRa.PelviVan.NormeRaService
 
             bool callResult;
             // Returns false when the call throws (the error is already shown and logged) or when
-            // the service returns an empty id; callResult is not needed because the wrapped call's
-            // result is the return value.
-            return DoWrappedCall(client => SendTransactionCall(transaction, units, context, progress, client, messageService), log, out callResult);
+            // the service returns an empty id (callResult).
+            return DoWrappedCall(client => SendTransactionCall(transaction, units, context, progress, client, messageService), log, out callResult) && callResult;
         }
 
         public bool SendTransactionUnion(TransactionUnion transactionUnion, IDictionary<Transaction, IList<UnitWrapper>> units,
@@ -116,7 +115,7 @@ namespace NormeRa.PelviVan.NormeRaService
             }
 
             bool callResult;
-            return DoWrappedCall(client => SendTransactionUnionCall(transactionUnion, units, context, progressContext, client, Services.Get<IPublicSettings>(), messageService), log, out callResult);
+            return DoWrappedCall(client => SendTransactionUnionCall(transactionUnion, units, context, progressContext, client, Services.Get<IPublicSettings>(), messageService), log, out callResult) && callResult;
         }
 
         private bool SendTransactionCall(Transaction transaction, IEnumerable<UnitWrapper> units, ISalesDataContext context,

@@ -51,7 +51,7 @@ namespace NormeRa.PelviVan.Data.Helpers
 			Transaction newMainTransaction = null;
 
 			var newTransactions = new List<Transaction>();
-			foreach(var transaction in transactionUnion.GetAllTransactions().ToList())
+			foreach(var transaction in transactionUnion.CalculatedChildren)
 			{
 				// checkExisting is false because the whole union was already cleared above.
 				var result = this.Archive(transaction, false);
