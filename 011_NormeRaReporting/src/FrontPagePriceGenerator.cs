@@ -458,7 +458,7 @@ namespace NormeRa.Reporting
 						unitTableHelper.AddRange(unitRows.Select(o => new TableHelper
 						{
 							Column01 = o.Header,
-							Column02 = o.Total.GetValueOrDefault().ToString("F2", CultureInfo.CurrentCulture),
+							Column02 = (excludeVat ? ExcludeVat(o.Total.GetValueOrDefault(), vat) : o.Total.GetValueOrDefault()).ToString("F2", CultureInfo.CurrentCulture),
 							Column10 = $"{indent + 10}pt"
 						}));
 					}
@@ -473,9 +473,9 @@ namespace NormeRa.Reporting
 					// Necessary for each case.
 					if (excludeVat)
 					{
-						// Only groupTotal has VAT removed. unitsTotal and the unit row amounts
-						// keep VAT and are added to currentTotal as they are.
+						// The unit row amounts, like both totals, are without VAT.
 						groupTotal = ExcludeVat(groupTotal, vat);
+						unitsTotal = ExcludeVat(unitsTotal, vat);
 					}
 					
 					// Exact values, no hide by behaviour value.

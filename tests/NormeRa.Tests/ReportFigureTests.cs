@@ -285,7 +285,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #24.1: a credit group stays on the front page and in its total.
+		// #24.1: a credit group stays on the front page and in its total; without VAT every printed amount is net.
 		[Fact]
 		public void FrontPage_KeepsACreditGroup()
 		{
@@ -296,6 +296,7 @@ namespace NormeRa.Tests
 				var snapshot = transaction.TransactionSettingsSnapshot;
 				var credit = new Group { Id = Guid.NewGuid(), Name = "Hyvitys", Order = 2, TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot, PriceModifiers = new PriceModifiers { SellerMultiplier = 1 } };
 				transaction.Unit.Single(o => o.Name == "Credit").PricingGroup = credit;
+				transaction.Unit.Single(o => o.Name == "Base cabinet").NeedsSeparatePricingRow = true;
 				context.TransactionSet.Attach(transaction);
 				var database = new EntityPricingTests.CountingPricingDatabase(context);
 				new RoomRowGenerator(transaction, database, null, true, false).Generate();
@@ -307,6 +308,11 @@ namespace NormeRa.Tests
 
 				Assert.Equal(-300, Amount(rows.Single(o => o.Column01 == "Hyvitys")), 2);
 				Assert.Equal(provider.GetRoomTotal(), Amount(rows.Single(o => o.Column01.Contains("Yhteensä"))), 2);
+
+				// Without VAT and with the units as their own rows, those rows and the total are without VAT too.
+				rows = FrontPagePriceGenerator.GetUnifiedGroupTotalsPriceRows(provider, false, "Muut", true, null, true, true);
+
+				Assert.Equal(FrontPagePriceGenerator.ExcludeVat(provider.GetRoomTotal(), 24), Amount(rows.Single(o => o.Column01.Contains("Yhteensä"))), 2);
 			}
 		}
 
