@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using NormeRa.Pricing;
 using NormeRa.Pricing.Database;
 using NormeRa.Pricing.ViewModels;
@@ -23,21 +21,6 @@ namespace NormeRa.Tests
 	public class PricingRegenerateTests
 	{
 		private readonly EntityPricingTests _orders = new EntityPricingTests();
-
-		/// <summary>Answers an interface's calls by member name; anything else gets its type's default.</summary>
-		private sealed class Answers<T> : RealProxy
-		{
-			private readonly Func<string, object> _answer;
-			private Answers(Func<string, object> answer) : base(typeof(T)) { _answer = answer; }
-			public static T Create(Func<string, object> answer) => (T)new Answers<T>(answer).GetTransparentProxy();
-			public override IMessage Invoke(IMessage msg)
-			{
-				var call = (IMethodCallMessage)msg;
-				var type = ((MethodInfo)call.MethodBase).ReturnType;
-				var result = _answer(call.MethodName) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
-				return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-			}
-		}
 
 		private static void Regenerate(object provider) =>
 			provider.GetType().GetMethod("RegenerateRowsCommandExecuted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(provider, new object[] { null });
@@ -142,9 +125,9 @@ namespace NormeRa.Tests
 		[Fact]
 		public void UnionPricingTabOpenedReadOnlyIsReadOnly()
 		{
-			Services.OverrideSingleton(Answers<IPublicSettings>.Create(name => null));
-			Services.OverrideSingleton(Answers<ILoginService>.Create(name => name == "get_LoggedInUser" ? new User() : null));
-			Services.OverrideSingleton(Answers<Common.UI.ServiceLocator.IMessage>.Create(name => null));
+			Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => null));
+			Services.OverrideSingleton(Answering<ILoginService>.Create(call => call.MethodName == "get_LoggedInUser" ? new User() : null));
+			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
 			using (var context = EntityPricingTests.CreateContext())
 			{
 				var union = Union(context, Kitchen(), _orders.CreateTransaction(1002, ("Mirror cabinet", 1, 8000, true)));

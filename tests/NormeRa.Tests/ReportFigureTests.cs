@@ -25,6 +25,21 @@ using Xunit;
 
 namespace NormeRa.Tests
 {
+	/// <summary>Outside services answering only the calls a test names; anything else gets its type's default.</summary>
+	internal sealed class Answering<T> : RealProxy
+	{
+		private readonly Func<IMethodCallMessage, object> _answer;
+		public Answering(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
+		public static T Create(Func<IMethodCallMessage, object> answer) => (T)new Answering<T>(answer).GetTransparentProxy();
+		public override IMessage Invoke(IMessage msg)
+		{
+			var call = (IMethodCallMessage)msg;
+			var type = ((MethodInfo)call.MethodBase).ReturnType;
+			var result = _answer(call) ?? (type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null);
+			return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+		}
+	}
+
 	/// <summary>
 	/// Report figures and the report list: the plug-ins are composed as App.CreateReportManager composes
 	/// them; a report's data is cached as the program caches it and read as ReportView reads it, through
@@ -46,18 +61,6 @@ namespace NormeRa.Tests
 			public void ReleaseLicense() => throw new NotSupportedException();
 		}
 
-		// Outside services answering only the calls a test names.
-		private sealed class Answering<T> : RealProxy
-		{
-			private readonly Func<IMethodCallMessage, object> _answer;
-			public Answering(Func<IMethodCallMessage, object> answer) : base(typeof(T)) { _answer = answer; }
-			public static T Create(Func<IMethodCallMessage, object> answer) => (T)new Answering<T>(answer).GetTransparentProxy();
-			public override IMessage Invoke(IMessage msg)
-			{
-				var call = (IMethodCallMessage)msg;
-				return new ReturnMessage(_answer(call), null, 0, call.LogicalCallContext, call);
-			}
-		}
 
 		// The data context answers its queries from the given rows in memory.
 		private static ISalesDataContext Context(params object[] rows)
