@@ -344,15 +344,21 @@ namespace NormeRa.Tests
 			Assert.Equal("Massaovet", row.Column01);
 			Assert.Equal("Birch (Black)", row.Column02);
 		}
-		// #24.2: a single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
-		[Fact]
-		public void ZeroVatSingleOrderReport_TotalsWithoutVat()
+		// The settings, message and log services a report's CacheData reaches, and every report granted.
+		private static ReportManager ComposeForCaching(User user)
 		{
 			PublicSettings();
 			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
 			Services.OverrideSingleton(Answering<ILogWriter>.Create(call => null));
+			return Compose(new GrantedLicence(), user);
+		}
+
+		// #24.2: a single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
+		[Fact]
+		public void ZeroVatSingleOrderReport_TotalsWithoutVat()
+		{
 			var user = CreateUser();
-			var manager = Compose(new GrantedLicence(), user);
+			var manager = ComposeForCaching(user);
 			using (var context = EntityPricingTests.CreateContext())
 			{
 				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Base cabinet", 2, 10000, true), ("Worktop", 1, 20000, false));
@@ -385,11 +391,8 @@ namespace NormeRa.Tests
 		[Fact]
 		public void ZeroVatUnionReport_GivesRoomRowsWithoutVat()
 		{
-			PublicSettings();
-			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
-			Services.OverrideSingleton(Answering<ILogWriter>.Create(call => null));
 			var user = CreateUser();
-			var manager = Compose(new GrantedLicence(), user);
+			var manager = ComposeForCaching(user);
 			using (var context = EntityPricingTests.CreateContext())
 			{
 				var pricing = new EntityPricingTests();
