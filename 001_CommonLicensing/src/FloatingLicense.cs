@@ -110,18 +110,17 @@ namespace Common.Licensing
 
         /// <summary>
         /// Offline grace period: warning after 30 days, shutdown after 60. Example: DaysInUse 45
-        /// warns of 15 remaining days.
+        /// warns of 15 remaining days. Returns false once the licence is disabled.
         /// </summary>
-        private void CheckWaitingPeriod()
+        private bool CheckWaitingPeriod()
         {
             var monitor = new RegistryEvaluationMonitor(_waitingEvaluationPassword);
 
-            // Shutdown is requested but the method continues, so the 30-day dialog also appears
-            // before the application closes.
             if (monitor.DaysInUse > 60)
             {
                 Services.Get<IMessage>().ShowDialog("Floating license service was unable to connect to internet for more that 60 days, the license is automatically disabled. Try connecting to the internet and restarting both floating license service and the application.");
                 Application.Current.Shutdown();
+                return false;
             }
 
             if (monitor.DaysInUse > 30)
@@ -129,6 +128,7 @@ namespace Common.Licensing
                 Services.Get<IMessage>()
                         .ShowDialog($"Floating license service was unable to connect to internet for {monitor.DaysInUse} days. The license will be deactivated after another {60 - monitor.DaysInUse} days of offline use");
             }
+            return true;
         }
 
         private bool GetFloatingLicense()
@@ -169,13 +169,10 @@ namespace Common.Licensing
                 }
 
                 // The server cannot reach its auth service but still grants use; the offline grace
-                // period decides whether to warn or shut down. No seat Guid is stored, so no
-                // renewal timer starts and a later CheckLicense retries.
+                // period decides whether to warn or to refuse and shut down. No seat Guid is stored,
+                // so no renewal timer starts and a later CheckLicense retries.
                 if (response == ServiceResponse.AuthServerError)
-                {
-                    CheckWaitingPeriod();
-                    return true;
-                }
+                    return CheckWaitingPeriod();
 
                 var message = TranslateServiceResponse(response);
                 Services.Get<ILogWriter>().Error(message);

@@ -175,19 +175,22 @@ namespace Common.Licensing
                 {
                     if(_logWriterService != null)
                         _logWriterService.LogWarning(ex, "License validation failed or its parameters are out of date (e.g. license passes do not match).");
-                    CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService);
+                    if(!CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService))
+                        return false;
                 }
                 catch (WebException ex)
                 {
                     if(_logWriterService != null)
                         _logWriterService.LogWarning(ex, "Could not verify license online");
-                    CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService);
+                    if(!CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService))
+                        return false;
                 }
                 catch (Exception ex)
                 {
                     if(_logWriterService != null)
                         _logWriterService.LogWarning(ex, "Could not verify license online");
-                    CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService);
+                    if(!CheckWaitingPeriod(waitiongPeriodEvaluationMonitor, _messageService))
+                        return false;
                 }
             }
             return true;
@@ -210,9 +213,9 @@ namespace Common.Licensing
         /// <summary>
         /// Offline grace policy: up to TrialDays (30) days nothing is shown, from day 31 to 60 a
         /// warning is shown, and beyond 60 days the application shuts down. For example, at 45 days
-        /// the warning says 15 days remain.
+        /// the warning says 15 days remain. Returns false once the licence is disabled.
         /// </summary>
-        private static void CheckWaitingPeriod(RegistryEvaluationMonitor waitiongPeriodEvaluationMonitor, IMessage messageService)
+        private static bool CheckWaitingPeriod(RegistryEvaluationMonitor waitiongPeriodEvaluationMonitor, IMessage messageService)
         {
             var daysInUse = waitiongPeriodEvaluationMonitor.DaysInUse;
             // Uses messageService without a null check, unlike the callers.
@@ -220,12 +223,13 @@ namespace Common.Licensing
             {
                 messageService.ShowDialog("Unable to connect to internet for more that 60 days, the license is automatically disabled. Try connecting to the internet and restarting the application.");
                 Application.Current.Shutdown();
-                return;
+                return false;
             }
 
             if(daysInUse > TrialDays)
                 messageService.ShowDialog(string.Format("Unable to connect to internet for {0} days. The license will be deactivated after another {1} days of offline use",
                     daysInUse, 60 - daysInUse));
+            return true;
         }
 
         EvaluationDialog SetupEvaluationDialog()

@@ -903,7 +903,7 @@ namespace Fusion.Scripting
         }
 
         /// <summary>
-        /// Each series gets the undated tables first. Results are only gathered for the undated id.
+        /// Each series gets the undated tables first, then the tables of each date range.
         /// </summary>
         public static LegacyArray<PriceTableList> GetPriceTables( Room _object, RoomObj roomObj )
         {
@@ -926,6 +926,10 @@ namespace Fusion.Scripting
                     while ( rangeId <= dateRangeCount )
                     {
                         priceTableListInDateRange = GetPriceTablesInDateRange( _object, catUnit, seriesId, rangeId );
+                        for ( int i = 1; i <= priceTableListInDateRange.Count(); ++i )
+                        {
+                            priceTableLists.AddItem( priceTableListInDateRange[ i ] );
+                        }
                         ++rangeId;
                     }
                 }

@@ -464,37 +464,31 @@ namespace NormeRa
 				{
 					NormeRaEntities.TestConnection();
 				}
-				catch (EntityException eex)
+				// Only an invalid database format leads to an in-place upgrade; any other error is
+				// shown by the catch for Exception below.
+				catch (EntityException eex) when (eex.InnerException is SqlCeInvalidDatabaseFormatException)
 				{
-					// Only an invalid database format leads to an in-place upgrade. Any other
-					// EntityException is rethrown here and leaves the method, because the catch
-					// for Exception below does not catch exceptions thrown inside this catch.
-					var sqlEx = eex.InnerException as SqlCeInvalidDatabaseFormatException;
-					if (sqlEx != null)
-					{
-						// Version was changed, offer to upgrade the database
+					// Version was changed, offer to upgrade the database
 
-						Services.Get<IMessage>().ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.Common.UpgradingDatabase", "Text", "Tietokanta on päivitettävä ja se voi kestää jonkin aikaa. Älä sulje ohjelmaa päivityksen aikana."),
-							MessageType.Information);
-						var upgradeProgress = Services.Get<IProgress>().CreateNewProgress();
-						upgradeProgress.UpdateProgress(-1);
+					Services.Get<IMessage>().ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.Common.UpgradingDatabase", "Text", "Tietokanta on päivitettävä ja se voi kestää jonkin aikaa. Älä sulje ohjelmaa päivityksen aikana."),
+						MessageType.Information);
+					var upgradeProgress = Services.Get<IProgress>().CreateNewProgress();
+					upgradeProgress.UpdateProgress(-1);
 
-						// The upgrade runs off the UI thread while the progress is shown. After
-						// that the loop tries the connection again, and the upgrade is offered
-						// each time the format check fails.
-						Task.Factory.StartNew(
-							() =>
-							{
-								var engine = new SqlCeEngine(NormeRaEntities.ProviderConnectionString);
-								engine.Upgrade();
-								upgradeProgress.Finish();
-							});
-						Services.Get<IProgress>().Show(upgradeProgress);
+					// The upgrade runs off the UI thread while the progress is shown. After
+					// that the loop tries the connection again, and the upgrade is offered
+					// each time the format check fails.
+					Task.Factory.StartNew(
+						() =>
+						{
+							var engine = new SqlCeEngine(NormeRaEntities.ProviderConnectionString);
+							engine.Upgrade();
+							upgradeProgress.Finish();
+						});
+					Services.Get<IProgress>().Show(upgradeProgress);
 
-						repeat = true;
-						continue;
-					}
-					throw;
+					repeat = true;
+					continue;
 				}
 				catch (Exception e)
 				{

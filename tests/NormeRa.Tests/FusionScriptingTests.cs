@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Fusion.Scripting;
 using FusionHostExample;
+using NormeRa.FusionDecoder;
 using Xunit;
 
 namespace NormeRa.Tests
@@ -53,6 +55,22 @@ namespace NormeRa.Tests
 
 			Assert.Equal(new[] { "File 'NormeRa.ini' not found." }, room.Messages);
 			Assert.Empty(Directory.GetFiles(orders));
+		}
+
+		[Fact]
+		public void UnitPricedOnlyInADateRangeIsExportedWithItsPriceTables()
+		{
+			string orders = NewFusionFolder();
+			Room room = ExampleRoom.Build();
+			PriceTableList dated = new PriceTableList();
+			dated.Tables.Add(new PriceTable { DLTType = 2 });
+			room.GetNthObject(room.CountObjects()).CatUnit.PriceTables[(EPriceTableType.EPriceTable, EPriceStageType.EPriceStage1, 1)] = dated;
+
+			Assert.True(NormeRaOrderExport.Main(room));
+
+			string xml = FusionDecoder.FusionDecoder.ReadFusionFile(Directory.GetFiles(orders).Single());
+			FusionOrder order = (FusionOrder) new XmlSerializer(typeof(FusionOrder)).Deserialize(new StringReader(xml));
+			Assert.True(order.Units.Single(o => o.Name == "Y40").HasPriceTables);
 		}
 	}
 }

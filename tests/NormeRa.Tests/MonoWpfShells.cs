@@ -27,7 +27,8 @@ namespace NormeRa.Tests
 	/// Mono that listing fails on the windows, converters and selectors, whose WPF base types can't
 	/// be found. Where WPF can't be loaded, this hands out empty shells of just those base types and
 	/// interfaces, read from the program's own metadata, so that the listing passes over them, and a
-	/// CommandManager whose re-query does nothing, for the sending code. Where WPF is there, it is
+	/// CommandManager whose re-query does nothing, for the sending code, and an Application with the
+	/// two steps that App overrides, so that App loads. Where WPF is there, it is
 	/// never asked.
 	/// </summary>
 	internal static class MonoWpfShells
@@ -57,6 +58,18 @@ namespace NormeRa.Tests
 			var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(fullName), AssemblyBuilderAccess.Run);
 			var module = assembly.DefineDynamicModule(name);
 			var defined = new HashSet<string>();
+			// App overrides these two, so its shell base needs them for App to load.
+			if (name == "PresentationFramework")
+			{
+				var application = module.DefineType("System.Windows.Application", TypeAttributes.Public);
+				foreach (var step in new[] { "Startup", "Exit" })
+				{
+					var args = module.DefineType("System.Windows." + step + "EventArgs", TypeAttributes.Public, typeof(EventArgs)).CreateType();
+					application.DefineMethod("On" + step, MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(void), new[] { args }).GetILGenerator().Emit(OpCodes.Ret);
+				}
+				application.CreateType();
+				defined.Add("System.Windows.Application");
+			}
 			foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "NormeRa*.exe"))
 			{
 				using (var pe = new PEReader(File.OpenRead(file)))
