@@ -79,7 +79,8 @@ namespace NormeRa.ViewModels.OrderSettings
                     unit1.DLTType.DLTEntry.Id == unit2.DLTType.DLTEntry.Id &&
                     unit1.DLTType.DLTEntry.Name == unit2.DLTType.DLTEntry.Name &&
                     unit1.InstallUnits == unit2.InstallUnits &&
-                    !unit1.DLTType.Colors.Select(o => o.Name).Except(unit2.DLTType.Colors.Select(o => o.Name)).Any();
+                    !unit1.DLTType.Colors.Select(o => o.Name).Except(unit2.DLTType.Colors.Select(o => o.Name)).Any() &&
+                    !unit2.DLTType.Colors.Select(o => o.Name).Except(unit1.DLTType.Colors.Select(o => o.Name)).Any();
         }
 
         public bool Equals(Unit x, Unit y)

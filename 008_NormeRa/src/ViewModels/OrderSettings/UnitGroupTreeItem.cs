@@ -177,14 +177,12 @@ namespace NormeRa.ViewModels.OrderSettings
         }
 
         /// <summary>
-        /// Any child property change recalculates Qty from the units, because child items write
-        /// their quantity into the same Unit objects.
+        /// Any child property change announces Qty again, whose getter sums the units, because
+        /// child items write their quantity into the same Unit objects.
         /// </summary>
         private void Child_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            _isLoading = true;
-            Qty.Value = _units.Sum(o => o.Qty);
-            _isLoading = false;
+            Qty.NotifyValueChanged();
         }
 
         /// <summary>

@@ -68,20 +68,21 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionUnionEditor
       _transactions ?? (_transactions = _transactionUnion.CalculatedChildren.ToList());
 
     /// <summary>
-    /// Built once and never reset, not even by Refresh, so members added after the first read get
-    /// no row here.
+    /// Cached on first read like Transactions; Refresh clears both caches.
     /// </summary>
     public List<TransactionInUnionEditorViewModel> TransactionVms => 
       _transactionVms ?? (_transactionVms = Transactions.Select(o => new TransactionInUnionEditorViewModel(o, _context)).ToList());
 
     /// <summary>
-    /// Clears only the transaction cache; TransactionVms keeps its old list.
+    /// Clears the transaction and member row caches, so members added since are shown.
     /// </summary>
     public void Refresh()
     {
       _transactions = null;
+      _transactionVms = null;
 
       OnPropertyChanged(nameof(Transactions));
+      OnPropertyChanged(nameof(TransactionVms));
     }
 
     public DateTime DateCreated => _transactionUnion.DateCreated;
