@@ -7,10 +7,12 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using Common.Utils;
 using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.Data.Helpers;
+using NormeRa.PelviVan.Data.Repositories;
 using NormeRa.PelviVan.NormeRaService;
 using NormeRa.Pricing;
 using NormeRa.Pricing.ViewModels;
@@ -27,8 +29,9 @@ namespace NormeRa.Tests
 	public class ArchiveAndSendTests
 	{
 		/// <summary>
-		/// Answers an interface in memory: a context's GetQuery gives what was added to it, its
-		/// repositories find nothing, and properties read from Answers (else null).
+		/// Answers an interface in memory: a context's GetQuery and the program's own repositories
+		/// read what was added to it (once, as EF adds an object), and properties read from Answers
+		/// (else null).
 		/// </summary>
 		internal sealed class InMemory : RealProxy
 		{
@@ -61,11 +64,19 @@ namespace NormeRa.Tests
 				if (method.Name == "GetQuery")
 					result = Set(type).AsQueryable();
 				else if (method.Name == "AddObject")
-					Set(type).Add(call.Args[0]);
+				{
+					if (!Set(type).Contains(call.Args[0]))
+						Set(type).Add(call.Args[0]);
+				}
 				else if (method.Name == "CreateObject")
 					result = Activator.CreateInstance(type);
 				else if (method.ReturnType.Name.EndsWith("Repository"))
-					result = new InMemory(method.ReturnType).GetTransparentProxy();
+				{
+					var own = typeof(ISalesDataContext).Assembly.GetType(method.ReturnType.Namespace + "." + method.ReturnType.Name.Substring(1));
+					result = FormatterServices.GetUninitializedObject(own);
+					own.BaseType.GetField("_objectSet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, Set(own.BaseType.GetGenericArguments()[0]).AsQueryable());
+					own.BaseType.GetField("Context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, GetTransparentProxy());
+				}
 				else if (method.ReturnType.IsGenericType && typeof(IEnumerable).IsAssignableFrom(method.ReturnType))
 				{
 					var empty = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(method.ReturnType.GetGenericArguments()[0]));
@@ -283,6 +294,30 @@ namespace NormeRa.Tests
 			var archivedUnion = archive.Set<TransactionUnion>().Single();
 			Assert.Equal(new[] { 2, 1 }, archivedUnion.GetAllTransactions().OrderBy(o => o.TransactionNumber).Select(o => o.DateAdded.Day));
 			Assert.Equal(2, archivedUnion.MainTransaction.DateAdded.Day);
+		}
+
+		// 30.5: 1001 (added on the 2nd, with a revision of the 1st) archived three times, the archive
+		// listed after each run as the order manager lists it.
+		[Fact]
+		public void OrderArchivedAgainReplacesItsEarlierCopy()
+		{
+			var source = InMemory.Context();
+			var archive = InMemory.Context();
+			foreach (var added in new[] { 1, 2 })
+			{
+				var revision = CreateOrder(1001);
+				revision.DateAdded = new DateTime(2024, 3, added);
+				source.Set<Transaction>().Add(revision);
+			}
+			var archiver = new TransactionArchiver(source.As<ISalesDataContext>(), archive.As<ISalesDataContext>());
+
+			for (int run = 1; run <= 3; run++)
+			{
+				var copy = archiver.Archive(source.Set<Transaction>()[1], true);
+
+				Assert.Equal(new[] { copy.Id }, archive.As<ISalesDataContext>().TransactionRepository.GetAllTransactionIds(TransactionQueryOptions.All, null));
+				Assert.Equal(new[] { 1, 2 }, archive.Set<Transaction>().Where(o => !o.IsDeleted).Select(o => o.DateAdded.Day).OrderBy(o => o));
+			}
 		}
 	}
 }

@@ -1,6 +1,9 @@
 
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using NormeRa.PelviVan.Data.Helpers;
+using ZALRIRO.Common.Utils;
 using NormeRa.PelviVan.Data;
 using NormeRa.PelviVan.Interfaces;
 using Xunit;
@@ -140,6 +143,22 @@ namespace NormeRa.Tests
             Assert.NotEqual(file.Id, copy.Id);
             Assert.Equal(file.Hash, copy.Hash);
             Assert.Equal(file.Data, copy.Data);
+        }
+
+        // 32.5: a report text "week {gt[7].AlternativeValue}" for a Date general text.
+        [Fact]
+        public void EmptyOrUnparsableDateGivesNoWeekInReportTexts()
+        {
+            Services.OverrideSingleton(new ArchiveAndSendTests.InMemory(typeof(IPublicSettings)).As<IPublicSettings>());
+            var deliveryWeek = new GeneralText { Id = Guid.NewGuid(), Number = 7, Name = "Delivery week", FieldType = FieldType.Date };
+            var transaction = new Transaction { Id = Guid.NewGuid() };
+            var value = new GeneralTextValue { Id = Guid.NewGuid(), GeneralText = deliveryWeek, Transaction = transaction };
+
+            foreach (var (text, rendered) in new[] { ("2024-06-03", "week 23/2024"), ("", "week "), ("not a date", "week ") })
+            {
+                value.Value = text;
+                Assert.Equal(rendered, transaction.CreateReportStringTemplate(new List<GeneralText> { deliveryWeek }, Guid.Empty).Render("week {gt[7].AlternativeValue}"));
+            }
         }
 
         [Fact]

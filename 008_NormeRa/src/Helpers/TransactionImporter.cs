@@ -74,6 +74,7 @@ namespace NormeRa.Helpers
 		internal static void CopyUnitSettings(Unit source, Unit target, IEnumerable<Group> targetTransactionTopLevelGroups)
 		{
 			target.Printed = source.Printed;
+			target.IsRemoved = source.IsRemoved;
 			target.NeedsSeparatePricingRow = source.NeedsSeparatePricingRow;
 			target.Qty = source.Qty;
 			target.CargoUnits = source.CargoUnits;
@@ -749,7 +750,6 @@ namespace NormeRa.Helpers
                                                     .AddDays(_publicSettings.OfferValidUntilDays);
 					transaction.IsDeleted = false;
 					transaction.Status = (int)Transaction.StatusEnum.NotSent;
-					transaction.SetOwner(_loggedInUser, _context);
 					transaction.Vat = _publicSettings.Vat;
 
 					if (mergeInto != null)
@@ -761,6 +761,8 @@ namespace NormeRa.Helpers
 						transaction.TransactionNumber = newTransactionNumber;
 						transaction.SetState(_context.TransactionStateRepository.GetDefaultTransactionState(), true);
 					}
+					// Set once the number and union are known, so the history and the union follow.
+					transaction.SetOwner(_loggedInUser, _context);
 
                     transaction.Name = fusionOrder.Name ?? string.Empty;
 					transaction.Deposit = (double) fusionOrder.Deposit;
@@ -1149,24 +1151,13 @@ namespace NormeRa.Helpers
 							newUnit.IsRemoved = true;
 
 						// A catalogue-specific setting takes precedence over the common
-						// (catalogue-less) one. With neither, IsRemoved stays false.
+						// (catalogue-less) one, also where the catalogue's row leaves Removed unset.
+						// With neither, IsRemoved stays false.
 						if (!newUnit.IsRemoved)
 						{
 							StructureNumber? settingsStructureNumber = transaction.TransactionSettingsSnapshot.StructureNumbers.FirstOrDefault(o => o.Number == fusionUnit.StructureNumber);
 							if (settingsStructureNumber != null)
-							{
-								StructureNumberSettings? catalogueSpecificSettings = settingsStructureNumber.StructureNumberSettings.FirstOrDefault(o => o.FusionCatalogue != null && o.FusionCatalogue.FusionId == newUnit.Catalogue.Id);
-								if (catalogueSpecificSettings == null)
-								{
-									StructureNumberSettings? commonSetting = settingsStructureNumber.StructureNumberSettings.FirstOrDefault(o => o.FusionCatalogue == null);
-									if (commonSetting != null)
-										newUnit.IsRemoved = commonSetting.DefaultRemoved ?? false;
-								}
-								else
-								{
-									newUnit.IsRemoved = catalogueSpecificSettings.DefaultRemoved ?? false;
-								}
-							}
+								newUnit.IsRemoved = settingsStructureNumber.CalculatedRemoved(_context.GetQuery<FusionCatalogue>().SingleOrDefault(o => o.FusionId == newUnit.Catalogue.Id)).CalculatedValue;
 							// else treat all units as known
 						}
 

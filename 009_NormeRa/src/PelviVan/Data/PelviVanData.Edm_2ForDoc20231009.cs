@@ -857,9 +857,10 @@ namespace NormeRa.PelviVan.Data
                 // Other types fall back to DisplayValue.
                 if (GeneralText.FieldType.TypeInt == 1)
                 {
-                    // An empty or unparsable date does not fail here. It is replaced by
-                    // DateTime.MinValue, so a week and year are still printed for it.
-                    var weekAndYear = ZALRIRO.Common.Utils.TimeTools.GetWeekNumberAndYear(AsDateValue ?? DateTime.MinValue);
+                    // An empty or unparsable date gives no week, as DisplayValue gives null for it.
+                    if (AsDateValue == null)
+                        return null;
+                    var weekAndYear = ZALRIRO.Common.Utils.TimeTools.GetWeekNumberAndYear(AsDateValue.Value);
                     return $"{weekAndYear.Week}/{weekAndYear.Year}";
                 }
 

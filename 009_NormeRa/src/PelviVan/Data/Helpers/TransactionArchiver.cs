@@ -152,7 +152,7 @@ namespace NormeRa.PelviVan.Data.Helpers
 			foreach(var existingTransaction in existingTransactions)
 			{
 				// A transaction in a union is handled with the whole union below; only a
-				// standalone transaction is marked deleted directly.
+				// standalone transaction is marked deleted directly, together with its history.
 				if(existingTransaction.TransactionUnion != null && !transactionUnions.Any(x => x.Id == existingTransaction.TransactionUnion.Id))
 				{
 					transactionUnions.Add(existingTransaction.TransactionUnion);
@@ -160,6 +160,8 @@ namespace NormeRa.PelviVan.Data.Helpers
 				else
 				{
 					existingTransaction.IsDeleted = true;
+					foreach(var transaction in existingTransaction.GetHistory(_contextTo))
+						transaction.IsDeleted = true;
 				}
 			}
 

@@ -64,13 +64,13 @@ namespace NormeRa.PelviVan.Data.Repositories
             }
 
 
-            // Keeps only the newest revision per transaction number, chosen by DateAdded, before
-            // the caller's filter and the deleted check. So a number whose latest revision is
-            // deleted is dropped entirely, even when older revisions are not.
+            // Keeps only the newest revision per transaction number, chosen by DateAdded among the
+            // rows not deleted (unless IncludeDeleted), before the caller's filter. So a number
+            // archived again lists its current copy, not the earlier copy it replaced.
             // IncludeHidden keeps the older revisions too.
             var revisions = options == TransactionQueryOptions.IncludeHidden
                 ? metaTransactions
-                : metaTransactions
+                : metaTransactions.Where(o => options == TransactionQueryOptions.IncludeDeleted || !o.IsDeleted)
                     .GroupBy(o => o.TransactionNumber).Select
                         (o => o.OrderByDescending(o2 => o2.DateAdded).FirstOrDefault())
                     .ToList();
