@@ -13,6 +13,7 @@ using NormeRa.PelviVan.Data;
 using NormeRa.ViewModels.SettingViewModels;
 using NormeRa.ViewModels.SettingViewModels.Auxiliary;
 using Xunit;
+using ZALRIRO.Common.Utils;
 
 namespace NormeRa.Tests
 {
@@ -94,12 +95,14 @@ namespace NormeRa.Tests
 				var tab = new StructureNumbersSettingsViewModel(TrackedObjectsContext.Over(entities), Administrator("Settings_StructureNumberEditing"), null, snapshot);
 				tab.IsActive = true;
 
-				// What the add command does.
+				// What the add command does, then the grid: a cell entering edit mode begins the row's
+				// edit, the cells are typed and the row is committed; the group is chosen in its combo.
 				var row = new StructureNumberViewModel();
 				tab.Tree.AddRoot(row);
-				row.BeginEdit(); // as the tree list does when a row is edited
+				row.BeginEdit();
 				row.Number.Value = 120;
 				row.Name.Value = "Doors";
+				row.EndEdit();
 				row.Group.CalculatedValue = doors;
 				tab.EndEdit();
 
@@ -110,6 +113,77 @@ namespace NormeRa.Tests
 				Assert.False(number.CalculatedRemoved(null).CalculatedValue);
 				Assert.True(number.CalculatedPrinted(null).CalculatedValue);
 			}
+		}
+
+		// The General page holds a BitmapImage (its account page's logo), which can't load under Mono;
+		// the Transaction states page has the same guard on activation.
+		[Fact]
+		public void TransactionStateAddedBeforeATabSwitchIsKept()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				// The default state, which the page reads on loading.
+				entities.TransactionStateSet.Attach(new TransactionState { Id = new Guid("f2b89856-2b52-48a8-8407-2ea88ab4c74d"), Name = "Offer" });
+				var page = new TransactionStateSettingsViewModel(TrackedObjectsContext.Over(entities), Answering<NormeRa.Reporting.IReportManager>.Create(call => new System.Collections.Generic.List<NormeRa.Reporting.IReport>()),
+					Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null)) { IsActive = true };
+				// What the add command does.
+				var state = new TransactionStateViewModel { Name = "Delivered" };
+				page.TransactionStateViewModels.Add(state);
+
+				page.IsActive = false; // another tab shown, then this one again
+				page.IsActive = true;
+
+				Assert.Contains(state, page.TransactionStateViewModels);
+			}
+		}
+
+		[Fact]
+		public void UserGroupTextAddedOnTheGeneralTextsTabIsInserted()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => null));
+				var tab = new GeneralTextSettingsManagerViewModel(TrackedObjectsContext.Over(entities), Administrator("Settings_GeneralTextEditing")) { IsActive = true };
+
+				// What the User groups tab's add command does.
+				var text = new GeneralTextViewModel(GeneralTextScope.UserGroup) { Name = "Discount class" };
+				tab.UserGroupGeneralTexts.GeneralTexts.Add(text);
+				tab.EndEdit();
+
+				Assert.Contains(text.GeneralText, entities.ObjectStateManager.GetObjectStateEntries(EntityState.Added).Select(o => o.Entity));
+				Assert.Same(GeneralTextScope.UserGroup, text.GeneralText.FieldScope);
+			}
+		}
+
+		[Fact]
+		public void GeneralTextAddedBeforeATabSwitchIsInserted()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				Services.OverrideSingleton(Answering<IPublicSettings>.Create(call => null));
+				var tab = new GeneralTextSettingsManagerViewModel(TrackedObjectsContext.Over(entities), Administrator("Settings_GeneralTextEditing")) { IsActive = true };
+				var text = new GeneralTextViewModel(GeneralTextScope.Transaction) { Name = "Delivery floor" };
+				tab.TransactionGeneralTexts.GeneralTexts.Add(text);
+
+				tab.IsActive = false; // another tab shown, then this one again
+				tab.IsActive = true;
+				tab.EndEdit();
+
+				Assert.Contains(text.GeneralText, entities.ObjectStateManager.GetObjectStateEntries(EntityState.Added).Select(o => o.Entity));
+			}
+		}
+
+		[Fact]
+		public void DetectCataloguesActivatesEveryIdOfAGroupLine()
+		{
+			var ini = Path.GetTempFileName();
+			File.WriteAllLines(ini, new[] { "[Files]", "File1=\"C:\\Kitchen\",5,\"Kitchen\",0,0,0", "File2=\"C:\\Bathroom\",7,\"Bathroom\",0,0,0",
+				"File3=\"C:\\Wardrobe\",9,\"Wardrobe\",1,0,0", "[Groups]", "Group1=5,7" });
+			var detect = typeof(FusionCatalogueSettingsViewModel).Assembly.GetType("NormeRa.ViewModels.SettingViewModels.Auxiliary.FusionCatalogueDetector").GetMethod("GetFusionCatalogues", BindingFlags.NonPublic | BindingFlags.Static);
+			var catalogues = ((System.Collections.Generic.IEnumerable<object>)detect.Invoke(null, new object[] { ini })).ToList();
+			File.Delete(ini);
+
+			Assert.Equal(new[] { 5, 7 }, catalogues.Where(o => (bool)o.GetType().GetProperty("IsActivatedInConfig").GetValue(o)).Select(o => (int)o.GetType().GetProperty("Id").GetValue(o)));
 		}
 
 		[Fact]

@@ -42,6 +42,7 @@ namespace NormeRa.ViewModels.SettingViewModels
         ISetting _importIgnoreUnitsByOrderCodeRegex;
         ISetting _importIgnoreUnitsByDltEntryRegex;
         ISetting _importIgnoreUnitsByDescriptionRegex;
+        bool _alreadyInitialized;
 
         public GeneralSettingsViewModel(ISalesDataContext context, User currentUser) : base(context)
         {
@@ -59,11 +60,13 @@ namespace NormeRa.ViewModels.SettingViewModels
         }
 
         /// <summary>
-        /// Runs on every activation with no guard, so each activation replaces all settings with
-        /// fresh loads and drops unsaved changes on this page.
+        /// Runs on every activation, so the guard keeps a second activation from reloading all
+        /// settings and discarding unsaved changes on this page.
         /// </summary>
         internal void Init()
         {
+            if (_alreadyInitialized) return;
+
             #region Database Settings // Load the users settings
             Currency = new DatabaseGlobalSetting("currency", "Settings_GlobalSettingsEditing", _currentUser, Context);
             Currency.Load();
@@ -132,6 +135,7 @@ namespace NormeRa.ViewModels.SettingViewModels
             // The account page is reloaded together with the global settings so both show the same
             // state.
             UserAccountSettingsViewModel.Init();
+            _alreadyInitialized = true;
 
             #endregion
         }

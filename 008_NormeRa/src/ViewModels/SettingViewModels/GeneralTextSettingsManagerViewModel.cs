@@ -49,17 +49,22 @@ namespace NormeRa.ViewModels.SettingViewModels
         #region Public Methods
 
         /// <summary>
-        /// Runs on every activation and rebuilds all three tabs, so edits not yet ended in the old
-        /// instances are dropped.
+        /// Runs on every activation but builds the three tabs only on the first, so edits not yet
+        /// ended survive switching away and back.
         /// </summary>
         public void Init()
         {
+            if (TransactionGeneralTexts != null)
+            { return; }
+
             TransactionGeneralTexts = new GeneralTextSettingsViewModel(GeneralTextScope.Transaction, Context, _currentUser);
             UserGroupGeneralTexts = new GeneralTextSettingsViewModel(GeneralTextScope.UserGroup, Context, _currentUser);
             UserGeneralTexts = new GeneralTextSettingsViewModel(GeneralTextScope.User, Context, _currentUser);
-            // Only the order tab is activated here; the other two are left for when they are
-            // shown.
+            // All three tabs are activated here: a tab loads its texts only when activated, and
+            // the plain tab items that show them never set IsActive.
             TransactionGeneralTexts.IsActive = true;
+            UserGroupGeneralTexts.IsActive = true;
+            UserGeneralTexts.IsActive = true;
         }
 
         public GeneralTextSettingsViewModel TransactionGeneralTexts { get; private set; }

@@ -59,9 +59,9 @@ namespace NormeRa.ViewModels.SettingViewModels
         {
             base.OnIsActiveChanged();
 
-            // Reloads from the repository on every activation, so edits not yet saved are replaced
-            // when the tab is shown again.
-            if (IsActive)
+            // Loads from the repository on the first activation only, so edits not yet saved
+            // survive showing the tab again.
+            if (IsActive && TransactionStateViewModels == null)
             {
                 Init();
             }

@@ -94,11 +94,10 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             if (!groupLines.Any())
                 throw new System.InvalidOperationException("Cannot find groups setting");
 
-            // Each Group line is split on commas and every token is trimmed of quotes and spaces,
-            // so the key part (e.g. "Group1=12") stays glued to the first id and that id will not
-            // match.
+            // The key (e.g. "Group1=") is split off each Group line as CatalogueEntry.Parse does,
+            // then the ids are split on commas and trimmed of quotes and spaces.
             List<string> activatedCatalogueIds = groupLines.SelectMany(groupLine => 
-                groupLine.Split(',')
+                groupLine.Split(new[] { '=' }, 2).Last().Split(',')
                     .Select(o => o.Trim(new[] { '"', ' ' }))).Distinct().ToList();
 
             // Make an object list for our catalogues only
