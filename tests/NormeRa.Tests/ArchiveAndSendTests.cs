@@ -43,6 +43,16 @@ namespace NormeRa.Tests
 
 			public static InMemory Context() => new InMemory(typeof(ISalesDataContext));
 
+			/// <summary>The program's own repository class for the interface, over the query given for its entity type instead of an ObjectSet.</summary>
+			internal static object OwnRepository(Type repositoryInterface, Func<Type, object> query, object context)
+			{
+				var type = typeof(ISalesDataContext).Assembly.GetType(repositoryInterface.Namespace + "." + repositoryInterface.Name.Substring(1));
+				var repository = FormatterServices.GetUninitializedObject(type);
+				type.BaseType.GetField("_objectSet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(repository, query(type.BaseType.GetGenericArguments()[0]));
+				type.BaseType.GetField("Context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(repository, context);
+				return repository;
+			}
+
 			public T As<T>() => (T)GetTransparentProxy();
 
 			public List<T> Set<T>() => (List<T>)Set(typeof(T));
@@ -71,12 +81,7 @@ namespace NormeRa.Tests
 				else if (method.Name == "CreateObject")
 					result = Activator.CreateInstance(type);
 				else if (method.ReturnType.Name.EndsWith("Repository"))
-				{
-					var own = typeof(ISalesDataContext).Assembly.GetType(method.ReturnType.Namespace + "." + method.ReturnType.Name.Substring(1));
-					result = FormatterServices.GetUninitializedObject(own);
-					own.BaseType.GetField("_objectSet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, Set(own.BaseType.GetGenericArguments()[0]).AsQueryable());
-					own.BaseType.GetField("Context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, GetTransparentProxy());
-				}
+					result = OwnRepository(method.ReturnType, entityType => Set(entityType).AsQueryable(), GetTransparentProxy());
 				else if (method.ReturnType.IsGenericType && typeof(IEnumerable).IsAssignableFrom(method.ReturnType))
 				{
 					var empty = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(method.ReturnType.GetGenericArguments()[0]));

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
-using System.Runtime.Serialization;
 using System.Threading;
 using NormeRa.Helpers.Settings;
 using NormeRa.PelviVan.Data;
@@ -46,13 +45,7 @@ namespace NormeRa.Tests
 				if (method.Name == "GetQuery")
 					result = Query(method.GetGenericArguments()[0]);
 				else if (method.Name.EndsWith("Repository"))
-				{
-					// The program's own repository class, over the tracked objects instead of an ObjectSet.
-					var type = typeof(NormeRaEntities).Assembly.GetType(method.ReturnType.Namespace + "." + method.ReturnType.Name.Substring(1));
-					result = FormatterServices.GetUninitializedObject(type);
-					type.BaseType.GetField("_objectSet", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, Query(type.BaseType.GetGenericArguments()[0]));
-					type.BaseType.GetField("Context", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(result, GetTransparentProxy());
-				}
+					result = ArchiveAndSendTests.InMemory.OwnRepository(method.ReturnType, Query, GetTransparentProxy());
 				else
 					result = method.Invoke(_entities, call.Args);
 				return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
