@@ -17,6 +17,7 @@ using NormeRa.PelviVan.Data.Repositories;
 using NormeRa.PelviVan.NormeRaService;
 using NormeRa.PelviVan.ReportBasedSupplier;
 using NormeRa.Pricing;
+using NormeRa.Pricing.ViewModels;
 using NormeRa.Reporting;
 using NormeRa.Reporting.Proxies;
 using NormeRa.Reporting.RdlcReports;
@@ -121,7 +122,8 @@ namespace NormeRa.Tests
 			public ISalesDataContext Context { get; set; }
 			public IReportManager ReportManager { get; set; }
 			public User User;
-			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => Transaction == null ? null : new TransactionData(Transaction, RoomRowProvider);
+			// As NormeRaDataProvider: on a union row, the union's main transaction only for reports asking for it.
+			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => Transaction != null ? new TransactionData(Transaction, RoomRowProvider) : isSingleAndUnionReport && Union != null ? new TransactionData(Union.MainTransaction, null) : null;
 			public TransactionData GetOneTransaction(Guid transactionGuid) => null;
 			public TransactionUnionData GetOneTransactionUnion(bool showDialog = true) => Union == null ? null : new TransactionUnionData(Union, UnionRowProvider);
 			public TransactionUnionData GetOneTransactionUnion(Guid transactionUnionGuid) => null;
@@ -345,12 +347,12 @@ namespace NormeRa.Tests
 			Assert.Equal("Birch (Black)", row.Column02);
 		}
 		// The settings, message and log services a report's CacheData reaches, and every report granted.
-		private static ReportManager ComposeForCaching(User user)
+		private static ReportManager ComposeForCaching(User user, params Guid[] features)
 		{
 			PublicSettings();
 			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
 			Services.OverrideSingleton(Answering<ILogWriter>.Create(call => null));
-			return Compose(new GrantedLicence(), user);
+			return Compose(new GrantedLicence(features), user);
 		}
 
 		// #24.2: a single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
@@ -430,6 +432,67 @@ namespace NormeRa.Tests
 					var total = ((DoubleWrapper[])rows["TotalPrice"]).Single().Value;
 					Assert.Equal(FrontPagePriceGenerator.ExcludeVat(rowProvider.GetRoomTotal(room), 24), total, 6);
 					Assert.Equal(total, ((IEnumerable<OrderRowProxy>)rows["Rows"]).Sum(o => o.CustomerPriceWithSubunitsTotal.Value), 6);
+				}
+			}
+		}
+
+		// #28.2: on a union row, 013's union factory order checks its mandatory text on the union's main transaction.
+		// (013's union offer does the same, but its settings hold a WPF image, which Mono can't load.)
+		[Fact]
+		public void ExtraUnionReport_ChecksTheMainTransactionOnAUnionRow()
+		{
+			var user = CreateUser();
+			var guid = new NormeRa.Reports.Extra.UnionReports.TilausReportUnion().ReportGuid;
+			var manager = ComposeForCaching(user, guid);
+			var text = new GeneralText { Id = Guid.NewGuid(), Number = 605, Name = "Delivery" };
+			var bathroom = new EntityPricingTests().CreateTransaction(1002);
+			bathroom.GeneralTexts.Add(new GeneralTextValue { Id = Guid.NewGuid(), GeneralText = text, Value = "Week 12" });
+			Services.OverrideSingleton(Context(text));
+			manager.SetGlobalCollectionSetting(guid + " {mandatory_general_text_field}", new[] { 605 });
+			var provider = new DataProvider { Union = new TransactionUnion { Id = Guid.NewGuid(), MainTransaction = bathroom }, User = user, ReportManager = manager };
+			var report = manager.Reports.Single(o => o.ReportGuid == guid);
+			report.Initialize(provider);
+
+			Assert.True(report.CanShowReport(provider, out var message), message);
+		}
+
+		// #29.1: with the rooms not shown apart (versions 1-8), 013's union offer lists every room's own
+		// rows and totals the whole union.
+		[Fact]
+		public void ExtraUnionPriceRows_ListEveryRoomsOwnRows()
+		{
+			PublicSettings();
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var pricing = new EntityPricingTests();
+				var bathroom = pricing.CreateTransaction(1002, ("Basin", 1, 13365, true));
+				var laundry = pricing.CreateTransaction(1003, ("Tall cabinet", 1, 20000, true));
+				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
+				bathroom.TransactionUnion = union;
+				laundry.TransactionUnion = union;
+				union.PriceRows.IsLoaded = true;
+				context.TransactionUnionSet.Attach(union);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new UnionRowGenerator(union, database, null, false).Generate();
+				// In each room's pricing, "Subtotal 1" selected and a row added.
+				foreach (var (room, name, price) in new[] { (bathroom, "Installation bathroom", 200.0), (laundry, "Installation laundry", 300.0) })
+				{
+					var roomRows = new RoomRowProvider(room, database, null, true);
+					roomRows.ProvideRows();
+					roomRows.ActiveItem = roomRows.PriceRows.OfType<PriceRowTotalViewModel>().First();
+					roomRows.AddRow(name, price);
+				}
+				var provider = new UnionRowProvider(union, database);
+				provider.ProvideRows();
+				// As UnionReport builds its price rows for the version in general text 603.
+				var getPriceRows = typeof(NormeRa.Reports.Extra.SingleReports.SingleTransaction).GetMethod("GetPriceRows", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(IRowProvider), typeof(int) }, null);
+
+				for (int version = 1; version <= 8; version++)
+				{
+					var rows = (List<TableHelper>)getPriceRows.Invoke(null, new object[] { provider, version });
+
+					Assert.Contains(rows, o => o.Column01 == "Installation laundry");
+					Assert.Contains(provider.GetUnionTotal().ToString("F2") + " EUR", rows.Last().Column04);
 				}
 			}
 		}

@@ -314,10 +314,10 @@ namespace NormeRa.Reports.Extra.SingleReports
 					priceRows.Add(specRow);
 				}
 
-				// Top-level unit rows belonging to this room, matched by PricingIdentifier. They
-				// are added without the 0.005 threshold. Unit rows with no room are handled after
-				// the room loop.
-				foreach (var specialPriceRow in provider.PriceRows.OfType<PriceRowUnitViewModel>().Where(o => o.Parent == null && o.Room != null && o.Room.PricingIdentifier == roomGroups[0].Room.PricingIdentifier))
+				// Top-level unit rows belonging to this bucket's rooms (every room in the default
+				// room), matched by PricingIdentifier. They are added without the 0.005 threshold.
+				// Unit rows with no room are handled after the room loop.
+				foreach (var specialPriceRow in provider.PriceRows.OfType<PriceRowUnitViewModel>().Where(o => o.Parent == null && o.Room != null && roomGroups.Any(g => g.Room.PricingIdentifier == o.Room.PricingIdentifier)))
 				{
 					var specRow = CreateExtraSpecificPriceRow(
 						rowName: specialPriceRow.Header,

@@ -96,7 +96,7 @@ namespace NormeRa.Reports.Extra.UnionReports
             message = null;
             if (dataProvider != null)
             {
-                var transactionData = dataProvider.GetOneTransaction(ReportType == ReportType.Defect);
+                var transactionData = dataProvider.GetOneTransaction(true);
 
                 foreach (var generalTextMapping in ((TilausReportUnionSettings)Settings).MandatoryGeneralTextFields.ActualValues)
                 {

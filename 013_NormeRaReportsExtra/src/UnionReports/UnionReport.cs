@@ -156,9 +156,8 @@ namespace NormeRa.Reports.Extra.UnionReports
             {
                 if (dataProvider != null)
                 {
-                    // Only one transaction is checked, as an order or an offer depending on the
-                    // report type.
-                    TransactionData transactionData = dataProvider.GetOneTransaction(((RdlcReportBase)this).ReportType == ReportType.Order, showDialog: true);
+                    // Only one transaction is checked: on a union row the union's main transaction.
+                    TransactionData transactionData = dataProvider.GetOneTransaction(true, showDialog: true);
                     foreach (var kvp in (((RdlcReportBase)this).Settings as UnionReportSettings).MandatoryGeneralTextFields.ActualValues)
                     {
                         var gtNumber = kvp.Key;
