@@ -32,7 +32,8 @@ namespace NormeRa.Tests
 			return kitchen;
 		}
 
-		private static TransactionUnion Union(NormeRaEntities context, Transaction main, Transaction other)
+		/// <summary>Union "House" of the two orders, the first its main order, attached to the context.</summary>
+		internal static TransactionUnion Union(NormeRaEntities context, Transaction main, Transaction other)
 		{
 			var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House", DateCreated = DateTime.Now, MainTransaction = main };
 			main.TransactionUnion = union;

@@ -266,11 +266,7 @@ namespace NormeRa.Tests
 				var pricing = new EntityPricingTests();
 				var bathroom = pricing.CreateTransaction(1001, ("Mirror cabinet", 1, 8000, true));
 				var laundry = pricing.CreateTransaction(1002, ("Tall cabinet", 1, 20000, true));
-				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
-				bathroom.TransactionUnion = union;
-				laundry.TransactionUnion = union;
-				union.PriceRows.IsLoaded = true;
-				context.TransactionUnionSet.Attach(union);
+				var union = PricingRegenerateTests.Union(context, bathroom, laundry);
 				var database = new EntityPricingTests.CountingPricingDatabase(context);
 				new UnionRowGenerator(union, database, null, false).Generate();
 				var provider = new UnionRowProvider(union, database);
@@ -400,10 +396,9 @@ namespace NormeRa.Tests
 				var pricing = new EntityPricingTests();
 				var bathroom = pricing.CreateTransaction(1001, ("Basin", 1, 13365, false), ("Mirror cabinet", 1, 33600, false));
 				var laundry = pricing.CreateTransaction(1002, ("Tall cabinet", 1, 20000, false));
-				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
+				var union = PricingRegenerateTests.Union(context, bathroom, laundry);
 				foreach (var room in new[] { bathroom, laundry })
 				{
-					room.TransactionUnion = union;
 					room.StateReference.Value = new TransactionState { Id = Guid.NewGuid(), Name = "Tarjous" };
 					foreach (var unit in room.Unit)
 					{
@@ -412,8 +407,6 @@ namespace NormeRa.Tests
 						unit.DLTType = Dlt("Oak", "White");
 					}
 				}
-				union.PriceRows.IsLoaded = true;
-				context.TransactionUnionSet.Attach(union);
 				Preloaded(bathroom);
 				Preloaded(laundry);
 				var database = new EntityPricingTests.CountingPricingDatabase(context);
@@ -467,11 +460,7 @@ namespace NormeRa.Tests
 				var pricing = new EntityPricingTests();
 				var bathroom = pricing.CreateTransaction(1002, ("Basin", 1, 13365, true));
 				var laundry = pricing.CreateTransaction(1003, ("Tall cabinet", 1, 20000, true));
-				var union = new TransactionUnion { Id = Guid.NewGuid(), Name = "House Korhonen", DateCreated = DateTime.Now, MainTransaction = bathroom };
-				bathroom.TransactionUnion = union;
-				laundry.TransactionUnion = union;
-				union.PriceRows.IsLoaded = true;
-				context.TransactionUnionSet.Attach(union);
+				var union = PricingRegenerateTests.Union(context, bathroom, laundry);
 				var database = new EntityPricingTests.CountingPricingDatabase(context);
 				new UnionRowGenerator(union, database, null, false).Generate();
 				// In each room's pricing, "Subtotal 1" selected and a row added.
