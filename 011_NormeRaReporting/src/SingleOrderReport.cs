@@ -253,7 +253,7 @@ namespace NormeRa.Reporting
 			
 			foreach (var unit in units)
 			{
-				result.Add(new OrderRowProxy(unit, unitDisplayFormat, showPriceWithoutVat));
+				result.Add(new OrderRowProxy(unit, unitDisplayFormat, showPriceWithoutVat) { HasPrice = showCustomerPrices });
 
 				if (showDetailedStructure)
 				{
@@ -363,14 +363,13 @@ namespace NormeRa.Reporting
 			if (includePricesInGrouping)
 			{
 				// Both keys cover display, description, handedness and color. The fourth part
-				// depends on includePricesInGrouping: when it is true the key uses Dimensions,
-				// otherwise the per-piece customer price, with -1 standing in when that price is
-				// null.
-				grouped = children.GroupBy(o => string.Join("|", o.UnitDisplay, o.Description, o.Handedness, o.Color, o.Dimensions));
+				// depends on includePricesInGrouping: when it is true the key uses the per-piece
+				// customer price, with -1 standing in when that price is null, otherwise Dimensions.
+				grouped = children.GroupBy(o => string.Join("|", o.UnitDisplay, o.Description, o.Handedness, o.Color, o.CustomerPriceWithoutSubunitsPerPiece ?? -1));
 			}
 			else
 			{
-				grouped = children.GroupBy(o => string.Join("|", o.UnitDisplay, o.Description, o.Handedness, o.Color, o.CustomerPriceWithoutSubunitsPerPiece ?? -1));
+				grouped = children.GroupBy(o => string.Join("|", o.UnitDisplay, o.Description, o.Handedness, o.Color, o.Dimensions));
 			}
 
 			var result = new List<OrderRowProxy>();
@@ -382,7 +381,8 @@ namespace NormeRa.Reporting
 				// unit in the group is kept in GroupedUnits.
 				var row = new OrderRowProxy(ogk.GetUnit(), ogk.UnitDisplayFormat, showPriceWithoutVat)
 				{
-					Qty = group.Sum(o => o.Qty)
+					Qty = group.Sum(o => o.Qty),
+					HasPrice = ogk.HasPrice
 				};
 
 				row.GroupedUnits = new Collection<Unit>(group.Select(o => o.GetUnit()).ToList());

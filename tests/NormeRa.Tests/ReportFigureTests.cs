@@ -342,6 +342,25 @@ namespace NormeRa.Tests
 			Assert.Equal("Massaovet", row.Column01);
 			Assert.Equal("Birch (Black)", row.Column02);
 		}
+
+		// #35.2: with show codes on, 015's structure-number listing leaves out a unit set not to print.
+		[Fact]
+		public void StandardStructureListing_LeavesOutUnitsNotPrinted()
+		{
+			var report = new NormeRa.Reports.Standard.SingleReports.StandardSingleOrderReport();
+			ComposeForCaching(CreateUser((report.ReportGuid + " {report_structure_numbers}", "30")));
+			var snapshot = TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
+			var handles = new StructureNumber { Id = Guid.NewGuid(), Number = 30, Name = "Handles", TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot };
+			handles.StructureNumberSettings.Add(new StructureNumberSettings { Id = Guid.NewGuid(), StructureNumber_Id = handles.Id, DefaultShowCode = true });
+			var order = new Transaction { Id = Guid.NewGuid(), TransactionSettingsSnapshot = snapshot };
+			new Unit { Id = Guid.NewGuid(), OrderCode = "KV128", Description = "Handle bar 128 mm", StructureNumber = 30, Printed = true, Transaction = order };
+			new Unit { Id = Guid.NewGuid(), OrderCode = "AS10", Description = "Assembly screws", StructureNumber = 30, Printed = false, Transaction = order };
+			var listings = report.GetType().GetMethod("GetStructureNumberListings", BindingFlags.NonPublic | BindingFlags.Static);
+
+			var rows = (IEnumerable<TableHelper>)listings.Invoke(null, new object[] { order, report.ReportGuid });
+
+			Assert.Equal(new[] { "Handles: KV128 - Handle bar 128 mm" }, rows.Select(o => o.Column01 + ": " + o.Column02));
+		}
 		// The settings, message and log services a report's CacheData reaches, and every report granted.
 		private static ReportManager ComposeForCaching(User user, params Guid[] features)
 		{

@@ -65,6 +65,26 @@ namespace NormeRa.Tests
 			Assert.Contains("CustomerName=CustName;", text);
 		}
 
+		// #35.1: grouped children of different sizes stay apart when prices are hidden, and children of
+		// different prices when prices are shown.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void GroupedChildRows_AreKeptApartBySizeOrShownPrice(bool showCustomerPrices)
+		{
+			var cabinet = new Unit { Id = Guid.NewGuid(), Name = "Cabinet", Qty = 1 };
+			foreach (var (width, price) in new[] { (600, 40.0), (900, 55.0) })
+			{
+				var panel = new Unit { Id = Guid.NewGuid(), Name = "Side panel", OrderCode = "SP19", Description = "Side panel", Qty = 1, Dimensions = new Dimensions { X = width, Y = 720, Z = 19 }, Parent = cabinet };
+				panel.PriceRowStandard.Add(new PriceRowStandard { Id = Guid.NewGuid(), OnePiecePrice = price, Amount = 1, PriceModifiers = new PriceModifiers() });
+			}
+
+			var rows = SingleOrderReport.GetRows(new[] { cabinet }, "{code}", true, showCustomerPrices, true);
+
+			Assert.Equal(new[] { "600 x 720 x 19", "900 x 720 x 19" }, rows.Skip(1).Select(o => o.Dimensions));
+			Assert.All(rows, o => Assert.Equal(1, o.Qty));
+		}
+
 		// A room with Cabinets > Drawers > Handles, Cabinets > Doors and a unit without a group, priced
 		// by 010 and written into a template whose marker row carries a formula, as Execute hands it
 		// over once the user group's template is copied (that look-up needs the database).

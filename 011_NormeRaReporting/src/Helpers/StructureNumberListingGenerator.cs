@@ -31,9 +31,9 @@ namespace NormeRa.Reporting.Helpers
             {
                 var number = structureNumber.Number;
 
-                // Generic units are grouped by their calculated catalogue, because whether codes
+                // Printed units are grouped by their calculated catalogue, because whether codes
                 // are shown is decided per catalogue.
-                foreach (var pair in transaction.GetUnits(Transaction.GetUnitsOptions.ExcludeRemoved).Where(o => o.StructureNumber == number).ToList().GroupBy(x => x.GetCalculatedFusionCatalogue()))
+                foreach (var pair in transaction.GetUnits(Transaction.GetUnitsOptions.ExcludeNonPrinted).Where(o => o.StructureNumber == number).ToList().GroupBy(x => x.GetCalculatedFusionCatalogue()))
                 {
                     if (structureNumber.CalculatedShowCode(pair.Key).CalculatedValue)
                     {
