@@ -223,10 +223,63 @@ namespace Common.UI
             InitialText = string.Empty;
 
             IsVisibleChanged += AutoCompleteBox_IsVisibleChanged;
+            Loaded += AutoCompleteBox_Loaded;
+            Unloaded += AutoCompleteBox_Unloaded;
 
             // Only LayoutRoot gets this control as DataContext, so the UserControl's own
             // DataContext stays whatever the host sets.
             LayoutRoot.DataContext = this;
+        }
+
+        private Window _window;
+
+        private void AutoCompleteBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            var window = Window.GetWindow(this);
+            if (window != null)
+            {
+                AttachWindowHandlers(window);
+            }
+        }
+
+        private void AutoCompleteBox_Unloaded(object sender, RoutedEventArgs e)
+        {
+            DetachWindowHandlers();
+        }
+
+        private void AttachWindowHandlers(Window window)
+        {
+            DetachWindowHandlers();
+            _window = window;
+            _window.LocationChanged += Window_LocationChanged;
+            _window.Closing += Window_Closing;
+            Application.Current.Deactivated += CurrentOnDeactivated;
+        }
+
+        private void DetachWindowHandlers()
+        {
+            if (_window != null)
+            {
+                _window.LocationChanged -= Window_LocationChanged;
+                _window.Closing -= Window_Closing;
+                _window = null;
+                Application.Current.Deactivated -= CurrentOnDeactivated;
+            }
+        }
+
+        private void Window_LocationChanged(object sender, EventArgs e)
+        {
+            // Nudging the offset up and back makes the popup re-place itself; a Popup does
+            // not follow its window when the window moves.
+            _popup.VerticalOffset = _popup.VerticalOffset + 1;
+            _popup.VerticalOffset = _popup.VerticalOffset - 1;
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // Application.Deactivated is a static-lifetime event, so the handler is
+            // removed on close to stop it keeping this control alive.
+            Application.Current.Deactivated -= CurrentOnDeactivated;
         }
 
         private void AutoCompleteBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -257,22 +310,7 @@ namespace Common.UI
             var window = Window.GetWindow(this);
             if (window != null)
             {
-                window.LocationChanged += (s, e) =>
-                {
-                    // Nudging the offset up and back makes the popup re-place itself; a Popup does
-                    // not follow its window when the window moves.
-                    _popup.VerticalOffset = _popup.VerticalOffset + 1;
-                    _popup.VerticalOffset = _popup.VerticalOffset - 1;
-                };
-
-                window.Closing += (s, e) =>
-                {
-                    // Application.Deactivated is a static-lifetime event, so the handler is
-                    // removed on close to stop it keeping this control alive.
-                    Application.Current.Deactivated -= CurrentOnDeactivated;
-                };
-
-                Application.Current.Deactivated += CurrentOnDeactivated;
+                AttachWindowHandlers(window);
             }
 
             _listBox.MaxHeight = 300;
@@ -619,7 +657,7 @@ namespace Common.UI
             {
                 // Edit-distance mode reorders the items first, replacing the ListBox ItemsSource
                 // with the sorted result for this search string.
-                _listBox.ItemsSource = _listBox.ItemsSource.CustomValueSort(searchString, SearchField);
+                _listBox.SetCurrentValue(ItemsControl.ItemsSourceProperty, ItemsSource.CustomValueSort(searchString, SearchField));
             }
 
             
