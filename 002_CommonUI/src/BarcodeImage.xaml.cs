@@ -71,12 +71,13 @@ namespace Common.UI
                 typeof (BarcodeImage), new UIPropertyMetadata(true, ForceStarSymbolsChanged));
 
         /// <summary>
-        /// Coercion of Text is not re-run here, so toggling this flag does not add or remove stars
+        /// Coercion of Text is re-run here, so toggling this flag adds or removes stars
         /// from the current Text.
         /// </summary>
         private static void ForceStarSymbolsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var obj = (BarcodeImage)d;
+            obj.CoerceValue(TextProperty);
             obj.UpdateImage();
         }
         #endregion
@@ -101,8 +102,8 @@ namespace Common.UI
 
         private void UpdateImage()
         {
-            // RenderText does not reach the generator: the text flag is always false, so a change
-            // only triggers a redraw.
+            // The generator draws bars only (its flag adds the quiet zone); RenderText shows the
+            // readable text under the image in the XAML.
             BarcodeImageSource = BitmapHelper.ToBitmapSource(BarcodeGenerator.RenderToCode128Image(Text, 1, false));
         }
 
