@@ -96,9 +96,9 @@ namespace ZALRIRO.Common.Utils
 
             DateTime firstThursday = jan1.AddDays(daysOffset);
 
-            var cal = CultureInfo.CurrentCulture.Calendar;
-            // Uses the current culture's calendar with the ISO rule (four-day week, Monday start)
-            // to check whether that Thursday is week 1.
+            var cal = CultureInfo.InvariantCulture.Calendar;
+            // Uses the Gregorian calendar with the ISO rule (four-day week, Monday start) to check
+            // whether that Thursday is week 1.
             int firstWeek = cal.GetWeekOfYear(firstThursday, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
 
             var weekNum = weekOfYear;

@@ -71,10 +71,10 @@ namespace Common.UI.Controls
         /// </summary>
         private static int WeekOfYearISO8601(DateTime date)
         {
-            var day = (int)CultureInfo.CurrentCulture.Calendar.GetDayOfWeek(date);
+            var day = (int)CultureInfo.InvariantCulture.Calendar.GetDayOfWeek(date);
             // Example: Sunday 3 January 2021 moves by 4-7 = -3 days to Thursday 31 December 2020,
             // which gives week 53.
-            return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.AddDays(4 - (day == 0 ? 7 : day)),
+            return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date.AddDays(4 - (day == 0 ? 7 : day)),
                 CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
         }
 
