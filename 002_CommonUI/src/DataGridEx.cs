@@ -51,6 +51,14 @@ namespace Common.UI
             DependencyProperty.RegisterAttached("IsColumnHidable", typeof(bool), typeof(DataGridEx),
                                                 new UIPropertyMetadata(false, IsColumnHidable_Changed));
 
+        /// <summary>
+        /// Holds the handler that rebuilds the header menu when the grid's columns change, so it is
+        /// attached only once per grid.
+        /// </summary>
+        private static readonly DependencyProperty ColumnsChangedHandlerProperty =
+            DependencyProperty.RegisterAttached("ColumnsChangedHandler", typeof(NotifyCollectionChangedEventHandler), typeof(DataGridEx),
+                                                new PropertyMetadata(null));
+
         #endregion
 
         #region SaveColumnOrderProperty
@@ -217,26 +225,30 @@ namespace Common.UI
 
                 // The menu is rebuilt whenever columns are added or removed, so it always lists
                 // the current columns.
-                dataGrid.Columns.CollectionChanged +=
-                    delegate
-                        {
-                            ApplyContextMenu(dataGrid);
-                        };
+                HookColumnsChanged(dataGrid);
             }
             else
             {
-                dataGrid.Loaded +=
+                RoutedEventHandler onLoaded = null;
+                onLoaded =
                     delegate
                         {
+                            dataGrid.Loaded -= onLoaded;
                             ApplyContextMenu(dataGrid);
 
-                            dataGrid.Columns.CollectionChanged +=
-                                delegate
-                                    {
-                                        ApplyContextMenu(dataGrid);
-                                    };
+                            HookColumnsChanged(dataGrid);
                         };
+                dataGrid.Loaded += onLoaded;
             }
+        }
+
+        private static void HookColumnsChanged(DataGrid dataGrid)
+        {
+            if (dataGrid.GetValue(ColumnsChangedHandlerProperty) != null) return;
+
+            NotifyCollectionChangedEventHandler handler = delegate { ApplyContextMenu(dataGrid); };
+            dataGrid.SetValue(ColumnsChangedHandlerProperty, handler);
+            dataGrid.Columns.CollectionChanged += handler;
         }
 
         /// <summary>
