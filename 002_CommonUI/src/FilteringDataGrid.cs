@@ -416,7 +416,7 @@ namespace Common.UI
 
         foreach (var item in ItemsSource)
         {
-          if (FiltersExist)
+          if (AnyFiltersActive())
           {
             if (PassesColumnAndBooleanFilters(item))
             {
@@ -529,8 +529,10 @@ namespace Common.UI
         {
           foreach (var pair in _columnFilters)
           {
-            return PassesColumnFilter(withChildren.ParentItem, pair.Key, pair.Value, IsFilteringCaseSensitive, ShowChildrenIfParentPasses);
+            if (!PassesColumnFilter(withChildren.ParentItem, pair.Key, pair.Value, IsFilteringCaseSensitive, ShowChildrenIfParentPasses))
+              return false;
           }
+          return true;
         }
       }
 
