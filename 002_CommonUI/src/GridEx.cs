@@ -167,8 +167,8 @@ namespace Common.UI
 
         /// <summary>
         /// Fills cells row by row. Each child without Preserve goes to the next cell, and the
-        /// column index moves on by its ColumnSpan. The index wraps to the next row only when it
-        /// equals the column count exactly. Missing rows are added with the last row's height, or
+        /// column index moves on by its ColumnSpan. The index wraps to the next row once it
+        /// reaches or passes the column count. Missing rows are added with the last row's height, or
         /// 1* if the grid has none. With 3 columns, no rows, and spans 1, 2, 1, children land at
         /// (0,0), (0,1) and (1,0), and two 1* rows are added.
         /// </summary>
@@ -202,7 +202,7 @@ namespace Common.UI
 
                 currentColumn += Grid.GetColumnSpan(child);
 
-                if (currentColumn == nCols)
+                if (currentColumn >= nCols)
                 {
                     currentColumn = 0;
                     currentRow++;
