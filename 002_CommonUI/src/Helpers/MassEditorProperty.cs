@@ -76,6 +76,7 @@ namespace Common.UI.Helpers
             if (sourceWithoutDuplicates.Count() > 1)
             {
                 IsMixed = true;
+                IsNull = false;
                 // With differing sources there is no common value; default is shown and IsMixed
                 // tells the view why.
                 Value = default;
@@ -89,6 +90,10 @@ namespace Common.UI.Helpers
                 if (Value == null || (Value != null && Value.Equals(default(T))))
                 {
                     IsNull = true;
+                }
+                else
+                {
+                    IsNull = false;
                 }
             }
             else
