@@ -41,7 +41,7 @@ namespace Common.UI.Helpers
 
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            return Value == null ? 0 : Value.GetHashCode();
         }
     }
 
