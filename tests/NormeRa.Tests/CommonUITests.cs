@@ -77,5 +77,21 @@ namespace NormeRa.Tests
 			Assert.False(root.Children.Last().HasChildren);
 			Assert.Equal(60, root.Padding);
 		}
+
+		[Fact]
+		public void TreeManagerPlacesChildrenUnderTheirParent()
+		{
+			Func<int, IEnumerable<ITreeCollectionItem>> getChildren = null;
+			getChildren = v => v == 0 ? new[] { new Node(1, getChildren) { IsExpanded = true }, new Node(2, getChildren) } : new Node[0];
+			var root = new Node(0, getChildren);
+			var tree = TreeCollectionManager.CreateWithNewCollection(new[] { root });
+
+			// The first child is expanded but has no children to show.
+			tree.Expand(root);
+			tree.AddItem(root, new Node(3, getChildren));
+
+			Assert.Equal(new[] { 0, 1, 2, 3 }, tree.Collection.Select(o => ((Node)o).Value));
+			Assert.Same(root, Assert.Single(tree.GetRoots()));
+		}
 	}
 }

@@ -192,6 +192,7 @@ namespace Common.UI.Helpers
         public void AddItem(ITreeCollectionItem parent, ITreeCollectionItem newChild)
         {
             HandleNewItem(newChild);
+            newChild.Level = parent.Level + 1;
 
             ((IList)parent.Children).Add(newChild);
 
@@ -243,9 +244,11 @@ namespace Common.UI.Helpers
         private ITreeCollectionItem GetLastItem(ITreeCollectionItem parent, ITreeCollectionItem newChild)
         {
             var treeCollectionItemsAsList = Collection.ToList<ITreeCollectionItem>();
-            // Called only for expanded items, whose shown children are expected in the list; Last
-            // throws if none are.
-            var lastChild = parent.Children.ToList().Where(o => treeCollectionItemsAsList.Contains(o)).Last();
+            // Called only for expanded items; when none of their children are in the list (or
+            // Children is null), the item itself is the last one shown.
+            var lastChild = parent.Children?.ToList().Where(o => treeCollectionItemsAsList.Contains(o)).LastOrDefault();
+            if (lastChild == null)
+                return parent;
             if (lastChild.IsExpanded)
             {
                 return GetLastItem(lastChild, newChild);
@@ -310,9 +313,12 @@ namespace Common.UI.Helpers
         /// <param name="item"></param>
         public void ExpandAll(ITreeCollectionItem item)
         {
-            // Expands before recursing, so each child's own children go in under it. Children is
-            // enumerated even when null.
+            // Expands before recursing, so each child's own children go in under it. Items with
+            // null Children stop the recursion.
             Expand(item);
+
+            if (item.Children == null)
+                return;
 
             foreach (var child in item.Children)
             {
