@@ -50,7 +50,8 @@ namespace Common.Utils.Logging
                 int i = 1;
                 foreach (Exception lex in typeLoadEx.LoaderExceptions)
                 {
-                    Message(level, "LOADER EXCEPTION ({0})".FormatEx(i), lex);
+                    if (lex != null)
+                        Message(level, "LOADER EXCEPTION ({0})".FormatEx(i), lex);
                     i++;
                 }
             }

@@ -148,7 +148,8 @@ namespace Common.UI.ServiceLocator.Impl
                 // Each loader exception is written with its own message, and its inner chain,
                 // through recursion.
                 foreach (Exception subEx in reTyLoEx.LoaderExceptions)
-                    sb.AppendLine(ExceptionToString(subEx, true));
+                    if (subEx != null)
+                        sb.AppendLine(ExceptionToString(subEx, true));
             }
 
             // Inner exceptions are walked in a loop, not by recursion, so their loader exceptions
