@@ -32,11 +32,18 @@ namespace Common.UI.ServiceLocator.Impl
             {
                 // Read with the system ANSI code page, the same encoding used after a new
                 // download.
-                string contents = File.ReadAllText(datFileName, Encoding.Default);
-                // A malformed cached file makes ParseContents throw, outside the try below, so
-                // Init fails.
-                this._postNumberDictionary = ParseContents(contents);
-                oldDataOk = this._postNumberDictionary != null;
+                try
+                {
+                    string contents = File.ReadAllText(datFileName, Encoding.Default);
+                    // A malformed cached file makes ParseContents throw; it is then ignored and
+                    // the download below is still tried.
+                    this._postNumberDictionary = ParseContents(contents);
+                    oldDataOk = this._postNumberDictionary != null;
+                }
+                catch
+                {
+                    oldDataOk = false;
+                }
             }
 
             try
