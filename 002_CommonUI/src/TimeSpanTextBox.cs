@@ -195,7 +195,7 @@ namespace Common.UI
         }
 
         /// <summary>
-        /// Hours above 23 reset to 00 and keep the field selected, otherwise the caret moves on;
+        /// Hours above 23 reset to 00 and keep the field selected, otherwise the caret moves on after the second digit;
         /// minutes or seconds above 59 reset to 00 and are reported to the caller.
         /// </summary>
         private bool CoerceCurrentPositionTime()
@@ -209,7 +209,7 @@ namespace Common.UI
                         Hours = 0;
                         SelectCurrentTime();
                     }
-                    else
+                    else if (CaretIndex == 2)
                         NextTimePosition();
                     break;
                 case TimeSpanTextBox.TimePositions.Minutes:
