@@ -6,7 +6,7 @@ namespace Common.UI
 {
     /// <summary>
     /// These helpers only see items that already have generated containers. Collapsed or
-    /// virtualized branches have none, so those branches are skipped or the search stops there.
+    /// virtualized branches have none, so those branches are skipped.
     /// </summary>
     public static class TreeViewExtensions
     {
@@ -104,9 +104,9 @@ namespace Common.UI
                 // Since it's possible for containers to be virtualized away (aka, not exist), we need to check for null!
                 if (subContainer == null)
                 {
-                    // A missing container ends the whole search with null, even when later
-                    // siblings could still hold the item.
-                    return null;
+                    // A missing container is skipped, since later siblings could still hold the
+                    // item.
+                    continue;
                 }
                 // First, we can see if the current subContainer might contain the item.
                 var itemContainer = (TreeViewItem)subContainer.ItemContainerGenerator.ContainerFromItem(item);
@@ -150,8 +150,8 @@ namespace Common.UI
                 TreeViewItem subContainer = (TreeViewItem)parentItemContainerGenerator.ContainerFromItem(subItem);
                 if (subContainer == null)
                 {
-                    // As in ContainerFromItem, one missing container ends the search with -1.
-                    return -1;
+                    // As in ContainerFromItem, a missing container is skipped.
+                    continue;
                 }
                 int index = subContainer.ItemContainerGenerator.IndexFromContainer(container);
                 if (index != -1)
@@ -200,7 +200,7 @@ namespace Common.UI
                 TreeViewItem subContainer = (TreeViewItem)parentItemContainerGenerator.ContainerFromItem(subItem);
                 if (subContainer == null)
                 {
-                    return null;
+                    continue;
                 }
 
                 var contained = subContainer.ItemContainerGenerator.ItemFromContainer(container);
