@@ -443,13 +443,14 @@ namespace Common.UI.ViewModels
 		public void AddDays(int days)
 		{
 			// A null date is left null, so only the dates that are set are shifted.
+			DateTime? end = DeliveryDateEnd;
 			if (DeliveryDateBegin != null)
 			{
 				DeliveryDateBegin = DeliveryDateBegin.Value.AddDays(days);
 			}
-			if (DeliveryDateEnd != null)
+			if (end != null)
 			{
-				DeliveryDateEnd = DeliveryDateEnd.Value.AddDays(days);
+				DeliveryDateEnd = end.Value.AddDays(days);
 			}
 		}
 		public override string ToString()
