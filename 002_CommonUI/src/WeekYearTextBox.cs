@@ -269,8 +269,10 @@ namespace Common.UI
             }
 
             var wy = TimeTools.GetWeekNumberAndYear(newDateTime);
-            parent.Week = wy.Week;
-            parent.Year = wy.Year;
+            // Week and year are written in one text change so no intermediate week/year pair is
+            // pushed back into DateTime.
+            parent.Text = wy.Week.ToString().PadLeft(2, '0') + "/" + wy.Year.ToString().PadLeft(4, '0');
+            parent.CaretIndex = 6;
         }
     }
 }
