@@ -294,7 +294,7 @@ namespace Common.UITelerik.Classes
                 {
                     if (x.Exception != null)
                     {
-                        _log.Error(x.Exception);
+                        _log?.Error(x.Exception);
                     }
 
                     if (fullRefresh)
