@@ -173,12 +173,14 @@ namespace Common.UITelerik.Controls
       RadGridView gridView = sender as RadGridView;
       IList sourceList = GetSelectedItems(gridView) as IList;
 
-      // After a data load the grid may have dropped its selection. The source list's items are
-      // then replayed as additions, so the source list keeps them.
+      // After a data load the grid may have dropped its selection. The grid is then reselected
+      // from the source list, so both hold the same items.
       if (gridView.SelectedItems.Count == 0)
       {
-        SelectionChangeEventArgs selectionChangedArgs = new SelectionChangeEventArgs(new List<object>(), sourceList.Cast<object>().ToList());
-        UpdateSourceList(gridView, selectionChangedArgs);
+        DataGridsAndInitiatedSelectionChange dataGridsAndInitiatedSelectionChange = selectedItemsSources[sourceList.GetHashCode()];
+        dataGridsAndInitiatedSelectionChange.InitiatedSelectionChange = true;
+        UpdateDataGrid(gridView, sourceList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        dataGridsAndInitiatedSelectionChange.InitiatedSelectionChange = false;
       }
     }
 
