@@ -134,13 +134,11 @@ namespace Common.UITelerik.Controls
 
     private void RadGridViewCustomColumns_DataLoaded(object sender, EventArgs e)
     {
-      // If loading cleared the grid's selection while AllSelectedItems still has items, they are
-      // replayed as additions. The Contains check later keeps them from being duplicated.
+      // If loading cleared the grid's selection while AllSelectedItems still has items, the grid's
+      // selection is restored from AllSelectedItems.
       if (SelectedItems.Count == 0 && AllSelectedItems != null && AllSelectedItems.Count > 0)
       {
-        SelectionChangeEventArgs selectionChangedArgs = new SelectionChangeEventArgs(new List<object>(),
-                                                                                     AllSelectedItems.Cast<object>().ToList());
-        UpdateAllSelectedItems(this, selectionChangedArgs);
+        UpdateSelectedItems();
       }
     }
 
@@ -367,7 +365,11 @@ namespace Common.UITelerik.Controls
       for (int i = _selectedItemsBackup.Count - 1; i >= 0 ; i--)
       {
         object item = _selectedItemsBackup[i];
-        if (Items.Contains(item))
+        if (AllSelectedItems != null && !AllSelectedItems.Contains(item))
+        {
+          _selectedItemsBackup.RemoveAt(i);
+        }
+        else if (Items.Contains(item))
         {
           _selectedItemsBackup.Remove(item);
           SelectedItems.Add(item);
