@@ -20,6 +20,7 @@ namespace Common.UITelerik.ViewModels
             {
                 _key = value;
                 OnPropertyChanged(nameof(Key));
+                OnPropertyChanged(nameof(Text));
             }
         }
 
@@ -34,6 +35,7 @@ namespace Common.UITelerik.ViewModels
             {
                 _value = value;
                 OnPropertyChanged(nameof(Value));
+                OnPropertyChanged(nameof(Text));
                 ValueChanged?.Invoke(this);
             }
         }
