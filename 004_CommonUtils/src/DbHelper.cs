@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Common.Utils
 {
@@ -120,9 +121,11 @@ namespace Common.Utils
             // Only lines that begin with "--" in the first column are dropped; indented or
             // trailing comments stay in.
             var scriptWithoutComments = string.Join("\n", script.Split('\n').Where(o => !o.StartsWith("--")));
-            // The split is plain text and case-sensitive. A separator inside a string literal or
-            // identifier, such as "GOTO" or 'a;b', splits the command as well.
-            var commands = scriptWithoutComments.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
+            // The split is case-sensitive. "GO" splits only when it stands alone on a line; a ";"
+            // inside a string literal or identifier, such as 'a;b', splits the command as well.
+            var commands = separateWithGo
+                ? Regex.Split(scriptWithoutComments, @"^\s*GO\s*$", RegexOptions.Multiline)
+                : scriptWithoutComments.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries);
             var commandsNotEmpty = commands.Where(o => !string.IsNullOrWhiteSpace(o));
             var cleanedCommands = commandsNotEmpty.Select(o => o.Trim()).ToList();
             return cleanedCommands;
