@@ -70,24 +70,35 @@ namespace Common.Utils
             var multipart = new MimeKit.Multipart("mixed");
             multipart.Add(bodyPart);
 
-            if (fileAttachmentPaths != null)
+            var attachmentStreams = new List<Stream>();
+            try
             {
-                foreach (var fileAttachmentPath in fileAttachmentPaths)
+                if (fileAttachmentPaths != null)
                 {
-                    var attachment = new MimeKit.MimePart
+                    foreach (var fileAttachmentPath in fileAttachmentPaths)
                     {
-                        Content = new MimeKit.MimeContent(File.OpenRead(fileAttachmentPath)),
-                        ContentDisposition = new MimeKit.ContentDisposition(MimeKit.ContentDisposition.Attachment),
-                        ContentTransferEncoding = MimeKit.ContentEncoding.Base64,
-                        FileName = Path.GetFileName(fileAttachmentPath)
-                    };
+                        var attachmentStream = File.OpenRead(fileAttachmentPath);
+                        attachmentStreams.Add(attachmentStream);
+                        var attachment = new MimeKit.MimePart
+                        {
+                            Content = new MimeKit.MimeContent(attachmentStream),
+                            ContentDisposition = new MimeKit.ContentDisposition(MimeKit.ContentDisposition.Attachment),
+                            ContentTransferEncoding = MimeKit.ContentEncoding.Base64,
+                            FileName = Path.GetFileName(fileAttachmentPath)
+                        };
 
-                    multipart.Add(attachment);
+                        multipart.Add(attachment);
+                    }
                 }
-            }
 
-            message.Body = multipart;
-            SendMessage(message);
+                message.Body = multipart;
+                SendMessage(message);
+            }
+            finally
+            {
+                foreach (var attachmentStream in attachmentStreams)
+                    attachmentStream.Dispose();
+            }
         }
 
         private void SendMessage(MimeMessage messageToSend)
