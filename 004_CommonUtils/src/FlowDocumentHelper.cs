@@ -61,13 +61,33 @@ namespace Common.Utils
 
             if (flowDoc.Blocks.FirstBlock is Paragraph)
             {
-                // This offset counts symbols, not characters, so the match can be misplaced when
-                // the paragraph holds inline element boundaries before the match.
-                var start = textRange.Start.GetPositionAtOffset(index);
-                var end = textRange.Start.GetPositionAtOffset(index + existingText.Length);
+                // Offsets are counted in text characters, skipping inline element boundaries.
+                var start = GetPositionAtCharOffset(textRange.Start, index);
+                var end = GetPositionAtCharOffset(textRange.Start, index + existingText.Length);
                 var textRange2 = new TextRange(start, end);
                 textRange2.Text = newText;
             }
+        }
+
+        private static TextPointer GetPositionAtCharOffset(TextPointer start, int offset)
+        {
+            var navigator = start;
+            while (navigator != null)
+            {
+                if (navigator.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.Text)
+                {
+                    var runLength = navigator.GetTextRunLength(LogicalDirection.Forward);
+                    if (offset <= runLength)
+                        return navigator.GetPositionAtOffset(offset);
+                    offset -= runLength;
+                    navigator = navigator.GetPositionAtOffset(runLength);
+                }
+                else
+                {
+                    navigator = navigator.GetNextContextPosition(LogicalDirection.Forward);
+                }
+            }
+            return null;
         }
 
 
@@ -129,10 +149,12 @@ namespace Common.Utils
             var doc1Range = new System.Windows.Documents.TextRange(from.ContentStart, from.ContentEnd);
             using (System.IO.MemoryStream doc1Stream = new MemoryStream())
             {
-                // The XAML written first and the XamlPackage written after it share one stream,
-                // and the stream position is left at its end before Load.
+                // The XAML written first is cleared before the XamlPackage is written, and the
+                // stream is rewound before Load.
                 System.Windows.Markup.XamlWriter.Save(doc1Range, doc1Stream);
+                doc1Stream.SetLength(0);
                 doc1Range.Save(doc1Stream, System.Windows.DataFormats.XamlPackage);
+                doc1Stream.Position = 0;
                 TextRange doc2TextRange = new TextRange(to.ContentEnd, to.ContentEnd);
                 doc2TextRange.Load(doc1Stream, System.Windows.DataFormats.XamlPackage);
             }
