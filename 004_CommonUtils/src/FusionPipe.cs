@@ -43,7 +43,15 @@ namespace Common.Utils
 
 			_pipeClient = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out, PipeOptions.Asynchronous);
 			// Waits up to 5000 ms and throws TimeoutException if no server is listening.
-			_pipeClient.Connect(5000);
+			try
+			{
+				_pipeClient.Connect(5000);
+			}
+			catch
+			{
+				ClosePipeClient();
+				throw;
+			}
 
 			WriteMessage("Connected to pipe");
 		}
@@ -167,6 +175,19 @@ namespace Common.Utils
 					catch (Exception ex)
 					{
 						WriteError("CreateCallbackObjectFromStream Exception!", ex);
+
+						try
+						{
+							_pipeServer?.Dispose();
+							_pipeServer = null;
+
+							//Create new stream server
+							CreatePipeServerStream((Func<TPipeObject, Task>)ar.AsyncState);
+						}
+						catch (Exception innerEx)
+						{
+							WriteError("CreateCallbackObjectFromStream Exception!", innerEx);
+						}
 					}
 				}
 			}
@@ -181,6 +202,12 @@ namespace Common.Utils
 			if (_pipeClient == null)
 			{
 				wasClosed = true;
+				OpenPipeClient();
+			}
+			else if (!_pipeClient.IsConnected)
+			{
+				// A previous send closed the stream; each message needs its own connection.
+				ClosePipeClient();
 				OpenPipeClient();
 			}
 
