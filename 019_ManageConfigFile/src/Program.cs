@@ -47,7 +47,6 @@ namespace ManageConfigFile
                     // node at the start of the parent.
                     var parentNode = newConnectionString.ParentNode;
                     parentNode.RemoveChild(newConnectionString);
-                    newDoc.Save(msiFilePath);
 
                     // The old node belongs to the other document, so it must be deep-imported
                     // before it can be inserted here.

@@ -38,7 +38,6 @@ namespace Common.Utils.Misc
                     XmlNode? previousSibling = targetConnectionStringNode.PreviousSibling;
                     connectionStringRootNode = targetConnectionStringNode.ParentNode;
                     connectionStringRootNode.RemoveChild(targetConnectionStringNode);
-                    targetConfig.Save(targetConfigFile);
 
                     // A node from another document has to be imported before it can be inserted.
                     XmlNode importedNode = targetConfig.ImportNode(backupConnectionStringNode, true);
