@@ -29,9 +29,13 @@ namespace Common.Utils
                 // converting the text to the indexer's parameter type.
                 if (part.StartsWith("["))
                 {
-                    // Throws a NullReferenceException when the current type has no indexer, since
-                    // GetIndexerProperty then returns null.
+                    // When the current type has no indexer, GetIndexerProperty returns null and
+                    // the step gives null.
                     var indexer = GetIndexerProperty(value.GetType());
+
+                    if (indexer == null)
+                        return null;
+
                     var index = indexer.GetIndexParameters()[0];
                     var type2 = index.ParameterType;
 
@@ -90,12 +94,23 @@ namespace Common.Utils
 
                     var indexer = GetIndexerProperty(subValue.GetType());
 
+                    if (indexer == null)
+                        return null;
+
                     // A non-integer index here gives null, while the bare "[...]" form accepts any
                     // convertible type.
                     if (!int.TryParse(arkward[1].Trim('[', ']'), out int indexValue))
                         return null;
 
-                    value = indexer.GetValue(subValue, new object[] { indexValue });
+                    try
+                    {
+                        value = indexer.GetValue(subValue, new object[] { indexValue });
+                    }
+                    catch (TargetInvocationException ex)
+                    {
+                        Services.Get<ILogWriter>().Warning(ex);
+                        return null;
+                    }
                 }
                 else
                 {

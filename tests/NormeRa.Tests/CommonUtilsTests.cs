@@ -14,6 +14,7 @@ namespace NormeRa.Tests
 		{
 			public string Name { get; set; }
 			public Customer Parent { get; set; }
+			public List<string> Orders { get; set; }
 		}
 
 		[Fact]
@@ -25,6 +26,16 @@ namespace NormeRa.Tests
 
 			Assert.Equal("Ann & Co of Group: ABC, []", template.Render("{customer.Name} of {customer.Parent.Name}: {!upper,abc}, [{missing}]"));
 			Assert.Equal("Ann &amp; Co", template.Render("{customer.Name}", escapeXmlSpecialChars: true));
+		}
+
+		[Fact]
+		public void StringTemplateLeavesAnIndexPastTheListEmpty()
+		{
+			ZALRIRO.Common.Utils.Services.OverrideSingleton(Answering<ZALRIRO.Common.Utils.ILogWriter>.Create(call => null));
+			var template = new StringTemplate();
+			template.AddVariable("customer", new Customer { Name = "Ann", Orders = new List<string> { "K-1001" } });
+
+			Assert.Equal("Ann: K-1001, []", template.Render("{customer.Name}: {customer.Orders[0]}, [{customer.Orders[1]}]"));
 		}
 
 		[Fact]
