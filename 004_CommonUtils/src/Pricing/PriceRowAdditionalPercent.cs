@@ -43,7 +43,8 @@ namespace Common.Utils.Pricing
                     // Editing Total solves for the multiplier against the group sum, Total /
                     // TotalMultiplier. If that sum is zero or not a number, the multiplier falls
                     // back to 1.
-                    TotalMultiplier = value.Value.GetActualNumberOrZero() / (Total.Value / TotalMultiplier).GetActualNumberOrNull() ?? 1;
+                    var groupSum = (Total.Value / TotalMultiplier).GetActualNumberOrNull();
+                    TotalMultiplier = groupSum == 0 ? 1 : value.Value.GetActualNumberOrZero() / groupSum ?? 1;
                 },
                 (() => false));
         }
