@@ -42,6 +42,8 @@ namespace Common.Utils.Pricing
             InitialPrice = new GenericPriceCellValue<double?>(() => _initialPrice, value =>
             {
                 _initialPrice = value;
+                _subtotal = _multiplier1 * _initialPrice;
+                _total = _multiplier2 * _subtotal;
                 PriceRowProvider.Refresh();
             }, () => true);
             Subtotal = new GenericPriceCellValue<double?>(() => _subtotal, value =>
@@ -86,18 +88,18 @@ namespace Common.Utils.Pricing
                     return InitialPrice != null;
                 case nameof(Change1):
                     // These edits divide by the price, so a zero price disables them.
-                    return !(InitialPrice == null || InitialPrice.Value == 0);
+                    return !(InitialPrice?.Value == null || InitialPrice.Value == 0);
                 case nameof(Subtotal):
                 case nameof(DisplaySubtotal):
-                    return !(InitialPrice == null || InitialPrice.Value == 0);
+                    return !(InitialPrice?.Value == null || InitialPrice.Value == 0);
                 case nameof(Multiplier2):
                 case nameof(ProfitPercent2):
                     return Subtotal != null;
                 case nameof(Change2):
-                    return !(Subtotal == null || Subtotal.Value == 0);
+                    return !(Subtotal?.Value == null || Subtotal.Value == 0);
                 case nameof(Total):
                 case nameof(DisplayTotal):
-                    return !(Subtotal == null || Subtotal.Value == 0);
+                    return !(Subtotal?.Value == null || Subtotal.Value == 0);
                 default:
                     return base.IsPropertyEditable(property);
             }
