@@ -81,7 +81,7 @@ namespace Common.Utils.Spreadsheet
                 return null;
             // A used range of one cell gives a scalar Value2, not an array, so that case ends in
             // null.
-            if (worksheet.UsedRange.Value2.GetType().IsArray)
+            if (worksheet.UsedRange.Value2?.GetType().IsArray == true)
             {
                 // Value2 comes back as a 1-based array, so the loops below run from 1 and add 1 to
                 // zero-based column indexes.
