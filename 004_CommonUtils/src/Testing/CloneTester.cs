@@ -286,14 +286,14 @@ namespace Common.Utils.Testing
 
             foreach (var item1 in enumerable1)
             {
-                var match = enumerable2.Where(item2 => equalsFunc(item1, item2)).FirstOrDefault();
-                // A default(T2) match, such as null or 0 for value types, cannot be told apart
-                // from "no match" here.
-                if (match == null)
+                var matchIndex = enumerable2.FindIndex(item2 => equalsFunc(item1, item2));
+                // The index tells "no match" apart from a default(T2) match, such as null or 0
+                // for value types.
+                if (matchIndex < 0)
                 {
                     return false;
                 }
-                enumerable2.Remove(match);
+                enumerable2.RemoveAt(matchIndex);
             }
 
             if (enumerable2.Count > 0)
