@@ -218,7 +218,7 @@ namespace ZALRIRO.Common.Utils
             }
 
             return sortableList
-                .OrderBy(x => x.Item2)
+                .OrderBy(x => x.Item2 < 0 ? int.MaxValue : x.Item2) // not found (-1) sorts last
                 .ThenBy(x => x.Item3)
                 .Select(x => x.Item1)
                 .ToList();

@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Text;
 using Xunit;
 using ZALRIRO.Common.Utils;
+using ZALRIRO.Common.Utils.Extensions;
 using ZALRIRO.Common.Utils.Helpers;
 
 namespace NormeRa.Tests
@@ -34,6 +36,17 @@ namespace NormeRa.Tests
 			var payload = Encoding.UTF8.GetString(Convert.FromBase64String(parts[1].PadRight((parts[1].Length + 3) / 4 * 4, '=')));
 			var forged = Convert.ToBase64String(Encoding.UTF8.GetBytes(payload.Replace("Sales", "Owner"))).TrimEnd('=');
 			Assert.False(TokenManager.IsValidToken(Secret, parts[0] + "." + forged + "." + parts[2]));
+		}
+
+		// A search text that is not found gives -1, and the auto-complete sort still lists it after the matches.
+		[Fact]
+		public void TextNotFoundIsMinusOneAndSortsLast()
+		{
+			Assert.Equal(-1, "OAK".BoyerMooreHorspoolSimpleSearch("BIRCH"));
+
+			var sorted = new[] { "Birch", "Dark oak", "Oak" }.CustomValueSort("oak", null);
+
+			Assert.Equal(new object[] { "Oak", "Dark oak", "Birch" }, sorted.Cast<object>());
 		}
 
 		[Theory]

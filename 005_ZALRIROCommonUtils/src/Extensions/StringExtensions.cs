@@ -228,7 +228,7 @@ namespace ZALRIRO.Common.Utils.Extensions
         public static int BoyerMooreHorspoolSimpleSearch(this string pattern, string text)
         {
             // Despite the name this is a plain right-to-left compare shifting by one each time. No
-            // match returns 999, which is also a valid index in long texts.
+            // match returns -1.
             int patternLen = pattern.Length;
             int textLen = text.Length;
             int pattPos = 0;
@@ -249,7 +249,7 @@ namespace ZALRIRO.Common.Utils.Extensions
                 //next starting position...
                 pattPos++;
             }
-            return 999; //not found
+            return -1; //not found
         }
 
         /// <summary>
