@@ -25,7 +25,7 @@ namespace ZALRIRO.Common.Utils.Helpers
                     if (appAssembly != null)
                     {
                         var namedType = appAssembly.EntryPoint?.DeclaringType;
-                        if (namedType != null)
+                        if (namedType?.Namespace != null)
                         {
                             // Keeps only the first namespace segment of the entry point type, e.g.
                             // "ZALRIRO.App.Program" gives "ZALRIRO".
