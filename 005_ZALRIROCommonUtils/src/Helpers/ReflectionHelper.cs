@@ -220,15 +220,20 @@ namespace ZALRIRO.Common.Utils.Helpers
        /// </summary>
        public static object CreateInstance(this Type type, params (Type, object)[] parameters)
         {
-            if (!_createObjFunctions.ContainsKey(type))
+            var types = parameters.Select(x => x.Item1).ToArray();
+            Delegate delegatee;
+            lock (_createObjFunctions)
             {
-                var types = parameters.Select(x => x.Item1).ToArray();
-                var delegatee = type.CreateConstructorFactory(types);
-                _createObjFunctions.Add(type, delegatee);
+                if (!_createObjFunctions.TryGetValue(type, out delegatee)
+                    || !delegatee.GetType().GetMethod("Invoke").GetParameters().Select(p => p.ParameterType).SequenceEqual(types))
+                {
+                    delegatee = type.CreateConstructorFactory(types);
+                    _createObjFunctions[type] = delegatee;
+                }
             }
             // DynamicInvoke checks and converts the arguments at run time. That makes it slower
             // than a typed call, but it lets one cache hold factories of any signature.
-            return _createObjFunctions[type].DynamicInvoke(parameters.Select(x => x.Item2).ToArray());
+            return delegatee.DynamicInvoke(parameters.Select(x => x.Item2).ToArray());
         }
 
         private static Delegate CreateConstructorFactory(this Type type,  params Type[] parameterTypes)
@@ -240,7 +245,7 @@ namespace ZALRIRO.Common.Utils.Helpers
             var objectParameterTypes = new Type[parameterTypes.Length];
             for (int i = 0; i < objectParameterTypes.Length; i++)
             {
-                objectParameterTypes[i] = typeof(object);
+                objectParameterTypes[i] = parameterTypes[i];
             }
             // Owning the method by the target type with skipVisibility lets the emitted code reach
             // that type's non-public members.
@@ -510,7 +515,7 @@ namespace ZALRIRO.Common.Utils.Helpers
             var setMethod = typeBuilder.DefineMethod("set_" + propertyName,
                 MethodAttributes.Public,
                 typeof(void),
-                null);
+                new[] { propertyType });
             setMethod.Define(typeBuilder, setExpression);
 
             propertyBuilder.SetGetMethod(getMethod);
