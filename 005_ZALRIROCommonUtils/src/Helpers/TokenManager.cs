@@ -345,12 +345,12 @@ namespace ZALRIRO.Common.Utils.Helpers
             var guidClaim = claimsIdentity.FindFirst("http://schemas.microsoft.com/ws/2008/06/identity/claims/primarysid");
 
             // Without primarysid the token must come from the user overload; a valid token lacking
-            // nameidentifier or name would throw here rather than return null.
+            // nameidentifier or name yields a session with id 0 and no username.
             if (guidClaim == null) // Implies regular user session (not guid session)
             {
                 // Int32.Parse throws on a non-numeric id.
-                int id = Int32.Parse(userIdClaim.Value);
-                string username = claimsIdentity.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name").Value;
+                int id = userIdClaim != null ? Int32.Parse(userIdClaim.Value) : 0;
+                string username = claimsIdentity.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name")?.Value;
                 string firstName = GetClaimOrDefault(claimsIdentity, "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/givenname");
                 string lastName = GetClaimOrDefault(claimsIdentity, "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/surname");
                 string email = GetClaimOrDefault(claimsIdentity, "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress");
