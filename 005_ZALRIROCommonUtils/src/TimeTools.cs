@@ -166,22 +166,22 @@ namespace ZALRIRO.Common.Utils
 
             public static bool operator >(WeekAndYear a, WeekAndYear b)
             {
-                return a.GetIntValue() > b.GetIntValue();
+                return a.CompareTo(b) > 0;
             }
 
             public static bool operator <(WeekAndYear a, WeekAndYear b)
             {
-                return a.GetIntValue() < b.GetIntValue();
+                return a.CompareTo(b) < 0;
             }
 
             public static bool operator >=(WeekAndYear a, WeekAndYear b)
             {
-                return a.GetIntValue() >= b.GetIntValue();
+                return a.CompareTo(b) >= 0;
             }
 
             public static bool operator <=(WeekAndYear a, WeekAndYear b)
             {
-                return a.GetIntValue() <= b.GetIntValue();
+                return a.CompareTo(b) <= 0;
             }
 
             /// <summary>
@@ -206,7 +206,7 @@ namespace ZALRIRO.Common.Utils
 
             public int CompareTo(WeekAndYear other)
             {
-                return GetIntValue().CompareTo(other.GetIntValue());
+                return ((long)Year * 100 + Week).CompareTo((long)other.Year * 100 + other.Week);
             }
         }
     }
