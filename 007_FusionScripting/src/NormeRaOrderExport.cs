@@ -1112,10 +1112,10 @@ namespace Fusion.Scripting
                     // is 105.
                     double retail = Convert.ToDouble( roomObj.RetailIncVatPrice ) / ( 1 + ( roomObj.VAT / 100 ) ) + surcharge;
                     _ = WriteElement( _object, file, indentation + 2, "Retail", retail.ToString( "F5", CultureInfo.InvariantCulture ) );
-                    // Basic and Trade go through Convert.ToString, so they follow the current
-                    // culture, unlike the invariant-formatted values.
-                    _ = WriteElement( _object, file, indentation + 2, "Basic", Convert.ToString( roomObj.BasicPrice ) );
-                    _ = WriteElement( _object, file, indentation + 2, "Trade", Convert.ToString( roomObj.TradePrice ) );
+                    // Basic and Trade go through Convert.ToString with the invariant culture, like
+                    // the other formatted values.
+                    _ = WriteElement( _object, file, indentation + 2, "Basic", Convert.ToString( roomObj.BasicPrice, CultureInfo.InvariantCulture ) );
+                    _ = WriteElement( _object, file, indentation + 2, "Trade", Convert.ToString( roomObj.TradePrice, CultureInfo.InvariantCulture ) );
                     _ = WriteEndElement( _object, file, indentation + 1, "Prices" );
 
                     _ = WriteCatalogue( _object, file, indentation + 1, roomObj.GetObjectsCatRef() );
@@ -1627,7 +1627,7 @@ namespace Fusion.Scripting
                         roomAttrs.AddItem( "Room" );
                         roomAttrs.AddItem( _object.RoomTitle );
                         roomAttrs.AddItem( "Deposit" );
-                        roomAttrs.AddItem( Convert.ToString( _object.Deposit ) );
+                        roomAttrs.AddItem( Convert.ToString( _object.Deposit, CultureInfo.InvariantCulture ) );
                         roomAttrs.AddItem( "DepositDate" );
                         roomAttrs.AddItem( _object.DepositDate );
                         roomAttrs.AddItem( "SellerLogin" );
