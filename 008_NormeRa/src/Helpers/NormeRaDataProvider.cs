@@ -185,9 +185,9 @@ namespace NormeRa.Helpers
 
         public TransactionData GetOneTransaction(Guid transactionGuid)
         {
-            // The context is disposed on return, so the transaction and its row provider outlive
-            // the context that loaded them.
-            using (var sales = Services.Get<ISalesDataContext>())
+            // The context is kept open on return, as the transaction and its row provider keep
+            // using the context that loaded them.
+            var sales = Services.Get<ISalesDataContext>();
             {
                 var item = sales.GetQuery<Transaction>().SingleOrDefault(o => o.Id == transactionGuid);
                 if (item == null) { throw new Exception("Cannot find transaction"); }
