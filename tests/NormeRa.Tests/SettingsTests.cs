@@ -166,6 +166,24 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// A report's settings: a list value added and taken back again before saving, and a single value.
+		[Fact]
+		public void ReportSettingsAddedBeforeSavingAreSavedBesideOneTakenBack()
+		{
+			var database = ArchiveAndSendTests.InMemory.Context();
+			var user = Administrator("Settings_GlobalSettingsEditing");
+			database.Set<User>().Add(user);
+			var manager = new NormeRa.Helpers.ReportManager(user.Id, null);
+			manager.Load(database.As<ISalesDataContext>());
+
+			manager.SetCollectionSetting("columns", new[] { "Price", "Qty" });
+			manager.SetCollectionSetting("columns", new[] { "Qty" });
+			manager.SetSetting("paper", "A4");
+			manager.Save(database.As<ISalesDataContext>());
+
+			Assert.Equal(new[] { "Qty", "A4" }, database.Set<UserSetting>().Select(o => o.Value));
+		}
+
 		[Fact]
 		public void DetectCataloguesActivatesEveryIdOfAGroupLine()
 		{

@@ -62,7 +62,7 @@ namespace NormeRa.Helpers
             foreach (var userSetting in context.GetQuery<UserSetting>().Where(o => allIdsToDelete.Contains(o.Id)))
                 context.DeleteObject(userSetting);
 
-            _userSettings.RemoveAll(o => allIdsToDelete.Contains(o.Id));
+            _userSettings.RemoveAll(o => _deletedUserSettings.Contains(o));
             _deletedUserSettings.Clear();
 
             foreach (var userSetting in _userSettings)
