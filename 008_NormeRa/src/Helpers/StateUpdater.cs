@@ -80,6 +80,7 @@ namespace NormeRa.Helpers
 				_backgroundThread.RunWorkerCompleted += PollBackgroundThread_RunWorkerCompleted;
 				_backgroundThread.ProgressChanged += _progressCallBack;
 				_backgroundThread.WorkerReportsProgress = true;
+				_backgroundThread.WorkerSupportsCancellation = true;
 				// The flag is reset after the worker is started, so a Stop issued before this
 				// point is overwritten.
 				_backgroundThread.RunWorkerAsync(_stateData);
@@ -89,14 +90,19 @@ namespace NormeRa.Helpers
 
 		public void Stop()
 		{
-			// The worker only sees this after its next wake-up, at most one poll interval later.
+			// The worker is woken at once so it sees the cancellation without waiting for a poll.
 			_stateData.IsCancelled = true;
+			_backgroundThread.CancelAsync();
+			var checkedEvent = _stateData.StatesCheckedEvent;
+			if (checkedEvent != null)
+				checkedEvent.Set();
 			_backgroundThread.Dispose();
 			_backgroundThread = null;
 		}
 
 		private void PollBackgroundThread_DoWork(object sender, DoWorkEventArgs e)
 		{
+			var worker = (BackgroundWorker)sender;
 			var data = e.Argument as StateData;
 
 			if (data != null)
@@ -106,12 +112,12 @@ namespace NormeRa.Helpers
 				// disposing the timer ends polling when the loop exits.
 				using (var timer = new System.Threading.Timer(data.CallBack, data, 10000, data.PollFrequency))
 				{
-					while (!_stateData.IsCancelled)
+					while (!worker.CancellationPending)
 					{
 						// Blocks until CheckStates signals, so progress is reported once per poll.
 						data.StatesCheckedEvent.WaitOne(Timeout.Infinite, false);
-						if (!_stateData.IsCancelled)
-							_backgroundThread.ReportProgress(100, data.StateResults);
+						if (!worker.CancellationPending)
+							worker.ReportProgress(100, data.StateResults);
 					}
 				}
 			}
@@ -133,6 +139,8 @@ namespace NormeRa.Helpers
 
 			if (!data.IsCancelled)
 			{
+				try
+				{
 				using (var salesDataContext = Services.Get<ISalesDataContext>())
 				{
 					var supplier = TransactionSender.GetDefaultSupplier(salesDataContext, _messageService, _loginService); 
@@ -180,6 +188,11 @@ namespace NormeRa.Helpers
 							Services.Get<ILogWriter>().Error(e);
 						}
 					}
+				}
+				}
+				catch (Exception ex)
+				{
+					Services.Get<ILogWriter>().Error(ex);
 				}
 			}
 
