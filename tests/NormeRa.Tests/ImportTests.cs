@@ -1,9 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Xml.Linq;
 using Common.Licensing;
 using Common.UI.ServiceLocator;
 using Common.UI.Windows;
+using Fusion.Scripting;
 using NormeRa.Helpers;
 using NormeRa.PelviVan.Data;
 using NormeRa.UserManagement;
@@ -44,13 +48,13 @@ namespace NormeRa.Tests
 			return database;
 		}
 
-		private static Transaction Import(ArchiveAndSendTests.InMemory database, User user)
+		private static Transaction Import(ArchiveAndSendTests.InMemory database, User user, string file = null)
 		{
 			var login = new ArchiveAndSendTests.InMemory(typeof(ILoginService));
 			login.Answers["LoggedInUser"] = user;
 			Services.OverrideSingleton(login.As<ILoginService>());
 			var import = typeof(TransactionImporter).GetMethod("HandleFileSilent", BindingFlags.NonPublic | BindingFlags.Static);
-			return (Transaction)import.Invoke(null, new object[] { ExportExampleRoom(), database.As<ISalesDataContext>(), null });
+			return (Transaction)import.Invoke(null, new object[] { file ?? ExportExampleRoom(), database.As<ISalesDataContext>(), null });
 		}
 
 		private static TransactionSettingsSnapshot NewSnapshot() => TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
@@ -94,6 +98,26 @@ namespace NormeRa.Tests
 
 			Assert.True(order.Unit.Single(o => o.Name == "A60").IsRemoved);
 			Assert.False(order.Unit.Single(o => o.Name == "Y40").IsRemoved);
+		}
+
+		// Y40's DLT type sent without a DLT entry, which the import stores as entry -1, while the
+		// DLT entry filter is set.
+		[Fact]
+		public void UnitWithoutADltEntryImportsWhileTheDltEntryFilterIsSet()
+		{
+			var seller = ImportingUser("seller");
+			var database = ImportDatabase(NewSnapshot(), seller);
+			var settings = new ArchiveAndSendTests.InMemory(typeof(IPublicSettings));
+			settings.Answers["ImportIgnoreUnitsByDltEntryRegex"] = "^Tammi$";
+			Services.OverrideSingleton(settings.As<IPublicSettings>());
+			string file = ExportExampleRoom();
+			var xml = XDocument.Parse(FusionDecoder.FusionDecoder.ReadFusionFile(file));
+			xml.Descendants("Unit").Single(o => (string)o.Attribute("Name") == "Y40").Element("DLTType").Element("DLTEntry").Remove();
+			File.WriteAllText(file, NormeRaOrderExport.Encode(null, xml.Declaration + xml.ToString(SaveOptions.DisableFormatting)), Encoding.GetEncoding(1252));
+
+			var order = Import(database, seller, file);
+
+			Assert.Equal(-1, order.Unit.Single(o => o.Name == "Y40").DLTType.DLTEntry.Id);
 		}
 
 		// 30.2: Y40 removed in the order as the unit editor removes it, then "Update existing".

@@ -1147,7 +1147,7 @@ namespace NormeRa.Helpers
 
 						// A unit whose trimmed DLT entry matches the pattern is kept but marked
 						// removed, unlike the other filters, which skip the unit.
-						if (ignoreUnitsByDltEntryRegex != null && fusionUnit.DLTType.DLTEntry.Value != null && ignoreUnitsByDltEntryRegex.IsMatch(fusionUnit.DLTType.DLTEntry.Value.Trim()))
+						if (ignoreUnitsByDltEntryRegex != null && fusionUnit.DLTType.DLTEntry?.Value != null && ignoreUnitsByDltEntryRegex.IsMatch(fusionUnit.DLTType.DLTEntry.Value.Trim()))
 							newUnit.IsRemoved = true;
 
 						// A catalogue-specific setting takes precedence over the common
@@ -1204,7 +1204,7 @@ namespace NormeRa.Helpers
 
 						if (isCustomPricesFeatureEnabled)
                         {
-							var fusionCatalogue = _context.GetQuery<FusionCatalogue>().SingleOrDefault(o => o.FusionId == fusionUnit.CatalogueId.Value);
+							var fusionCatalogue = fusionUnit.CatalogueId == null ? null : _context.GetQuery<FusionCatalogue>().SingleOrDefault(o => o.FusionId == fusionUnit.CatalogueId.Value);
 							double? priceWithoutVat = _context.PriceListRepository.GetPriceWithoutVatForOrderCode(newUnit.OrderCode, newUnit.Dimensions, Services.Get<IObjectSelector>(), fusionCatalogue);
 							// A price-list price replaces the retail price. For example, 12.5 with
 							// 20 % VAT becomes 12.5 * 100 * 1.2 = 1500.
