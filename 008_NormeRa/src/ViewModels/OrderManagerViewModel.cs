@@ -111,13 +111,6 @@ namespace NormeRa.ViewModels
                     RefreshRecentItems();
                 }
 
-                // A selected root transaction is announced here and then again in the branch
-                // below, so listeners receive the message twice.
-                if (item is TransactionDataGridItem && item.Level == 0)
-                {
-                    Messenger.Send(PublicMessages.SelectedTransactionChanged, ((TransactionDataGridItem)item).Data.Transaction);
-                }
-
                 var transactionDataGridItem = item as TransactionDataGridItem;
                 var transactionUnionDataGridItem = item as TransactionUnionDataGridItem;
 
