@@ -281,12 +281,16 @@ namespace NormeRa.ViewModels.OrderSettings
         internal void Refresh(Transaction transaction)
         {
             TransactionNumber = transaction.TransactionNumber;
+            OnPropertyChanged("TransactionNumber");
             Order = transaction.Order;
+            OnPropertyChanged("Order");
             // Throws if the transaction has no loaded Customer.
             CustomerName = transaction.Customer.Name1;
             Title = transaction.Name;
+            OnPropertyChanged("Title");
             Status = (Transaction.StatusEnum)transaction.Status;
             DateCreated = transaction.DateAdded;
+            OnPropertyChanged("DateCreated");
             // The reference comparison holds only when both objects come from the same context.
             IsMainUnionTransaction = transaction.TransactionUnion != null && transaction.TransactionUnion.MainTransaction == transaction;
 
