@@ -212,24 +212,41 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 			}
 
 			TransactionAttachment attachment = null;
+			Exception addError = null;
 			IProgressContext progressPop = Services.Get<IProgress>().CreateNewProgress();
 			// The upload runs on a worker thread. The new list entry is only added if attachment
 			// has been assigned by the time Show returns.
 			Task.Factory.StartNew(() =>
 			{
-				progressPop.UpdateProgress(-1);
-				DbFile dbFile = _context.DbFileRepository.AddFile(file);
+				try
+				{
+					progressPop.UpdateProgress(-1);
+					DbFile dbFile = _context.DbFileRepository.AddFile(file);
 
-				attachment = _context.CreateObject<TransactionAttachment>();
-				attachment.Id = Guid.NewGuid();
-				attachment.SetAttachment(dbFile);
-				attachment.Filename = Path.GetFileName(file);
-				attachment.Transaction = _transaction;
-				_transaction.Attachments.Add(attachment);
-				_context.SaveChanges();
-				progressPop.Finish();
+					attachment = _context.CreateObject<TransactionAttachment>();
+					attachment.Id = Guid.NewGuid();
+					attachment.SetAttachment(dbFile);
+					attachment.Filename = Path.GetFileName(file);
+					attachment.Transaction = _transaction;
+					_transaction.Attachments.Add(attachment);
+					_context.SaveChanges();
+				}
+				catch (Exception ex)
+				{
+					addError = ex;
+				}
+				finally
+				{
+					progressPop.Finish();
+				}
 			});
 			Services.Get<IProgress>().Show(progressPop);
+
+			if (addError != null)
+			{
+				Services.Get<Common.UI.ServiceLocator.IMessage>().ShowDialog(addError.Message);
+				return;
+			}
 
 			if (attachment != null)
 			{
