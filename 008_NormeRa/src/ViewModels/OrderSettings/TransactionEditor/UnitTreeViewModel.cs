@@ -183,11 +183,17 @@ namespace NormeRa.ViewModels.OrderSettings.TransactionEditor
 
         private void OnTreeLoadComplete(Task<TreeCollectionManager<IUnitTreeItem>> completed)
         {
-            // Result rethrows if the load faulted, and TreeIsLoading then stays true, blocking
-            // further resets.
-            Tree = completed.Result;
-            TreeIsLoading = false;
-            _loadingTask = null;
+            // Result rethrows if the load faulted; the loading state is still cleared so later
+            // resets run.
+            try
+            {
+                Tree = completed.Result;
+            }
+            finally
+            {
+                TreeIsLoading = false;
+                _loadingTask = null;
+            }
         }
 
         public bool TreeIsLoading
