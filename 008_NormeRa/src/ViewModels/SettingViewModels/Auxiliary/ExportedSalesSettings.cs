@@ -479,8 +479,8 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
                     }
                     else
                     {
-                        var parentGroup = groupMap.Single(o => o.Key.Id == kvp.Key.ParentGroup);
-                        kvp.Value.Parent = parentGroup.Value;
+                        var parentGroups = groupMap.Where(o => o.Key.Id == kvp.Key.ParentGroup).Select(o => o.Value).ToList();
+                        kvp.Value.Parent = parentGroups.Contains(kvp.Value.Parent) ? kvp.Value.Parent : parentGroups.First();
                     }
                 }
 
