@@ -48,6 +48,7 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             {
                 _supplier = value;
                 OnPropertyChanged(nameof(Supplier));
+                OnPropertyChanged(nameof(CalculatedSupplierName));
             }
         }
 
