@@ -66,9 +66,10 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             if (IsActive && !_initialized)
             {
                 Items.Clear();
-                // A new collection instance replaces the old one, so views bound to the previous
-                // Items are not updated unless the property is notified by other means.
+                // A new collection instance replaces the old one, so the property is notified
+                // for views bound to the previous Items.
                 Items = new ObservableCollection<T>(LoadItems(Context));
+                OnPropertyChanged("Items");
                 _removedItems = new Collection<T>();
                 _initialized = true;
             }
