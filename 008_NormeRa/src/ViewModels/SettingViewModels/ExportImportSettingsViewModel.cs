@@ -157,8 +157,17 @@ namespace NormeRa.ViewModels.SettingViewModels
                 using (var reader = XmlReader.Create(file))
                 {
                     // A file that does not match ExportedSalesSettings makes Deserialize throw.
-                    // Nothing catches it here.
-                    var settings = (ExportedSalesSettings)ser.Deserialize(reader);
+                    // The error is shown to the user and the import is abandoned.
+                    ExportedSalesSettings settings;
+                    try
+                    {
+                        settings = (ExportedSalesSettings)ser.Deserialize(reader);
+                    }
+                    catch (InvalidOperationException ex)
+                    {
+                        MessageBox.Show(ex.Message, Display, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     var vm = new ImportSettingsWizardViewModel(ctx, settings);
                     _dialogService.ShowDialog(vm, null, null, null, true, true, null);
                     // The settings pane closes only after a confirmed import.
