@@ -283,14 +283,14 @@ namespace NormeRa.ViewModels.SettingViewModels.PriceLists
 
         /// <summary>
         /// Returns the typed text, or null when the prompt is cancelled or the text is not exactly
-        /// one character. The character itself is not checked to be a letter.
+        /// one letter from A to Z.
         /// </summary>
         private static string AskForColumnLetter(string questionPrices)
         {
             string lettersString = Services.Get<IDialog>().ShowPromptDialog(questionPrices, "");
             if (lettersString == null)
                 return null;
-            if (lettersString.Length != 1)
+            if (lettersString.Length != 1 || ToColumnIndex(lettersString[0]) < 1 || ToColumnIndex(lettersString[0]) > 26)
             {
                 string ErrorColumn = LanguageDictionary.Current.Translate<string>("Loc.Sales.SettingsView.TabPriceLists.ErrorOnlySingleLetterColumnsSupported", "Text", "Only single-letter columns are supported");
                 Services.Get<IMessage>().ShowDialog(ErrorColumn, MessageType.Error);
