@@ -90,6 +90,9 @@ namespace NormeRa.ViewModels.SettingViewModels
         /// </summary>
         public override void EndEdit()
         {
+            if (AllReportsSettings == null)
+                return;
+
             foreach (var setting in AllReportsSettings)
             {
                 // ReportSettings may be null; transaction report settings are saved either way.
