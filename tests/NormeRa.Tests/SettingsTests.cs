@@ -108,6 +108,28 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// Structure number 120 "Doors" opened on its catalogue's row, which is edited and saved.
+		[Fact]
+		public void StructureNumberKeepsItsNameWhenItsCatalogueRowIsSaved()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				var snapshot = TransactionSettingsSnapshot.CreateTransactionSettingsSnapshot(Guid.NewGuid(), DateTime.Now);
+				var number = new StructureNumber { Id = Guid.NewGuid(), Number = 120, Name = "Doors", TransactionSettingsSnapshotId = snapshot.Id, TransactionSettingsSnapshot = snapshot };
+				var catalogue = new FusionCatalogue { Id = Guid.NewGuid(), FusionId = 1001, Name = "Kitchen" };
+				entities.TransactionSettingsSnapshotSet.Attach(snapshot);
+				entities.FusionCatalogueSet.Attach(catalogue);
+				var row = new StructureNumberViewModel(number, catalogue, TrackedObjectsContext.Over(entities)) { Level = 1 };
+
+				row.BeginEdit();
+				row.Removed.CalculatedValue = true;
+				row.Commit();
+
+				Assert.Equal("Doors", number.Name);
+				Assert.True(number.CalculatedRemoved(catalogue).CalculatedValue);
+			}
+		}
+
 		// The General page holds a BitmapImage (its account page's logo), which can't load under Mono;
 		// the Transaction states page has the same guard on activation.
 		[Fact]

@@ -511,7 +511,7 @@ namespace NormeRa.ViewModels.SettingViewModels
                 _structureNumber = Context.CreateObject<StructureNumber>();
             }
 
-            if (!Name.IsReadOnly)
+            if (!Name.IsReadOnly && FusionCatalogue == null)
             {
                 StructureNumber.Name = Name.Value;
             }
