@@ -174,6 +174,7 @@ namespace NormeRa.ViewModels.SettingViewModels
         {
             // The default is read here so the delete command can compare against it.
             _defaultTransactionState = Context.TransactionStateRepository.GetDefaultTransactionState();
+            _deletedTransactionStates.Clear();
             IEnumerable<TransactionState> transactionStates = Context.TransactionStateRepository.GetAllTransactionStates();
             IEnumerable<IReport> allReports = _reportManager.Reports;
             TransactionStateViewModels = new ObservableCollection<TransactionStateViewModel>(transactionStates.Select(o => new TransactionStateViewModel(o, allReports)));
