@@ -542,7 +542,7 @@ namespace NormeRa.ViewModels.SettingViewModels
             Properties.Settings.Default.Save();
 
             ((App)Application.Current).RecreateWatcher();
-            ((App)Application.Current).SetCulture(_user.Culture);
+            ((App)Application.Current).SetCulture(_user.Id == _loggedInUser.Id ? _user.Culture : _loggedInUser.Culture);
         }
 
         /// <summary>
