@@ -67,7 +67,7 @@ namespace NormeRa.Tests
             Assert.Same(door, defaults.FindDltType(NewXmlDltType(1, "Door", "White", "Black")));
             Assert.Null(defaults.FindDltType(NewXmlDltType(1, "Door", "Black", "White")));
             Assert.Null(defaults.FindDltType(NewXmlDltType(1, "Drawer", "White", "Black")));
-            // A file type without colours cannot be compared and matches nothing.
+            // A file type without colours counts as having none, so it doesn't match a coloured door.
             Assert.Null(defaults.FindDltType(new DLTTypeType { Id = 1, Description = "Door", DLTEntry = new DLTTypeTypeDLTEntry { Id = 7, Value = "Oak" } }));
         }
 

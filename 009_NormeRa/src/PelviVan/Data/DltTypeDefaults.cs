@@ -54,18 +54,17 @@ namespace NormeRa.PelviVan.Data
         {
             foreach (DLTType type in DLTTypes)
             {
-                // An exception thrown while comparing one type, such as a null entry or a null
-                // colour list, skips that type and moves on to the next.
+                // An exception thrown while comparing one type, such as a null entry, skips that
+                // type and moves on to the next.
                 try
                 {
-                    // The colour count test reads Colours.Colour.Length before the null check
-                    // below, so an XML type without colours throws here and is skipped by the
-                    // catch.
+                    // The colour count test counts an XML type without a colour list as having
+                    // no colours, in step with the null check below.
                     if (type.DLTTypeId == xmlDltType.Id &&
                         type.Description == xmlDltType.Description &&
                         type.DLTEntry.Id == xmlDltType.DLTEntry.Id &&
                         type.DLTEntry.Name == xmlDltType.DLTEntry.Value &&
-                        type.Colors.Count == xmlDltType.Colours.Colour.Length)
+                        type.Colors.Count == (xmlDltType.Colours == null || xmlDltType.Colours.Colour == null ? 0 : xmlDltType.Colours.Colour.Length))
 
                     {
                         List<string> xmlColors;
