@@ -112,13 +112,13 @@ namespace NormeRa.PelviVan.Data
                         .SelectMany(meta => (meta as EntityType).Properties
                                 .Where(p => p.DeclaringType.Name == salesEntity.GetType().Name && p.Name == propertyName
                                             && p.TypeUsage.EdmType.Name == "String"),
-                            (meta, p) => p.TypeUsage.Facets["MaxLength"].Value);
+                            (meta, p) => p.TypeUsage.Facets["MaxLength"]);
                 // null values will throw an error so we need to filter them out
-                maxLengths = maxLengths.Where(o => o != null);
+                maxLengths = maxLengths.Where(o => o.Value != null && !o.IsUnbounded);
 
                 // Only the first limit found is used.
                 if (maxLengths.Any())
-                    maxLength = Convert.ToInt32(maxLengths.First());
+                    maxLength = Convert.ToInt32(maxLengths.First().Value);
             }
             return maxLength;
         }
