@@ -62,12 +62,12 @@ namespace NormeRa.PelviVan.Data.Migrations
 			// we start a new task instead of running UpgradeTask directly, since this way
 			// 1) we let the UI redraw, since otherwise it freezes and shows white
 			// 2) the log writer seems to work wierdly, it starts "Migration from ..." on a new case and does not continue on the previous lines. Im guessing this has to do with the thread id
-			Task.Factory.StartNew(() => UpgradeTask(progressContext, migrationHelper));
+			var upgrade = Task.Factory.StartNew(() => UpgradeTask(progressContext, migrationHelper));
 			Services.Get<IProgress>().Show(progressContext);
 
-			return true;
+			return upgrade.Result;
 		}
-		static void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
+		static bool UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
 		{
 			var logWriter = Services.Get<ILogWriter>();
 
@@ -189,6 +189,7 @@ namespace NormeRa.PelviVan.Data.Migrations
 						connection.Close();
 					}
 				}
+				return true;
 			}
 			catch (SqlException ex)
 			{
@@ -204,12 +205,14 @@ namespace NormeRa.PelviVan.Data.Migrations
 				{
 					Services.Get<IMessage>().ShowDialog(ex);
 				}
+				return false;
 			}
 			catch (Exception ex)
 			{
 				logWriter.Error(ex);
 
 				Services.Get<IMessage>().ShowDialog(ex);
+				return false;
 			}
 			finally
 			{

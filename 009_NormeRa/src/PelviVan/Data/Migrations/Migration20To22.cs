@@ -14,17 +14,21 @@ namespace NormeRa.PelviVan.Data.Migrations
 		public Version From => Version.Parse("2.0");
 		public Version To => Version.Parse("2.2");
 
+		private bool upgradeSucceeded;
+
 		public bool Execute(MigrationHelper migrationHelper)
 		{
 			// An indeterminate progress indicator (-1) is shown while the upgrade runs on a worker
 			// task.
 			var progressContext = Services.Get<IProgress>().CreateNewProgress();
 			progressContext.UpdateProgress(-1);
-			// The task is not awaited; true is returned regardless of the outcome, and failures
-			// only surface in the log and a dialog.
-			Task.Factory.StartNew(() => { UpgradeTask(progressContext, migrationHelper); });
+			// The task is waited on after the progress is shown, and its outcome is returned;
+			// failures also surface in the log and a dialog.
+			upgradeSucceeded = false;
+			var upgrade = Task.Factory.StartNew(() => { UpgradeTask(progressContext, migrationHelper); });
 			Services.Get<IProgress>().Show(progressContext);
-			return true;
+			upgrade.Wait();
+			return upgradeSucceeded;
 		}
 
 		private void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
@@ -49,6 +53,7 @@ namespace NormeRa.PelviVan.Data.Migrations
 						logger.Information($"Migration 2.0 -> 2.2 executed successfully");
 					}
 				}
+				upgradeSucceeded = true;
 			} catch (Exception ex) {
 				logger.Error(ex);
 

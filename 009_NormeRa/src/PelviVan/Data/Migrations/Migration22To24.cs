@@ -17,14 +17,14 @@ namespace NormeRa.PelviVan.Data.Migrations
 		public bool Execute(MigrationHelper migrationHelper)
 		{
 			var progressContext = Services.Get<IProgress>().CreateNewProgress();
-			// Indeterminate progress (-1) while the worker task runs; the result is not awaited.
+			// Indeterminate progress (-1) while the worker task runs; its result is returned.
 			progressContext.UpdateProgress(-1);
-			Task.Factory.StartNew(() => { UpgradeTask(progressContext, migrationHelper); });
+			var upgrade = Task.Factory.StartNew(() => UpgradeTask(progressContext, migrationHelper));
 			Services.Get<IProgress>().Show(progressContext);
-			return true;
+			return upgrade.Result;
 		}
 
-		private void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
+		private bool UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
 		{
 			var logger = Services.Get<ILogWriter>();
 			logger.Information("Starting database migration 2.2 -> 2.4");
@@ -50,10 +50,12 @@ namespace NormeRa.PelviVan.Data.Migrations
 						logger.Information($"Migration 2.2 -> 2.4 executed successfully");
 					}
 				}
+				return true;
 			} catch (Exception ex) {
 				logger.Error(ex);
 
 				Services.Get<IMessage>().ShowDialog(ex);
+				return false;
 			} finally {
 				// Always closes the progress display, whether the migration succeeded or failed.
 				progressContext.Finish();
