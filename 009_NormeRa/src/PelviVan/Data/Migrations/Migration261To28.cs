@@ -117,9 +117,9 @@ namespace NormeRa.PelviVan.Data.Migrations {
         #region Methods
         
         /// <summary>
-        /// The migration runs on a background task and this method returns true before it finishes.
-        /// Failures are logged and shown in a dialog from UpgradeTask, not reported through the
-        /// return value.
+        /// The migration runs on a background task and this method returns its result once it
+        /// finishes. Failures are logged and shown in a dialog from UpgradeTask, and returned as
+        /// false.
         /// </summary>
         public bool Execute(MigrationHelper migrationHelper) {
             // Called before any scope is created, because the scope in UpgradeTask asks for
@@ -128,12 +128,12 @@ namespace NormeRa.PelviVan.Data.Migrations {
 
             var progressContext = Services.Get<IProgress>().CreateNewProgress();
             progressContext.UpdateProgress(-1);
-            Task.Factory.StartNew(() => {
-                UpgradeTask(progressContext, migrationHelper);
+            var upgrade = Task.Factory.StartNew(() => {
+                return UpgradeTask(progressContext, migrationHelper);
             });
             Services.Get<IProgress>().Show(progressContext);
             
-            return true;
+            return upgrade.Result;
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace NormeRa.PelviVan.Data.Migrations {
         /// Complete, so disposing the scope rolls back everything done on the connection, including
         /// the ALTER TABLE steps.
         /// </summary>
-        private void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper) {
+        private bool UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper) {
             // Six weighted steps, in order: 5 for the discount and CachedTotal scripts, 20 for
             // reading unit sets, 5 for reading transaction sets, 5 for the defaults architecture
             // script, 100 for DoInsertScript and 10 for the final version update. Each CurStep++
@@ -233,10 +233,12 @@ namespace NormeRa.PelviVan.Data.Migrations {
                         log.Information("Migration 2.6.1 -> 2.8 executed successfully");
                     }
                 }
+                return true;
             }
             catch (Exception ex) {
                 log.Error(ex);
                 Services.Get<Common.UI.ServiceLocator.IMessage>().ShowDialog(ex);
+                return false;
             }
             finally {
                 progressContext.Finish();

@@ -37,7 +37,7 @@ namespace NormeRa.PelviVan.Data.Migrations
             progressContext.UpdateProgress(-1);
 
             // Create upgrade task
-            Task.Factory.StartNew(new Action(() =>
+            var upgradeTask = Task.Factory.StartNew(new Action(() =>
             {
                 // The upgrade runs on a thread-pool thread so the progress display can be shown
                 // from the calling thread without waiting for the database work.
@@ -47,9 +47,8 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Show progress
             Services.Get<IProgress>().Show(progressContext);
 
-            // Returns true as soon as the task is started, before the upgrade finishes; a failure
-            // inside the task is only logged and shown, never returned.
-            return true;
+            // Returns true only when the upgrade task has finished without a failure.
+            return upgradeTask.ContinueWith(t => t.Exception == null).Result;
         }
 
         /// <summary>
@@ -63,7 +62,7 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Log migration start
             log.Information("Starting database migration 2.6 -> 2.6.1");
 
-            // Every failure is caught here, so nothing propagates to the caller of Execute and the
+            // Every failure is logged and shown here, then passed on so Execute can report it; the
             // progress is always finished.
             try
             {
@@ -111,6 +110,8 @@ namespace NormeRa.PelviVan.Data.Migrations
 
                 // Show error
                 Services.Get<IMessage>().ShowDialog(ex);
+
+                throw;
             }
             finally
             {
