@@ -26,6 +26,11 @@ namespace NormeRa.PelviVan.Data.Migrations
         public Version To => Version.Parse("3.0");
 
         /// <summary>
+        /// Whether the last upgrade task committed successfully
+        /// </summary>
+        private bool upgradeSucceeded;
+
+        /// <summary>
         /// Execute the migration and update progress counter
         /// </summary>
         public bool Execute(MigrationHelper migrationHelper)
@@ -35,9 +40,10 @@ namespace NormeRa.PelviVan.Data.Migrations
             // A negative value is passed before any work starts; the task never reports a later
             // value, so this is the only progress update.
             progressContext.UpdateProgress(-1);
+            upgradeSucceeded = false;
 
             // Create upgrade task
-            Task.Factory.StartNew(new Action(() =>
+            var upgrade = Task.Factory.StartNew(new Action(() =>
             {
                 // The upgrade runs on a thread-pool thread so the progress display can be shown
                 // from the calling thread without waiting for the database work.
@@ -47,9 +53,10 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Show progress
             Services.Get<IProgress>().Show(progressContext);
 
-            // Returns true as soon as the task is started; a failure inside the task is only
-            // logged and shown, never returned.
-            return true;
+            // Waits for the task and returns whether the upgrade committed; a failure inside the
+            // task is logged and shown, and reported as false.
+            upgrade.Wait();
+            return upgradeSucceeded;
         }
 
         /// <summary>
@@ -111,6 +118,8 @@ namespace NormeRa.PelviVan.Data.Migrations
                         log.Information("Migration 2.8 -> 3.0 executed successfully");
                     }
                 }
+
+                upgradeSucceeded = true;
             }
             catch (Exception ex)
             {
