@@ -36,7 +36,7 @@ namespace NormeRa.PelviVan.Data.Migrations
             progressContext.UpdateProgress(-1);
 
             // Create upgrade task
-            Task.Factory.StartNew(new Action(() =>
+            var upgradeTask = Task.Factory.StartNew(new Action(() =>
             {
                 // The upgrade runs on a thread-pool thread so the progress display can be shown
                 // from the calling thread without waiting for the database work.
@@ -46,8 +46,15 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Show progress
             Services.Get<IProgress>().Show(progressContext);
 
-            // Returns true once the task is started; the outcome of the upgrade is not reported
-            // back.
+            // Returns whether the upgrade completed without an error.
+            try
+            {
+                upgradeTask.Wait();
+            }
+            catch (AggregateException)
+            {
+                return false;
+            }
             return true;
         }
 
@@ -62,7 +69,7 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Log migration start
             log.Information("Starting database migration 3.0 -> 3.2");
 
-            // Every failure is caught here, so nothing propagates to the caller of Execute and the
+            // Every failure is logged and shown here before it is passed on to Execute, and the
             // progress is always finished.
             try
             {
@@ -116,6 +123,8 @@ namespace NormeRa.PelviVan.Data.Migrations
 
                 // Show error
                 Services.Get<IMessage>().ShowDialog(ex);
+
+                throw;
             }
             finally
             {
