@@ -15,6 +15,11 @@ namespace NormeRa.PelviVan.Data.Migrations
     public class Migration32To34 : IMigration
     {
         /// <summary>
+        /// Whether the last upgrade task committed all changes
+        /// </summary>
+        private bool upgradeSucceeded;
+
+        /// <summary>
         /// Version to upgrade from
         /// </summary>
         public Version From => Version.Parse("3.2");
@@ -36,7 +41,8 @@ namespace NormeRa.PelviVan.Data.Migrations
             progressContext.UpdateProgress(-1);
 
             // Create upgrade task
-            Task.Factory.StartNew(new Action(() =>
+            upgradeSucceeded = false;
+            var upgrade = Task.Factory.StartNew(new Action(() =>
             {
                 // The upgrade runs on a thread-pool thread so the progress display can be shown
                 // from the calling thread without waiting for the database work.
@@ -46,9 +52,9 @@ namespace NormeRa.PelviVan.Data.Migrations
             // Show progress
             Services.Get<IProgress>().Show(progressContext);
 
-            // Returns true once the task is started; the outcome of the upgrade is not reported
-            // back.
-            return true;
+            // Returns whether the upgrade task committed all changes.
+            upgrade.Wait();
+            return upgradeSucceeded;
         }
 
         /// <summary>
@@ -114,6 +120,8 @@ namespace NormeRa.PelviVan.Data.Migrations
                         log.Information("Migration 3.2 -> 3.4 executed successfully");
                     }
                 }
+
+                upgradeSucceeded = true;
             }
             catch (Exception ex)
             {

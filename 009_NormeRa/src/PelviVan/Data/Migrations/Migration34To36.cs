@@ -37,25 +37,24 @@ namespace NormeRa.PelviVan.Data.Migrations
             progressContext.UpdateProgress(-1);
 
             // Create upgrade task
-            Task.Factory.StartNew(new Action(() =>
+            var upgrade = Task.Factory.StartNew(new Func<bool>(() =>
             {
                 // The upgrade runs on a thread-pool thread so the progress display can be shown
                 // from the calling thread without waiting for the database work.
-                UpgradeTask(progressContext, migrationHelper);
+                return UpgradeTask(progressContext, migrationHelper);
             }));
 
             // Show progress
             Services.Get<IProgress>().Show(progressContext);
 
-            // Returns true once the task is started; the outcome of the upgrade is not reported
-            // back.
-            return true;
+            // Returns whether the upgrade succeeded, once the task has finished.
+            return upgrade.Result;
         }
 
         /// <summary>
         /// Upgrade task
         /// </summary>
-        private void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
+        private bool UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
         {
             // Get logger
             var log = Services.Get<ILogWriter>();
@@ -112,6 +111,7 @@ namespace NormeRa.PelviVan.Data.Migrations
                         log.Information("Migration 3.4 -> 3.6 executed successfully");
                     }
                 }
+                return true;
             }
             catch (Exception ex)
             {
@@ -120,6 +120,7 @@ namespace NormeRa.PelviVan.Data.Migrations
 
                 // Show error
                 Services.Get<IMessage>().ShowDialog(ex);
+                return false;
             }
             finally
             {

@@ -36,8 +36,8 @@ namespace NormeRa.PelviVan.Data.Migrations
         }
 
         /// <summary>
-        /// Returns true as soon as the background work is queued, so the result does not say
-        /// whether the upgrade succeeded; failures only reach the log and an error dialog.
+        /// Returns whether the background upgrade succeeded once it has finished; failures also
+        /// reach the log and an error dialog.
         /// </summary>
         public bool Execute(MigrationHelper migrationHelper)
         {
@@ -47,12 +47,12 @@ namespace NormeRa.PelviVan.Data.Migrations
             progressContext.UpdateProgress(-1);
             // The upgrade runs on a worker task while Show blocks or displays the progress window;
             // the task ends it through Finish in its finally block.
-            System.Threading.Tasks.Task.Factory.StartNew(() => UpgradeTask(progressContext, migrationHelper));
+            var upgrade = System.Threading.Tasks.Task.Factory.StartNew(() => UpgradeTask(progressContext, migrationHelper));
             Services.Get<IProgress>().Show(progressContext);
-            return true;
+            return upgrade.Result;
         }
 
-        private void UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
+        private bool UpgradeTask(IProgressContext progressContext, MigrationHelper migrationHelper)
         {
             var log = Services.Get<ILogWriter>();
             log.Information("Starting database migration 3.6 -> 3.6.1");
@@ -90,11 +90,13 @@ namespace NormeRa.PelviVan.Data.Migrations
                         log.Information("Migration 3.6 -> 3.6.1 executed successfully");
                     }
                 }
+                return true;
             }
             catch (Exception e)
             {
                 log.Error(e);
                 Services.Get<IMessage>().ShowDialog(e);
+                return false;
             }
             finally
             {
