@@ -49,13 +49,16 @@ namespace NormeRa.PelviVan.Data.Migrations
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [UserSet] ADD [FilterTransactionLastOpenedEnd] datetime NULL;", null);
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [UserSet] ADD [FilterTransactionAddedStart] datetime NULL;", null);
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [UserSet] ADD [FilterTransactionAddedEnd] datetime NULL;", null);
-            // Existing units get 0 through the default, so none start as removed; the old Included
-            // values are not carried over before the drop below.
+            // Existing units get 0 through the default; units that were not included are then
+            // marked as removed before the drop below.
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [UnitSet] ADD [IsRemoved] bit NOT NULL DEFAULT '0';", null);
+            connection.ExecuteScriptAsSeparateCommands("UPDATE [UnitSet] SET [IsRemoved] = 1 WHERE [Included] = 0;", null);
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [UnitSet] DROP COLUMN [Included];", null);
-            // Added as nullable with no default, so existing rows hold NULL rather than a value
-            // derived from DefaultIncluded.
+            // Added as nullable with no default; existing rows then take the inverse of
+            // DefaultIncluded before the drop below.
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [StructureNumberSettingsSet] ADD [DefaultRemoved] BIT NULL", null);
+            connection.ExecuteScriptAsSeparateCommands("UPDATE [StructureNumberSettingsSet] SET [DefaultRemoved] = 0 WHERE [DefaultIncluded] = 1", null);
+            connection.ExecuteScriptAsSeparateCommands("UPDATE [StructureNumberSettingsSet] SET [DefaultRemoved] = 1 WHERE [DefaultIncluded] = 0", null);
             connection.ExecuteScriptAsSeparateCommands("ALTER TABLE [StructureNumberSettingsSet] DROP COLUMN [DefaultIncluded]", null);
             return true;
         }
