@@ -304,17 +304,21 @@ namespace NormeRa.PelviVan.Data
                 {
                     // For any other conflict, only the first conflicting entity is refreshed with
                     // ClientWins, so local values overwrite the store on the retry. If that entity
-                    // is null, the error is swallowed and result stays -1.
+                    // is null, the exception is rethrown.
                     var entityRef = ex.StateEntries.First().Entity;
                     if (entityRef != null)
                     {
                         Refresh(RefreshMode.ClientWins, entityRef);
                         SaveChanges(options);
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }
             }
 
-            // ContextSaved is sent even when the save was retried or the conflict was swallowed.
+            // ContextSaved is sent even when the save was retried.
             if (!_silentSave)
             {
                 Messenger.Send(PublicMessages.ContextSaved);
