@@ -61,9 +61,12 @@ namespace NormeRa.PelviVan.Data.Repositories
 
         public override void Delete(TransactionSettingsSnapshot obj)
         {
-            // The return value is ignored: the refusals that throw stop the deletion, but a
-            // default snapshot gets past this check.
-            CanDeleteSnapshot(obj, true);
+            // The refusals that throw stop the deletion; the default-snapshot refusal returns false
+            // and is turned into an exception here.
+            if (!CanDeleteSnapshot(obj, true))
+            {
+                throw new InvalidOperationException("Cannot delete snapshot - it is the default one.");
+            }
 
             var count = 0;
             // Settings are deleted before their structure number, and both are deleted before the
