@@ -29,25 +29,27 @@ namespace NormeRa.PelviVan.Data.Repositories
 			union.Id = Guid.NewGuid();
 			union.DateCreated = DateTime.Now;
 
+			// ToList takes a snapshot of the price rows; they are deleted only after every
+			// transaction was added, so the collections are not changed during the loop.
+			var priceRowsToDelete = transactionsCopy.SelectMany(o => o.PriceRows).ToList();
+
 			foreach (var transaction in transactionsCopy)
 			{
-				// ToList takes a snapshot before deleting, so the collection being enumerated is
-				// not changed during the loop.
-				foreach (var pr in transaction.PriceRows.ToList())
-					Context.DeleteObject(pr);
-
 				try
 				{
 					union.PrivateAddTransaction(transaction, false, true);
 				}
 				catch (Exception ex)
 				{
-					// On failure the dialog is shown and null returned; nothing is saved, but
-					// price rows already marked for deletion stay pending in the context.
+					// On failure the dialog is shown and null returned; nothing is saved, and
+					// no price rows have been marked for deletion yet.
 					messageService.ShowDialog(ex);
 					return null;
 				}
 			}
+
+			foreach (var pr in priceRowsToDelete)
+				Context.DeleteObject(pr);
 
 			// First throws if no child was added, so an empty transaction list fails here.
 			union.MainTransaction = union.CalculatedChildren.First();
