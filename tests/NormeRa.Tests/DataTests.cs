@@ -132,6 +132,17 @@ namespace NormeRa.Tests
             Assert.True(number.CalculatedRemoved(catalogue).CalculatedValue);
         }
         [Fact]
+        public void UnitWithoutAStructureNumberIsPrintedAndPricedByProduct()
+        {
+            // The transaction has no settings snapshot, so the unit's structure number is not found.
+            var unit = new Unit { Id = Guid.NewGuid(), Name = "Base cabinet", Transaction = new Transaction { Id = Guid.NewGuid() } };
+
+            Assert.True(unit.CalculatedPrinted);
+            Assert.True(unit.CalculatedNeedsSeparatePricingRow);
+            Assert.Equal(PricingType.PriceByProduct, unit.CalculatedPricingType);
+        }
+
+        [Fact]
         public void ArchivedFileReusesTheDestinationFileWithTheSameHash()
         {
             var file = new DbFile { Id = Guid.NewGuid(), Hash = "0A1B", Data = new byte[] { 1, 2 } };

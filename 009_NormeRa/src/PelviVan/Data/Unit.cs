@@ -206,7 +206,7 @@ namespace NormeRa.PelviVan.Data
 
                 var structureNumber = GetCalculatedStructureNumber();
                 var fusionCatalogue = GetCalculatedFusionCatalogue();
-                return structureNumber.CalculatedPricingMode(fusionCatalogue).CalculatedValue == PricingType.PriceByProduct;
+                return (structureNumber?.CalculatedPricingMode(fusionCatalogue).CalculatedValue ?? PricingType.PriceByProduct) == PricingType.PriceByProduct;
             }
 		}
 
@@ -257,7 +257,7 @@ namespace NormeRa.PelviVan.Data
 
             var structureNumber = GetCalculatedStructureNumber();
             var fusionCatalogue = allFusionCatalogues != null ? GetCalculatedFusionCatalogue(allFusionCatalogues) : GetCalculatedFusionCatalogue();
-            return structureNumber.CalculatedPrinted(fusionCatalogue).CalculatedValue;
+            return structureNumber?.CalculatedPrinted(fusionCatalogue).CalculatedValue ?? true;
 		}
 
         public bool CalculatedPrinted => GetCalculatedPrinted();
@@ -275,7 +275,7 @@ namespace NormeRa.PelviVan.Data
 
                 var structureNumber = GetCalculatedStructureNumber();
                 var fusionCatalogue = GetCalculatedFusionCatalogue();
-                return structureNumber.CalculatedPricingMode(fusionCatalogue).CalculatedValue;
+                return structureNumber?.CalculatedPricingMode(fusionCatalogue).CalculatedValue ?? PricingType.PriceByProduct;
             }
         }
 
