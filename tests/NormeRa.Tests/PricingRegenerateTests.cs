@@ -175,6 +175,30 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// A new Subtotal 1 spread over the adjustable Worktop (200 to 300) keeps the change typed on
+		// Freight (60 for 53.75) rather than resetting it.
+		[Fact]
+		public void SubtotalSpreadKeepsATypedPercentageRow()
+		{
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var kitchen = Kitchen();
+				context.TransactionSet.Attach(kitchen);
+				var database = new EntityPricingTests.CountingPricingDatabase(context);
+				new RoomRowGenerator(kitchen, database, null, true, false).Generate();
+				var provider = new RoomRowProvider(kitchen, database);
+				provider.ProvideRows();
+				Row(provider, "Freight").Total = 60;
+				var worktop = provider.PriceRows.OfType<PriceRowUnitViewModel>().Single(o => o.Header == "Worktop");
+				worktop.IsAdjustable = true;
+
+				provider.PriceRows.OfType<PriceRowTotalViewModel>().First().Total = 637.5;
+
+				Assert.Equal(300, worktop.Total.Value, 6);
+				Assert.Equal(60 / 53.75, Row(provider, "Freight").PriceRowAdditional.UserModifier, 6);
+			}
+		}
+
 		// #23.2: cargo, install and manufacturing unit totals count the quantity (3 x 2 cargo units = 6;
 		// 2 cabinets x 1.5 = 3 in the Cabinets group).
 		[Fact]

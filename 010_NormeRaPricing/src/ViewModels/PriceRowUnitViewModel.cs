@@ -382,9 +382,16 @@ namespace NormeRa.Pricing.ViewModels
             // that. Throws if SellerTotal or value is null. Example: seller 500 and target 400
             // give a discount of 20.
             if (SellerTotal.Value == 0 || double.IsNaN(SellerTotal.Value))
-                SellerTotal = value.Value;
+            {
+                if (FactoryTotal3.Value == 0 || double.IsNaN(FactoryTotal3.Value))
+                    FactoryTotal3 = value.Value;
+                else
+                    UnitPriceRow.SellerMultiplier = value.Value / FactoryTotal3.Value;
+            }
             else
-                CustomerDiscount = (1 - (value.Value / SellerTotal)) * 100;
+                UnitPriceRow.CustomerDiscount = (1 - (value.Value / SellerTotal.Value)) * 100;
+
+            Refresh();
         }
 
         public override double? VatAmount
