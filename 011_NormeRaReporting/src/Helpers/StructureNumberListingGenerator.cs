@@ -125,8 +125,8 @@ namespace NormeRa.Reporting.Helpers
                     continue;
                 }
 
-                var colors = string.Join(", ", unitGroup.SelectMany(o => o.Colors.Select(c => c.Name)).Distinct());
-                var result = string.IsNullOrWhiteSpace(colors) ? unitGroup.Key : string.Format("{0} ({1})", unitGroup.Key, FilterDescription(colors));
+                var colors = string.Join(", ", unitGroup.SelectMany(o => o.Colors.Select(c => FilterDescription(c.Name))).Distinct());
+                var result = string.IsNullOrWhiteSpace(colors) ? unitGroup.Key : string.Format("{0} ({1})", unitGroup.Key, colors);
 
                 yield return new TableHelper { Column01 = structureNumber.Name, Column02 = result };
             }
