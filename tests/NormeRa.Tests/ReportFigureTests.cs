@@ -343,6 +343,19 @@ namespace NormeRa.Tests
 			Assert.Equal("Birch (Black)", row.Column02);
 		}
 
+		// An order logo that GDI+ can't read (an SVG) gives the blank placeholder, not a failed report.
+		[Fact]
+		public void OrderLogoThatIsNoBitmap_GivesThePlaceholder()
+		{
+			PublicSettings();
+			Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IMessage>.Create(call => null));
+			var order = new EntityPricingTests().CreateTransaction(1001, ("Worktop", 1, 20000, false));
+			order.Image = Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"10\" height=\"10\"/>");
+			var proxy = new TransactionGeneralDataProxy(order, new RoomRowProvider(order, Answering<NormeRa.Pricing.Database.IPricingDatabase>.Create(call => null)), Context(new GeneralText { Id = Guid.NewGuid(), Number = 1, Name = "Note" }), Guid.NewGuid(), CreateUser());
+
+			Assert.NotEmpty(proxy.TransactionImageByte);
+		}
+
 		// #35.2: with show codes on, 015's structure-number listing leaves out a unit set not to print.
 		[Fact]
 		public void StandardStructureListing_LeavesOutUnitsNotPrinted()

@@ -105,6 +105,11 @@ namespace NormeRa.Reporting.Proxies
                     Services.Get<IMessage>().ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.Reports.LogoImageError", "Text", "Could not load logo image"));
                     return CreateBitmap();
                 }
+                catch (ArgumentException)
+                {
+                    Services.Get<IMessage>().ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.Reports.LogoImageError", "Text", "Could not load logo image"));
+                    return CreateBitmap();
+                }
                 catch (FileNotFoundException)
                 {
                     Services.Get<IMessage>().ShowDialog(LanguageDictionary.Current.Translate<string>("Loc.Sales.Reports.LogoImageError", "Text", "Could not load logo image"));
@@ -321,9 +326,8 @@ namespace NormeRa.Reporting.Proxies
         {
             if (Transaction.TransactionUnion?.MainTransaction == Transaction)
             {
-                // Max throws on an empty sequence, so a union with no calculated children fails
-                // here.
-                var maxDeliveryTime = Transaction.TransactionUnion.CalculatedChildren.Max(o => o.DeliveryTimeDays ?? -1);
+                // A union with no calculated children counts as -1, so it gives null.
+                var maxDeliveryTime = Transaction.TransactionUnion.CalculatedChildren.Select(o => o.DeliveryTimeDays ?? -1).DefaultIfEmpty((short)-1).Max();
                 if (maxDeliveryTime != -1)
                 {
                     return maxDeliveryTime;
