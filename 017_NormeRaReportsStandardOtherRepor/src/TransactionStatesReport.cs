@@ -155,9 +155,10 @@ namespace NormeRa.Reports.Standard.OtherReports
                     progress.UpdateProgress((index * 100.0 / transactions.Count));
                 }
                 
-                progress.Finish();
                 return rows;
             });
+            // Finished whether the rows are read or an exception stops the task.
+            task.ContinueWith(o => progress.Finish());
 
             // The progress display is shown while the task runs. The wait afterwards makes sure
             // the rows are complete before task.Result is read.

@@ -141,6 +141,20 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// Prepare shows a progress window that closes on Finish; caching that fails (here the provider
+		// gives no logged-in user) must still finish it before the error comes out.
+		[Fact]
+		public void Prepare_FinishesTheProgressWhenCachingFails()
+		{
+			bool finished = false;
+			var progress = Answering<ZALRIRO.Common.Utils.IProgressContext>.Create(call => { finished |= call.MethodName == "Finish"; return null; });
+			var progressService = Answering<ZALRIRO.Common.Utils.IProgress>.Create(call => call.MethodName == "CreateNewProgress" ? progress : null);
+			var order = new EntityPricingTests().CreateTransaction(1001, ("Worktop", 1, 20000, false));
+
+			Assert.Throws<AggregateException>(() => new NormeRa.Reports.Standard.SingleReports.StandardSingleOrderReport().Prepare(new ReportPluginTests.DataProvider { Transaction = order }, null, progressService));
+			Assert.True(finished);
+		}
+
 		// The main view enables a report's button by its type's category: 014 takes a union's main
 		// order (GetOneTransaction(true, …)); TradeAgreement (through SingleOrderReport.CacheData) and
 		// 013's Excel report (GetExcelTemplatePath) take only a selected order.

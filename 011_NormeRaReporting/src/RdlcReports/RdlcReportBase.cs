@@ -44,11 +44,15 @@ namespace NormeRa.Reporting.RdlcReports
             {
                 // Minus one is passed because the work has no known length.
                 progress.UpdateProgress(-1);                
-                var result= CacheData(dataProvider);          
-                // Finish is only reached when CacheData returns; if it throws, the progress is not
-                // finished here.
-                progress.Finish();             
-                return result;
+                try
+                {
+                    return CacheData(dataProvider);
+                }
+                finally
+                {
+                    // Finish is reached whether CacheData returns or throws.
+                    progress.Finish();
+                }
             });
             progressService.Show(progress);
             return t.Result;  
