@@ -274,7 +274,7 @@ namespace NormeRa.Reporting.RdlcReports
                         // chain throws if the body has no section properties or no page margin.
                         wordDoc.MainDocumentPart.Document.Body.GetFirstChild<SectionProperties>()
                             .GetFirstChild<PageMargin>()
-                            .Header = (uint)(Converters.GetPointsFromInches(defaultPageSettings.Margins.Top / 100M));
+                            .Header = (uint)(Converters.GetPointsFromInches(defaultPageSettings.Margins.Top / 100M) * 20);
 
                         container.SaveChanges();
                     }
