@@ -149,6 +149,7 @@ namespace NormeRa.Reports.Commission.ExcelReports
 			this.FactoryTotal2 = AddNullableDoubles(this.FactoryTotal2, otherRow.FactoryTotal2);
 			this.FactoryTotal3 = AddNullableDoubles(this.FactoryTotal3, otherRow.FactoryTotal3);
 			this.SellerTotal = AddNullableDoubles(this.SellerTotal, otherRow.SellerTotal);
+			this.ProfitAbsolute = AddNullableDoubles(ToNullableDouble(this.ProfitAbsolute), ToNullableDouble(otherRow.ProfitAbsolute));
 
 			this.Comments.AddRange(otherRow.Comments);
 
@@ -168,6 +169,13 @@ namespace NormeRa.Reports.Commission.ExcelReports
 			if (a == null && b == null) return null;
 
 			return a.GetValueOrDefault() + b.GetValueOrDefault();
+		}
+
+		private double? ToNullableDouble(object value)
+		{
+			if (value == null) return null;
+
+			return Convert.ToDouble(value);
 		}
 
 		private double? PreferNonNullValue(double? a, double? b)
