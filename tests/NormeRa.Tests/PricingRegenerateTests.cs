@@ -49,7 +49,7 @@ namespace NormeRa.Tests
 		private static PriceRowAdditionalViewModel Row(IRowProvider provider, string header) =>
 			provider.PriceRows.OfType<PriceRowAdditionalViewModel>().Single(o => o.Header == header);
 
-		// #21.1: a typed total on the union's own additional row (Freight, 10 % = 64.55) survives Regenerate.
+		// A typed total on the union's own additional row (Freight, 10 % = 64.55) survives Regenerate.
 		[Fact]
 		public void UnionRegenerateKeepsATypedTotalOnTheUnionsAdditionalRow()
 		{
@@ -70,7 +70,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #21.2: a hand-added additional row ("Crane" 100 typed to 120) keeps its total and VAT on
+		// A hand-added additional row ("Crane" 100 typed to 120) keeps its total and VAT on
 		// Regenerate, in a room and in a union.
 		[Fact]
 		public void RegenerateKeepsAHandAddedRowsTypedTotalAndVat()
@@ -101,7 +101,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #21.3: a row added by hand under a group of a union is no Fusion-price difference.
+		// A row added by hand under a group of a union is no Fusion-price difference.
 		[Fact]
 		public void UnionGivesNoFusionWarningForARowAddedByHand()
 		{
@@ -122,7 +122,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #21.4: a union's pricing tab opened read-only (archive) gives a read-only row provider.
+		// A union's pricing tab opened read-only (archive) gives a read-only row provider.
 		[Fact]
 		public void UnionPricingTabOpenedReadOnlyIsReadOnly()
 		{
@@ -144,7 +144,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #23.1: a new additional row (Crane) and a new ungrouped unit (Worktop 310) take no stored
+		// A new additional row (Crane) and a new ungrouped unit (Worktop 310) take no stored
 		// modifier of the other kind on Regenerate.
 		[Fact]
 		public void RegenerateGivesNewRowsNoModifierOfAnotherKind()
@@ -199,7 +199,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #23.2: cargo, install and manufacturing unit totals count the quantity (3 x 2 cargo units = 6;
+		// Cargo, install and manufacturing unit totals count the quantity (3 x 2 cargo units = 6;
 		// 2 cabinets x 1.5 = 3 in the Cabinets group).
 		[Fact]
 		public void UnitTotalsCountTheQuantity()
@@ -227,7 +227,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #23.3: a script on the Ungrouped total (Worktop 200) prices in a room and in a union.
+		// A script on the Ungrouped total (Worktop 200) prices in a room and in a union.
 		[Fact]
 		public void ScriptReadsTheUngroupedGroupsTotal()
 		{

@@ -181,7 +181,7 @@ namespace NormeRa.Tests
 			return Services.Get<IReportManager>().GetDataSourceResolver(name).ResolveDataSets(new List<string>(), provider, parameters);
 		}
 
-		// #24.4: a report whose licence conditions hold more than once is listed once; one the licence
+		// A report whose licence conditions hold more than once is listed once; one the licence
 		// does not grant stays out.
 		[Fact]
 		public void ReportManager_ListsEachGrantedReportOnce()
@@ -196,7 +196,7 @@ namespace NormeRa.Tests
 			Assert.Contains(reports, o => o is NormeRa.Reports.Standard.SingleReports.ProductOrder);
 		}
 
-		// #24.3: the Doors list can be chosen, and the saved choices replace the defaults on the next start.
+		// The Doors list can be chosen, and the saved choices replace the defaults on the next start.
 		[Fact]
 		public void ProductOrderSettings_OfferDoorsAndLoadTheSavedChoices()
 		{
@@ -214,7 +214,7 @@ namespace NormeRa.Tests
 			Assert.Contains(settings.ShowDoors, settings.AllSettings);
 		}
 
-		// #22.3: a cabinet's two equal drawers, 2 pieces each at 68.40 a piece, print as one line of 4 at
+		// A cabinet's two equal drawers, 2 pieces each at 68.40 a piece, print as one line of 4 at
 		// 68.40 a piece.
 		[Fact]
 		public void SupplierOrderReport_MergedLineKeepsThePiecePrice()
@@ -255,7 +255,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #22.1: the 0 % union front page (room totals) prints rooms, freight and the "Misc" line all
+		// The 0 % union front page (room totals) prints rooms, freight and the "Misc" line all
 		// without VAT, so the printed lines add up to the printed total.
 		[Fact]
 		public void ZeroVatUnionFrontPage_PrintsEveryLineWithoutVat()
@@ -286,7 +286,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #24.1: a credit group stays on the front page and in its total; without VAT every printed amount is net.
+		// A credit group stays on the front page and in its total; without VAT every printed amount is net.
 		[Fact]
 		public void FrontPage_KeepsACreditGroup()
 		{
@@ -317,7 +317,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #22.4: with bulk doors (15) chosen, 013's listing gives the bulk-door colours, not the doors' (5).
+		// With bulk doors (15) chosen, 013's listing gives the bulk-door colours, not the doors' (5).
 		[Fact]
 		public void ExtraStructureListing_ListsBulkDoorsUnderBulkDoors()
 		{
@@ -356,7 +356,7 @@ namespace NormeRa.Tests
 			Assert.NotEmpty(proxy.TransactionImageByte);
 		}
 
-		// #35.2: with show codes on, 015's structure-number listing leaves out a unit set not to print.
+		// With show codes on, 015's structure-number listing leaves out a unit set not to print.
 		[Fact]
 		public void StandardStructureListing_LeavesOutUnitsNotPrinted()
 		{
@@ -383,7 +383,7 @@ namespace NormeRa.Tests
 			return Compose(new GrantedLicence(features), user);
 		}
 
-		// #24.2: a single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
+		// A single-order 0 % report leaves VAT out of its total as it does of its rows and front page.
 		[Fact]
 		public void ZeroVatSingleOrderReport_TotalsWithoutVat()
 		{
@@ -417,7 +417,7 @@ namespace NormeRa.Tests
 				Assert.Equal(Amount(frontPage.Single(o => o.Column01 == "<b>Yhteensä sis. alv 0%</b>")), total, 2);
 			}
 		}
-		// #22.2: a union 0 % report gives each room's product rows without VAT, as its room total.
+		// A union 0 % report gives each room's product rows without VAT, as its room total.
 		[Fact]
 		public void ZeroVatUnionReport_GivesRoomRowsWithoutVat()
 		{
@@ -461,7 +461,7 @@ namespace NormeRa.Tests
 			}
 		}
 
-		// #28.2: on a union row, 013's union factory order checks its mandatory text on the union's main transaction.
+		// On a union row, 013's union factory order checks its mandatory text on the union's main transaction.
 		// (013's union offer does the same, but its settings hold a WPF image, which Mono can't load.)
 		[Fact]
 		public void ExtraUnionReport_ChecksTheMainTransactionOnAUnionRow()
@@ -481,7 +481,7 @@ namespace NormeRa.Tests
 			Assert.True(report.CanShowReport(provider, out var message), message);
 		}
 
-		// #29.1: with the rooms not shown apart (versions 1-8), 013's union offer lists every room's own
+		// With the rooms not shown apart (versions 1-8), 013's union offer lists every room's own
 		// rows and totals the whole union.
 		[Fact]
 		public void ExtraUnionPriceRows_ListEveryRoomsOwnRows()

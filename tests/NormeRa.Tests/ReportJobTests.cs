@@ -65,7 +65,7 @@ namespace NormeRa.Tests
 			Assert.Contains("CustomerName=CustName;", text);
 		}
 
-		// #35.1: grouped children of different sizes stay apart when prices are hidden, and children of
+		// Grouped children of different sizes stay apart when prices are hidden, and children of
 		// different prices when prices are shown.
 		[Theory]
 		[InlineData(false)]
