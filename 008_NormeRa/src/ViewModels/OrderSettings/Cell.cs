@@ -9,7 +9,7 @@ namespace NormeRa.ViewModels.OrderSettings
     public class Cell<T> : Common.Utils.Observable
     {
         private T _value;
-        private bool _isRealOnly;
+        private bool _isReadOnly;
         private bool _isEmpty;
         private readonly Action<T> _valueChangedCallback;
         private readonly Func<T, bool> _isValidValueCallback;
@@ -66,10 +66,10 @@ namespace NormeRa.ViewModels.OrderSettings
 
         public bool IsReadOnly
         {
-            get { return _isRealOnly; }
+            get { return _isReadOnly; }
             set
             {
-                _isRealOnly = value;
+                _isReadOnly = value;
                 OnPropertyChanged("IsReadOnly");
             }
         }

@@ -10,7 +10,7 @@ namespace NormeRa.ViewModels.OrderSettings
 	/// </summary>
 	public class Cell2<T> : Observable
 	{
-		private bool _isRealOnly;
+		private bool _isReadOnly;
 		private bool _isEmpty;
 		private readonly Action<T> _setter;
 		private readonly Func<T> _getter;
@@ -63,10 +63,10 @@ namespace NormeRa.ViewModels.OrderSettings
 
 		public bool IsReadOnly
 		{
-			get { return _isRealOnly; }
+			get { return _isReadOnly; }
 			set
 			{
-				_isRealOnly = value;
+				_isReadOnly = value;
 				OnPropertyChanged("IsReadOnly");
 			}
 		}
