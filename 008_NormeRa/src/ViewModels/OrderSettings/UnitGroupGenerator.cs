@@ -32,10 +32,10 @@ namespace NormeRa.ViewModels.OrderSettings
 
         public IEnumerable<IUnitTreeItem> GenerateChildrenForUnitTab(IEnumerable<Unit> units, bool isReadOnly, ISalesDataContext context)
         {
-            return GenerateChildrenForXxxTab(units, GroupUnits, isReadOnly, context);
+            return GenerateChildrenForTab(units, GroupUnits, isReadOnly, context);
         }
 
-        internal IEnumerable<IUnitTreeItem> GenerateChildrenForXxxTab(IEnumerable<Unit> units, bool groupUnits, bool isReadOnly, ISalesDataContext context)
+        internal IEnumerable<IUnitTreeItem> GenerateChildrenForTab(IEnumerable<Unit> units, bool groupUnits, bool isReadOnly, ISalesDataContext context)
         {
             if (groupUnits)
             {
