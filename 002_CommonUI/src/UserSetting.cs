@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
@@ -101,11 +102,16 @@ namespace Common.UI
                     return false;
                 }
 
-                // The stored string "Auto" is returned as null for DataGridLength targets. All
-                // other values pass through unchanged.
+                // The stored string "Auto" is returned as DataGridLength.Auto for DataGridLength
+                // targets. Other stored strings are read as the target's type.
                 if (value is string && targetType == typeof(DataGridLength) && (string)value == "Auto")
                 {
-                    return null;
+                    return DataGridLength.Auto;
+                }
+
+                if (value is string && targetType != typeof(string) && targetType != typeof(object))
+                {
+                    return TypeDescriptor.GetConverter(targetType).ConvertFromInvariantString((string)value);
                 }
 
                 return value;
@@ -113,8 +119,9 @@ namespace Common.UI
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                // Values go back unchanged, and the persister's setter accepts only strings.
-                return value;
+                // The persister's setter accepts only strings, so a bool or length goes back as its
+                // invariant text.
+                return value == null ? null : TypeDescriptor.GetConverter(value).ConvertToInvariantString(value);
             }
         }
     }

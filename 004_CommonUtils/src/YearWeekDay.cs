@@ -166,16 +166,15 @@ namespace Common.Utils
 
         public string ToString(string format, IFormatProvider formatProvider)
         {
-            // The standard DateTime formatting runs first, so the tokens that are replaced
-            // afterwards are only those it leaves unchanged.
-            format = _dateTime.ToString(format, formatProvider);
+            // The tokens are replaced in the pattern first and the standard DateTime formatting
+            // runs last, so letters of the month and day names it writes are left as they are.
             format = format.Replace("YYYY", Year.ToString("D4", formatProvider));
             format = format.Replace("WW", Week.ToString("D2", formatProvider));
             // "WW" has to be replaced before "W", or a two-digit week would have its letters
             // replaced one by one.
             format = format.Replace("W", Week.ToString(formatProvider));
             format = format.Replace("D", Day.ToString(formatProvider));
-            return format;
+            return _dateTime.ToString(format, formatProvider);
         }
 
         public override string ToString()

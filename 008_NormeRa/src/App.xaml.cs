@@ -476,16 +476,31 @@ namespace NormeRa
 					upgradeProgress.UpdateProgress(-1);
 
 					// The upgrade runs off the UI thread while the progress is shown. After
-					// that the loop tries the connection again, and the upgrade is offered
-					// each time the format check fails.
-					Task.Factory.StartNew(
+					// that the loop tries the connection again; a failed upgrade is shown and
+					// the connection refused.
+					var upgrade = Task.Factory.StartNew(
 						() =>
 						{
-							var engine = new SqlCeEngine(NormeRaEntities.ProviderConnectionString);
-							engine.Upgrade();
-							upgradeProgress.Finish();
+							try
+							{
+								var engine = new SqlCeEngine(NormeRaEntities.ProviderConnectionString);
+								engine.Upgrade();
+							}
+							finally
+							{
+								upgradeProgress.Finish();
+							}
 						});
 					Services.Get<IProgress>().Show(upgradeProgress);
+					try
+					{
+						upgrade.Wait();
+					}
+					catch (AggregateException ex)
+					{
+						Services.Get<IMessage>().ShowDialog("Error connecting to the database", ex.InnerException);
+						return false;
+					}
 
 					repeat = true;
 					continue;
@@ -602,9 +617,9 @@ namespace NormeRa
 
 			var aggregateCatalog = new AggregateCatalog();
 
-			var currentDirectory = new DirectoryInfo(".");
-			// "." is the process's current directory, which is not necessarily the folder the
-			// executable is in.
+			// The plug-ins are read from the folder the executable is in, whatever the process's
+			// current directory is.
+			var currentDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 			foreach (var file in currentDirectory.EnumerateFiles("NormeRa.Report*.dll"))
 			{
 				try
@@ -696,13 +711,24 @@ namespace NormeRa
 
 			var initProgress = Services.Get<IProgress>().CreateNewProgress();
 			initProgress.UpdateProgress(-1);
-			// The main view model initialises off the UI thread while the progress is shown.
+			// The main view model initialises off the UI thread while the progress is shown; an
+			// error is shown and the progress still finished.
 			Task.Factory.StartNew(
 				() =>
 				{
-					Console.WriteLine("START INIT!");
-					_normeRaMainViewModel.Init();
-					initProgress.Finish();
+					try
+					{
+						Console.WriteLine("START INIT!");
+						_normeRaMainViewModel.Init();
+					}
+					catch (Exception ex)
+					{
+						Services.Get<IMessage>().ShowDialog(ex);
+					}
+					finally
+					{
+						initProgress.Finish();
+					}
 				});
 			Services.Get<IProgress>().Show(initProgress);
 

@@ -203,11 +203,11 @@ namespace NormeRa.Reporting
 			// transaction.
 			FlattenUnits(rows, transaction.GetRootUnitsIsRemovedFlagAdjusted(), 0, showDetailedStructure, 0, transaction.Unit, allFusionCatalogues, Services.Get<IPublicSettings>().ReportUnitDisplayFormat, showCustomerPrices, acceptUnit, showPriceWithoutVat);
 
-			// Every returned row is marked as priced and gets its unit's filtered color names.
-			// This requires every unit in the list to have a DLTType.
+			// Every returned row is marked as priced and gets its unit's filtered color names; a
+			// unit without a DLTType has none.
 			foreach (var row in rows)
 			{
-				row.Colors.AddRange(row.GetUnit().DLTType.FilteredColorNames);
+				row.Colors.AddRange(row.GetUnit().DLTType?.FilteredColorNames ?? Enumerable.Empty<string>());
 				row.HasPrice = true;
 			}
 			return rows;

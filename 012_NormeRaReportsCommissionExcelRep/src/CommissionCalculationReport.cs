@@ -242,14 +242,15 @@ namespace NormeRa.Reports.Commission.ExcelReports
                 if (fromCell == null)
                     continue;
 
-                if (!fromCell.StartsWith("="))
-                    fromCell = "=" + fromCell;
-
                 if (string.IsNullOrWhiteSpace(fromCell))
                     continue;
 
+                if (!fromCell.StartsWith("="))
+                    fromCell = "=" + fromCell;
+
+                // EPPlus takes the formula without its leading "=".
                 string toCell = ExcelReportHelpers.ShiftFormula(fromCell, rowShiftAmount);
-                document.Cells[rowIndexTo, columnIndex].Formula = toCell;
+                document.Cells[rowIndexTo, columnIndex].Formula = toCell.Substring(1);
             }
         }
         /// <summary>
@@ -548,10 +549,14 @@ namespace NormeRa.Reports.Commission.ExcelReports
         }
 
         /// <summary>
-        /// Values of types not listed here leave the cell as it was. Null clears it.
+        /// Values of types not listed here leave the cell as it was. Null clears it. A string that
+        /// starts with "=" is written as a formula.
         /// </summary>
         private static void SetCellValue(ExcelWorksheet sl, int rowIndex, int columnIndex, object value) {
-            if (value is string) {
+            if (value is string && ((string)value).StartsWith("=")) {
+                sl.Cells[rowIndex, columnIndex].Formula = ((string)value).Substring(1);
+            }
+            else if (value is string) {
                 sl.Cells[rowIndex, columnIndex].Value = (string)value;
             }
             if (value is Int32) {

@@ -22,7 +22,7 @@ namespace NormeRa.Reports.FactoryOrder.MixedReports
       this.RoomNumber = unit.Transaction.TransactionNumber;
       this.UnitName = unit.Name;
       this.Handedness = unit.Handedness;
-      this.Colors = string.Join(", ", unit.DLTType.Colors.Select<Color, string>((Func<Color, string>) (o => o.Name.Split(';')[0])));
+      this.Colors = unit.DLTType == null ? "" : string.Join(", ", unit.DLTType.Colors.Select<Color, string>((Func<Color, string>) (o => o.Name.Split(';')[0])));
       this.Dimensions = unit.Dimensions.IsZero ? "" : unit.Dimensions.ToString();
       this.Amount = unit.CalculatedQty;
       this.Description = unit.Description.Split('@')[0];

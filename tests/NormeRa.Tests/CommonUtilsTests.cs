@@ -38,6 +38,15 @@ namespace NormeRa.Tests
 			Assert.Equal("Ann: K-1001, []", template.Render("{customer.Name}: {customer.Orders[0]}, [{customer.Orders[1]}]"));
 		}
 
+		// The week tokens are filled in without touching the letters of the day and month names.
+		[Fact]
+		public void YearWeekDayFormatKeepsTheNamesItWrites()
+		{
+			var day = new YearWeekDay(new System.DateTime(2026, 12, 16));
+
+			Assert.Equal("Wednesday 16 December, week 51 day 3", day.ToString("dddd dd MMMM, 'week' WW 'day' D", System.Globalization.CultureInfo.GetCultureInfo("en-US")));
+		}
+
 		[Fact]
 		public void StringProtectorRoundTrips()
 		{

@@ -374,6 +374,25 @@ namespace NormeRa.Tests
 
 			Assert.Equal(new[] { "Handles: KV128 - Handle bar 128 mm" }, rows.Select(o => o.Column01 + ": " + o.Column02));
 		}
+		// A printed unit without a DLT type is listed on the single-order rows, with no colours.
+		[Fact]
+		public void PrintedUnitWithoutADltType_IsListedWithoutColours()
+		{
+			PublicSettings();
+			using (var context = EntityPricingTests.CreateContext())
+			{
+				var transaction = new EntityPricingTests().CreateTransaction(1001, ("Worktop", 1, 20000, false));
+				transaction.Unit.Single().Index = "1";
+				context.TransactionSet.Attach(transaction);
+				Preloaded(transaction);
+				var getRows = typeof(SingleOrderReport).GetMethod("GetTransactionRows", BindingFlags.NonPublic | BindingFlags.Static);
+
+				var rows = (List<OrderRowProxy>)getRows.Invoke(null, new object[] { transaction, new List<FusionCatalogue>(), false, false, null, false });
+
+				Assert.Empty(Assert.Single(rows).Colors);
+			}
+		}
+
 		// The settings, message and log services a report's CacheData reaches, and every report granted.
 		private static ReportManager ComposeForCaching(User user, params Guid[] features)
 		{

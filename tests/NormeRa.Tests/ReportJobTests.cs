@@ -130,8 +130,16 @@ namespace NormeRa.Tests
 						var sheet = written.Workbook.Worksheets[1];
 						var headers = Enumerable.Range(3, 9).Select(o => sheet.Cells[o, 2].Text.Trim()).ToList();
 						Assert.Equal(new[] { "Cabinets", "Drawers", "Handles", "Doors", "Ungrouped", "Worktop", "", "Freight", "" }, headers);
-						Assert.EndsWith("C4*2", sheet.Cells[4, 18].Formula);
+						Assert.Equal("C4*2", sheet.Cells[4, 18].Formula);
 						Assert.Equal("End", sheet.Cells[14, 1].Text);
+						// The computed columns are formulas that Excel can work out, and a marker-row
+						// cell without a formula gets none in the rows below.
+						var pricing = sheet.Cells[3, 1, 11, 17];
+						Assert.DoesNotContain(pricing, o => o.Value is string text && text.StartsWith("="));
+						Assert.Equal("", sheet.Cells[4, 19].Formula);
+						sheet.Calculate();
+						Assert.Contains(pricing, o => o.Formula != "" && o.Value is double);
+						Assert.DoesNotContain(pricing, o => o.Value is ExcelErrorValue);
 					}
 				}
 				finally

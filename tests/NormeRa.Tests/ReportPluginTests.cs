@@ -172,6 +172,14 @@ namespace NormeRa.Tests
 				var accessories = table(5);
 				Assert.Equal(new[] { "Oheistuotteet", "Lisärivit", "", "<b>Yhteensä</b>" }, names(accessories));
 				Assert.Equal(537.5.ToString("F2"), accessories[0].Column04);
+
+				// Groups that sum below zero (a credit) keep their accessories row, as the total counts them.
+				var credit = new EntityPricingTests().CreateTransaction(1002, ("Credit", 1, -10000, true));
+				context.TransactionSet.Attach(credit);
+				new RoomRowGenerator(credit, database, null, true, false).Generate();
+				provider = new RoomRowProvider(credit, database);
+				provider.ProvideRows();
+				Assert.Equal("Oheistuotteet", table(5)[0].Column01);
 			}
 		}
 	}

@@ -246,6 +246,26 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// A user exported and imported back over the same user gets its exported reseller number and
+		// salesperson back, as the settings import hands it on.
+		[Fact]
+		public void ImportedUserGetsItsExportedResellerAndSalespersonBack()
+		{
+			var user = Administrator("General_Settings");
+			user.PasswordHash = "D033E22AE348AEB5660FC2140AEC35850C4DA997";
+			user.ResellerAddress = new Address { Id = Guid.NewGuid() };
+			user.ResellerNumber = "R-1";
+			user.SalespersonName = "Ann";
+			var exported = new ExportedUser(user);
+			user.ResellerNumber = "R-9";
+			user.SalespersonName = "Bob";
+
+			typeof(ExportedUser).GetMethod("CopyUserProperties", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(exported, new object[] { user, new System.Collections.Generic.Dictionary<Guid, UserGroup> { { user.UserGroup.Id, user.UserGroup } }, false });
+
+			Assert.Equal(new[] { "R-1", "Ann" }, new[] { user.ResellerNumber, user.SalespersonName });
+		}
+
 		// The creation script's admin, the user the README logs in as, gets a reseller address as
 		// the user manager's users do (the import, the settings export and sending use it).
 		[Fact]

@@ -457,17 +457,24 @@ namespace NormeRa.ViewModels
             progress.UpdateProgress(-1);
             var task = Task.Factory.StartNew(() =>
             {
-                using (var context = _dataContextFactory.Create())
+                try
                 {
-                    var transactionUnion = context.TransactionUnionRepository.GetById(transactionUnionDataGridItem.TransactionUnionId);
-                    TransactionUnion.DeleteWithTransactionsAndHistory(transactionUnion, progress, context, false);
+                    using (var context = _dataContextFactory.Create())
+                    {
+                        var transactionUnion = context.TransactionUnionRepository.GetById(transactionUnionDataGridItem.TransactionUnionId);
+                        TransactionUnion.DeleteWithTransactionsAndHistory(transactionUnion, progress, context, false);
+                        progress.Finish();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // As for a single transaction: the error is shown and the progress finished.
+                    _messageService.ShowDialog(ex);
                     progress.Finish();
                 }
             });
             _progressService.Show(progress);
             task.Wait();
-            // The union's task has no catch, so an exception thrown in it surfaces from
-            // task.Wait() above.
             OrderManager.LoadOrders();
         }
 

@@ -32,8 +32,8 @@ namespace NormeRa.Reporting.ReportBasedSupplier
             TotalQty = _unitWrapper.Unit.CalculatedQty;
      
             // Blank colour names are dropped and repeats removed, one per line, so the same colour
-            // on several items is listed once.
-            var colors = _unitWrapper.Unit.DLTType.Colors.Select(o => o.Name).Where(o => !string.IsNullOrWhiteSpace(o)).Distinct();
+            // on several items is listed once. A unit without a DLTType has none.
+            var colors = (_unitWrapper.Unit.DLTType?.Colors.Select(o => o.Name) ?? Enumerable.Empty<string>()).Where(o => !string.IsNullOrWhiteSpace(o)).Distinct();
             Color = string.Join(Environment.NewLine, colors);
         }
 

@@ -232,10 +232,10 @@ namespace NormeRa.Reports.Extra.ExcelReports
 				string formula = document.Cells[rowIndexFrom, columnIndex].Formula;
 
 				// replace shared functions because first row formula is in shared function and can not be copied in normal way
-				if (formula != null)
+				if (!String.IsNullOrWhiteSpace(formula))
 				{
-					// EPPlus returns formulas without the leading "=", but ShiftFormula gets them
-					// with "=" added.
+					// EPPlus returns and takes formulas without the leading "=", but ShiftFormula
+					// gets them with "=" added.
 					if (!formula.StartsWith("="))
 					{
 						formula = "=" + formula;
@@ -245,7 +245,7 @@ namespace NormeRa.Reports.Extra.ExcelReports
 					{
 						// shift excel formula row coordinate
 						string formulaShifted = ExcelReportHelpers.ShiftFormula(formula, shift);
-						document.Cells[rowIndexTo, columnIndex].Formula = formulaShifted;
+						document.Cells[rowIndexTo, columnIndex].Formula = formulaShifted.Substring(1);
 					}
 				}
 			}
@@ -631,11 +631,15 @@ namespace NormeRa.Reports.Extra.ExcelReports
 		private static void SetCellValue(ExcelWorksheet sl, int rowIndex, int columnIndex, object value)
 		{
 			// Only the listed types are written. Any other non-null type leaves the cell
-			// unchanged, and null clears it to an empty string.
+			// unchanged, and null clears it to an empty string. A string that starts with "=" is
+			// written as a formula.
 			if (value is string)
 			{
 				var s = (string)value;
-				sl.Cells[rowIndex, columnIndex].Value = s;
+				if (s.StartsWith("="))
+					sl.Cells[rowIndex, columnIndex].Formula = s.Substring(1);
+				else
+					sl.Cells[rowIndex, columnIndex].Value = s;
 			}
 
 			if (value is int)

@@ -214,7 +214,7 @@ namespace NormeRa.Reports.Extra.MixedReports
             // the first dot is parsed, giving 2 here. Text that fails to parse leaves
             // versionNumber at 0.
             var reportVersionText = TransactionData.Transaction.GeneralTexts.FirstOrDefault(o => o.GeneralText.Number == 603);
-            if (reportVersionText != null)
+            if (reportVersionText != null && reportVersionText.Value != null)
             {
                 // Split version string
                 int.TryParse(reportVersionText.Value.Split('.')[0], out versionNumber);

@@ -81,7 +81,7 @@ namespace NormeRa.Reports.Extra.SingleReports
 			int kvPriceTypeFrames = 0;
 			var valueHelper = TransactionData.Transaction.GeneralTexts
 				.FirstOrDefault(o => o.GeneralText.Number == 603);
-			if (valueHelper != null)
+			if (valueHelper != null && valueHelper.Value != null)
 			{
 				int.TryParse(valueHelper.Value.Split(new[] { '.' })[0], out kvPriceTypeFrames);
 			}
@@ -302,7 +302,7 @@ namespace NormeRa.Reports.Extra.SingleReports
 					}
 				}
 
-				if (showAccessoriesGroup && accessoriesTotal >= 0.005)
+				if (showAccessoriesGroup && Math.Abs(accessoriesTotal) >= 0.005)
 				{
 					var specRow = CreateExtraSpecificPriceRow(
 						rowName: "Oheistuotteet",

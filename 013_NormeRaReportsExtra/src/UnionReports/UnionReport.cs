@@ -85,7 +85,7 @@ namespace NormeRa.Reports.Extra.UnionReports
             // Only the part before the first dot is parsed, e.g. "5.2" gives 5. A missing text or
             // a non-numeric value leaves version 0.
             GeneralTextValue gtv603 = base.TransactionUnionData.TransactionUnion.MainTransaction.GeneralTexts.FirstOrDefault(o => o.GeneralText.Number == 603);
-            if (gtv603 != null)
+            if (gtv603 != null && gtv603.Value != null)
             {
                 string[] splitted = gtv603.Value.Split('.');
                 int.TryParse(splitted[0], out reportVersion);
@@ -187,7 +187,7 @@ namespace NormeRa.Reports.Extra.UnionReports
                     // dataProvider is not null-checked here, so a null provider ends in the catch
                     // block.
                     var gt603 = dataProvider.GetOneTransactionUnion(true).TransactionUnion.MainTransaction.GeneralTexts.FirstOrDefault(o => o.GeneralText.Number == 603);
-                    if (gt603 != null)
+                    if (gt603 != null && gt603.Value != null)
                     {
                         // Compares the trimmed part before the first dot, so "5.1" and " 5" both
                         // match version 5.

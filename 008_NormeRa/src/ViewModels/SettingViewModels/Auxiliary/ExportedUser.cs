@@ -88,15 +88,15 @@ namespace NormeRa.ViewModels.SettingViewModels.Auxiliary
             // for these columns.
             dbUser.ResellerName = ResellerName ?? string.Empty;
 
-            // Reseller number, salesperson email, fax and name are only filled in when the target
-            // field is empty; an existing value on the target is kept.
-            if (string.IsNullOrEmpty(dbUser.ResellerNumber))
+            // The user's own reseller number, salesperson email, fax and name are restored. Copied
+            // to a different user, they only fill in empty fields; an existing value is kept.
+            if (!copyToDifferentUser || string.IsNullOrEmpty(dbUser.ResellerNumber))
                 dbUser.ResellerNumber = ResellerNumber ?? string.Empty;
-            if (string.IsNullOrEmpty(dbUser.SalespersonEmail))
+            if (!copyToDifferentUser || string.IsNullOrEmpty(dbUser.SalespersonEmail))
                 dbUser.SalespersonEmail = SalespersonEmail ?? string.Empty;
-            if (string.IsNullOrEmpty(dbUser.SalespersonFax))
+            if (!copyToDifferentUser || string.IsNullOrEmpty(dbUser.SalespersonFax))
                 dbUser.SalespersonFax = SalespersonFax ?? string.Empty;
-            if (string.IsNullOrEmpty(dbUser.SalespersonName))
+            if (!copyToDifferentUser || string.IsNullOrEmpty(dbUser.SalespersonName))
                 dbUser.SalespersonName = SalespersonName ?? string.Empty;
 
             dbUser.SalespersonPhone = SalespersonPhone ?? string.Empty;

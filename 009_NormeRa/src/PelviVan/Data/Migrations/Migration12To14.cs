@@ -26,10 +26,7 @@ UPDATE [GlobalSettingSet] SET [Value]='1.4' WHERE [Key]='db_version';";
 
         public bool Execute(MigrationHelper migrationHelper)
         {
-            // Builds the context from null provider and connection string rather than from the
-            // helper's values, so this step does not follow a helper built for a different
-            // database.
-            using (var context = NormeRaEntities.ConstructContext(null, null))
+            using (var context = NormeRaEntities.ConstructContext(migrationHelper.Provider, migrationHelper.ConnectionString))
             {
                 foreach (var f in SqlScript12To14.Split('\n').Select(g => g.Trim()))
                 {
