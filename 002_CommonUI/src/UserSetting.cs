@@ -102,13 +102,8 @@ namespace Common.UI
                     return false;
                 }
 
-                // The stored string "Auto" is returned as DataGridLength.Auto for DataGridLength
-                // targets. Other stored strings are read as the target's type.
-                if (value is string && targetType == typeof(DataGridLength) && (string)value == "Auto")
-                {
-                    return DataGridLength.Auto;
-                }
-
+                // Stored strings are read as the target's type, so "Auto" gives DataGridLength.Auto
+                // for a DataGridLength target and "True" gives true for a bool one.
                 if (value is string && targetType != typeof(string) && targetType != typeof(object))
                 {
                     return TypeDescriptor.GetConverter(targetType).ConvertFromInvariantString((string)value);
