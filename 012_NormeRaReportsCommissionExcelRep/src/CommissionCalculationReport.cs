@@ -159,9 +159,10 @@ namespace NormeRa.Reports.Commission.ExcelReports
                     st.ReplaceVariable("totalProfit", "=" + ExcelReportHelpers.ToColumnName(totalProfitCoordinate.ColumnIndex) + totalProfitCoordinate.RowIndex);
                 }
 
-                // This second pass fills the remaining placeholders. The pricing marker cell was
-                // already emptied, and the check below guards the case where no pricing was
-                // inserted.
+                // This second pass fills the remaining placeholders, within the sheet's extent
+                // after the pricing rows were inserted. The pricing marker cell was already
+                // emptied, and the check below guards the case where no pricing was inserted.
+                endCell = sl.Dimension.End;
                 for (int rowIndex = startCell.Row; rowIndex <= endCell.Row; rowIndex++) {
                     for (int columnIndex = startCell.Column; columnIndex <= endCell.Column; columnIndex++) {
                         string text = sl.Cells[rowIndex, columnIndex].Value?.ToString();
@@ -307,8 +308,8 @@ namespace NormeRa.Reports.Commission.ExcelReports
                 SetCellValue(sl, cellRowIndex, cellColumnIndex + 1, row.FusionTotal);
                 // The seller discount is the share the customer price falls short of the seller
                 // price. With a customer total of 800 and a seller total of 1000 it is 1 - 0.8 =
-                // 0.2.
-                SetCellValue(sl, cellRowIndex, cellColumnIndex + 8, 1 - (row.CustomerTotal / row.SellerTotal));
+                // 0.2. A zero seller total gives 0, as the row's other shares do.
+                SetCellValue(sl, cellRowIndex, cellColumnIndex + 8, row.SellerTotal == 0 ? 0 : 1 - (row.CustomerTotal / row.SellerTotal));
                 if (row.PriceRow is PriceRowAdditionalViewModel)
                     SetCellValue(sl, cellRowIndex, cellColumnIndex + 9, row.CustomerTotal);
                 else

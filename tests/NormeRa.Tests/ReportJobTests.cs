@@ -86,8 +86,8 @@ namespace NormeRa.Tests
 		}
 
 		// A room with Cabinets > Drawers > Handles, Cabinets > Doors and a unit without a group, priced
-		// by 010 and written into a template whose marker row carries a formula, as Execute hands it
-		// over once the user group's template is copied (that look-up needs the database).
+		// by 010 and written by the report's Execute into the user group's template, whose marker row
+		// carries a formula and which has a placeholder below the pricing.
 		[Theory]
 		[InlineData(typeof(NormeRa.Reports.Commission.ExcelReports.CommissionCalculationReport))]
 		[InlineData(typeof(NormeRa.Reports.Extra.ExcelReports.ExtraCommissionCalculationReport))]
@@ -104,11 +104,17 @@ namespace NormeRa.Tests
 				var doors = group("Doors", cabinets, 4);
 				foreach (var g in new[] { (handles, "Handle"), (doors, "Door"), (drawers, "Drawer") })
 					new Unit { Id = Guid.NewGuid(), Name = g.Item2, Qty = 1, StructureNumber = NormeRaEntities.DefaultStructureNumber, Price = new UnitPrice { Retail = 1000 }, Transaction = room, PricingGroup = g.Item1 };
+				// The owner's user group names the template in its general text 1.
+				var templatePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+				room.OwnerReference.Value = new User { Id = Guid.NewGuid(), Username = "seller", UserGroup = new UserGroup { Id = Guid.NewGuid(), Name = "Sellers" } };
+				room.Owner.UserGroup.UserGroupGeneralTextValues.Add(new UserGroupGeneralTextValue { Id = Guid.NewGuid(), Value = templatePath, GeneralText = new GeneralText { Id = Guid.NewGuid(), Number = 1, Name = "Excel template" } });
 				context.TransactionSet.Attach(room);
 				var database = new EntityPricingTests.CountingPricingDatabase(context);
 				new RoomRowGenerator(room, database, null, true, false).Generate();
 				var rows = new RoomRowProvider(room, database);
 				rows.ProvideRows();
+				var users = ArchiveAndSendTests.InMemory.Context();
+				users.Set<User>().Add(room.Owner);
 
 				var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
 				try
@@ -120,11 +126,17 @@ namespace NormeRa.Tests
 						sheet.Cells["B3"].Value = "{pricing}";
 						sheet.Cells["R3"].Formula = "C3*2";
 						sheet.Cells["A5"].Value = "End";
-						var insert = reportType.GetMethod("InsertPricingInCell", BindingFlags.NonPublic | BindingFlags.Instance);
-						insert.Invoke(Activator.CreateInstance(reportType), new object[] { rows, sheet, new Coordinate(3, 2) });
-						template.SaveAs(new FileInfo(path));
+						sheet.Cells["A6"].Value = "{dealDate}";
+						template.SaveAs(new FileInfo(templatePath));
 					}
+					var report = (IReport)Activator.CreateInstance(reportType);
+					((ReportSetting<bool>)report.Settings.GetType().GetProperty("OpenAfterCreating").GetValue(report.Settings)).DefaultValueT = false;
+					ZALRIRO.Common.Utils.Services.OverrideSingleton(Answering<Common.UI.ServiceLocator.IFileChooser>.Create(call => path));
+					var shown = new ArchiveAndSendTests.InMemory(typeof(Common.UI.ServiceLocator.IMessage));
 
+					report.Execute(new ReportPluginTests.DataProvider { Transaction = room, Rows = rows, Context = users.As<ISalesDataContext>() }, null, shown.As<Common.UI.ServiceLocator.IMessage>());
+
+					Assert.Empty(shown.Calls);
 					using (var written = new ExcelPackage(new FileInfo(path)))
 					{
 						var sheet = written.Workbook.Worksheets[1];
@@ -132,6 +144,8 @@ namespace NormeRa.Tests
 						Assert.Equal(new[] { "Cabinets", "Drawers", "Handles", "Doors", "Ungrouped", "Worktop", "", "Freight", "" }, headers);
 						Assert.Equal("C4*2", sheet.Cells[4, 18].Formula);
 						Assert.Equal("End", sheet.Cells[14, 1].Text);
+						// The placeholder that the pricing rows pushed down is filled too.
+						Assert.Equal("-", sheet.Cells[15, 1].Text);
 						// The computed columns are formulas that Excel can work out, and a marker-row
 						// cell without a formula gets none in the rows below.
 						var pricing = sheet.Cells[3, 1, 11, 17];
@@ -139,12 +153,13 @@ namespace NormeRa.Tests
 						Assert.Equal("", sheet.Cells[4, 19].Formula);
 						sheet.Calculate();
 						Assert.Contains(pricing, o => o.Formula != "" && o.Value is double);
-						Assert.DoesNotContain(pricing, o => o.Value is ExcelErrorValue);
+						Assert.DoesNotContain(pricing, o => o.Value is ExcelErrorValue || o.Value is double number && (double.IsNaN(number) || double.IsInfinity(number)));
 					}
 				}
 				finally
 				{
 					File.Delete(path);
+					File.Delete(templatePath);
 				}
 			}
 		}

@@ -26,9 +26,10 @@ namespace NormeRa.Tests
 		{
 			public Transaction Transaction;
 			public TransactionUnion Union;
-			public ISalesDataContext Context => null;
+			public RoomRowProvider Rows;
+			public ISalesDataContext Context { get; set; }
 			public IReportManager ReportManager => null;
-			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => new TransactionData(Transaction, null);
+			public TransactionData GetOneTransaction(bool isSingleAndUnionReport = false, bool showDialog = true) => new TransactionData(Transaction, Rows);
 			public TransactionData GetOneTransaction(Guid transactionGuid) => null;
 			public TransactionUnionData GetOneTransactionUnion(bool showDialog = true) => null;
 			public TransactionUnionData GetOneTransactionUnion(Guid transactionUnionGuid) => Union?.Id == transactionUnionGuid ? new TransactionUnionData(Union, null) : null;

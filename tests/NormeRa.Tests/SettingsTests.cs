@@ -130,6 +130,29 @@ namespace NormeRa.Tests
 			}
 		}
 
+		// A variable taken off a saved button, then the button itself: both variables go with it.
+		[Fact]
+		public void RemovedButtonTakesAlongAVariableRemovedBeforeIt()
+		{
+			using (var entities = EntityPricingTests.CreateContext())
+			{
+				var button = new ExtraToolbarButton { Id = Guid.NewGuid(), DisplayName = "Export", PythonScript = "print(width)" };
+				var width = new ExtraToolbarButtonVariable { Id = Guid.NewGuid(), DisplayName = "Width", PythonName = "width", ExtraToolbarButtonId = button.Id, ExtraToolbarButton = button };
+				var depth = new ExtraToolbarButtonVariable { Id = Guid.NewGuid(), DisplayName = "Depth", PythonName = "depth", ExtraToolbarButtonId = button.Id, ExtraToolbarButton = button };
+				entities.ExtraToolbarButtonSet.Attach(button);
+				var tab = new ExtraToolbarButtonSettingsViewModel(TrackedObjectsContext.Over(entities)) { IsActive = true };
+				// What the two delete commands do.
+				var row = tab.SelectedExtraToolbarButton = tab.ExtraToolbarButtons.Single();
+				row.SelectedVariable = row.Variables.Single(o => o.Entity == width);
+				typeof(ExtraToolbarButtonViewModel).GetMethod("DeleteVariableCommandExecuted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(row, new object[] { null });
+				typeof(ExtraToolbarButtonSettingsViewModel).GetMethod("DeleteButtonCommandExecuted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tab, new object[] { null });
+
+				tab.EndEdit();
+
+				Assert.All(new System.Data.Entity.Core.Objects.DataClasses.EntityObject[] { button, width, depth }, o => Assert.Equal(EntityState.Deleted, o.EntityState));
+			}
+		}
+
 		// The General page holds a BitmapImage (its account page's logo), which can't load under Mono;
 		// the Transaction states page has the same guard on activation.
 		[Fact]

@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Common.UI.ServiceLocator;
 using NormeRa.PelviVan.Data;
+using NormeRa.PelviVan.Data.Migrations;
 using ZALRIRO.Common.Utils;
 using Xunit;
 
@@ -26,6 +28,27 @@ namespace NormeRa.Tests
 
 			Assert.False((bool) connected);
 			Assert.Equal("Error connecting to the database", Assert.Single(shown)[0]);
+		}
+
+		// An upgrade step that fails, here on a server it can't reach, shows its error, finishes its
+		// progress and is not taken for done.
+		[Fact]
+		public void FailedUpgradeStepIsReportedAndItsProgressFinished()
+		{
+			var shown = new List<object[]>();
+			var finished = false;
+			Services.OverrideSingleton(Answering<IMessage>.Create(call => { shown.Add(call.Args); return null; }));
+			var progress = Answering<IProgressContext>.Create(call => { finished |= call.MethodName == "Finish"; return null; });
+			Services.OverrideSingleton(Answering<IProgress>.Create(call => call.MethodName == "CreateNewProgress" ? progress : null));
+			// The step as MigrationHelper.Migrate calls it; the helper's migration list is composed over
+			// every type of NormeRa.exe, which Mono can't load, so its constructors are passed over.
+			var helper = (MigrationHelper) FormatterServices.GetUninitializedObject(typeof(MigrationHelper));
+			typeof(MigrationHelper).GetField("<Provider>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, "System.Data.SqlClient");
+			typeof(MigrationHelper).GetField("<ConnectionString>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, "Data Source=127.0.0.1,1;Initial Catalog=NormeRa;User ID=sales;Password=sales;Connect Timeout=3");
+
+			Assert.False(new Migration16To18().Execute(helper));
+			Assert.True(finished);
+			Assert.IsAssignableFrom<Exception>(Assert.Single(shown)[0]);
 		}
 	}
 }

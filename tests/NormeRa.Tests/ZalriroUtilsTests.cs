@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using Xunit;
 using ZALRIRO.Common.Utils;
@@ -47,6 +51,33 @@ namespace NormeRa.Tests
 			var sorted = new[] { "Birch", "Dark oak", "Oak" }.CustomValueSort("oak", null);
 
 			Assert.Equal(new object[] { "Oak", "Dark oak", "Birch" }, sorted.Cast<object>());
+		}
+
+		// A property built from a getter and a setter lambda calls them from the built type.
+		[Fact]
+		public void BuiltPropertyCallsItsLambdas()
+		{
+			var typeBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Built"), AssemblyBuilderAccess.Run).DefineDynamicModule("Built").DefineType("Row", TypeAttributes.Public);
+			var widths = new List<int> { 0 };
+			typeBuilder.CreateProperty("Width", (Expression<Func<int>>)(() => widths.Last()), (Expression<Action<int>>)(value => widths.Add(value)));
+			var width = typeBuilder.CreateType().GetProperty("Width");
+			var row = Activator.CreateInstance(width.DeclaringType);
+
+			width.SetValue(row, 600);
+
+			Assert.Equal(600, width.GetValue(row));
+		}
+
+		// A dotted path on a typed object leads to the object that holds the last property.
+		[Fact]
+		public void PathCollapsesToTheObjectThatHoldsItsLastProperty()
+		{
+			var sizes = new List<int> { 600, 900 };
+
+			var (holder, name) = Tuple.Create(sizes, "Side panel").CollapseSimplePropertyPath("Item1.Count");
+
+			Assert.Same(sizes, holder);
+			Assert.Equal("Count", name);
 		}
 
 		[Theory]

@@ -20,6 +20,12 @@ namespace ZALRIRO.Common.Utils.Helpers
         private static readonly Dictionary<Type, Dictionary<string, Action<object, object>>> _setValueFunctions = new Dictionary<Type, Dictionary<string, Action<object, object>>>();
         private static readonly Dictionary<Type, Delegate> _createObjFunctions = new Dictionary<Type, Delegate>();
 
+        /// <summary>
+        /// The lambdas that methods built by Define call, at the index each one was given there.
+        /// Public, so that the built types may read it.
+        /// </summary>
+        public static readonly List<Delegate> DefinedDelegates = new List<Delegate>();
+
         public static PropertyInfo GetCachedProperty(this Type type, string propertyName)
         {
             return GetCachedProperties(type).FirstOrDefault(x => x.Name == propertyName);
@@ -281,9 +287,13 @@ namespace ZALRIRO.Common.Utils.Helpers
             return (t, n);
         }
 
-        public static (TObject Object, string value) CollapseSimplePropertyPath<TObject>(this TObject obj, string path)
+        /// <summary>
+        /// The object returned is the one that holds the last property, so it may be of another
+        /// type than obj.
+        /// </summary>
+        public static (object Object, string value) CollapseSimplePropertyPath<TObject>(this TObject obj, string path)
         {
-            var (o, _, n) = CollapseSimplePropertyPath(obj, null, path);
+            var (o, _, n) = CollapseSimplePropertyPath<object>(obj, null, path);
             return (o, n);
         }
 
@@ -533,21 +543,32 @@ namespace ZALRIRO.Common.Utils.Helpers
                                                         func.GetType(),
                                                         FieldAttributes.Private);
 
+            DefinedDelegates.Add(func);
+            var delegateIndex = DefinedDelegates.Count - 1;
+
             var ilGenerator = methodBuilder.GetILGenerator();
+            // The first call stores the delegate from DefinedDelegates in the field.
+            var fieldIsSet = ilGenerator.DefineLabel();
+            ilGenerator.Emit(OpCodes.Ldarg_0);
+            ilGenerator.Emit(OpCodes.Ldfld, fieldBuilder);
+            ilGenerator.Emit(OpCodes.Brtrue_S, fieldIsSet);
+            ilGenerator.Emit(OpCodes.Ldarg_0);
+            ilGenerator.Emit(OpCodes.Ldsfld, typeof(ReflectionHelper).GetField(nameof(DefinedDelegates)));
+            ilGenerator.Emit(OpCodes.Ldc_I4, delegateIndex);
+            ilGenerator.Emit(OpCodes.Callvirt, typeof(List<Delegate>).GetMethod("get_Item"));
+            ilGenerator.Emit(OpCodes.Castclass, func.GetType());
+            ilGenerator.Emit(OpCodes.Stfld, fieldBuilder);
+            ilGenerator.MarkLabel(fieldIsSet);
             // Loads this, then the delegate stored in the field, as the call target for Invoke.
             ilGenerator.Emit(OpCodes.Ldarg_0);
             ilGenerator.Emit(OpCodes.Ldfld, fieldBuilder);
 
-            // A compiled lambda that has a Target takes one parameter fewer in the generated
-            // method. Arguments are taken from position 1 on, because position 0 is this.
-            if (func.Target != null)
-            {
-                parameterExpressions = parameterExpressions.Skip(1).ToArray();
-            }
-
+            // Every parameter of the lambda is passed on; the compiled delegate's Target (its
+            // closure) is not one of them. Arguments are taken from position 1 on, because
+            // position 0 is this.
             for (int i = 0; i < parameterExpressions.Length; i++)
             {
-                ilGenerator.Emit(OpCodes.Ldarg, i + 1);
+                ilGenerator.Emit(OpCodes.Ldarg, (short)(i + 1));
             }
 
             ilGenerator.Emit(OpCodes.Callvirt, func.GetType().GetMethod("Invoke"));

@@ -953,13 +953,24 @@ namespace NormeRa.ViewModels
 
             if (result.Count == 0) return;
             IProgressContext progressContext = _progressService.CreateNewProgress();
-            // Creation and reload run on a worker task under an indeterminate progress.
+            // Creation and reload run on a worker task under an indeterminate progress. An error
+            // is shown, and the progress finished either way.
             Task.Factory.StartNew(() =>
             {
-                progressContext.UpdateProgress(-1);
-                CreateNewTransactionUnion(result.Cast<TransactionDataGridItem>(), newUnionName);
-                OrderManager.LoadOrders();
-                progressContext.Finish();
+                try
+                {
+                    progressContext.UpdateProgress(-1);
+                    CreateNewTransactionUnion(result.Cast<TransactionDataGridItem>(), newUnionName);
+                    OrderManager.LoadOrders();
+                }
+                catch (Exception ex)
+                {
+                    _messageService.ShowDialog(ex);
+                }
+                finally
+                {
+                    progressContext.Finish();
+                }
             });
             _progressService.Show(progressContext);
         }

@@ -102,8 +102,8 @@ namespace NormeRa.Reports.Extra.ExcelReports
 
 				Coordinate pricingCoordinates = null;
 
-				// The scan bounds are taken before any rows are inserted, so the later placeholder
-				// pass covers only the template's original extent, not the rows added by pricing.
+				// The scan bounds are taken before any rows are inserted; the later placeholder pass
+				// takes the end again, so it also covers the rows added by pricing.
 				var start = excelWorksheet.Dimension.Start;
 				var end = excelWorksheet.Dimension.End;
 				for (int row = start.Row; row <= end.Row; row++)
@@ -136,6 +136,7 @@ namespace NormeRa.Reports.Extra.ExcelReports
 					template.ReplaceVariable("totalProfit", "=" + ExcelReportHelpers.ToColumnName(totalCoordinatesPriceSummaAlennuksella.ColumnIndex) + totalCoordinatesPriceSummaAlennuksella.RowIndex);
 				}
 
+				end = excelWorksheet.Dimension.End;
 				for (int row = start.Row; row <= end.Row; row++)
 				{
 					for (int col = start.Column; col <= end.Column; col++)

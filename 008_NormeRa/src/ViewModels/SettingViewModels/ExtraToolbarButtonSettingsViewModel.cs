@@ -107,17 +107,17 @@ namespace NormeRa.ViewModels.SettingViewModels
         #region Public Methods
 
         /// <summary>
-        /// Removed buttons are handled first. Each button's variable entities are deleted before
-        /// the button entity itself.
+        /// Removed buttons are handled first. Each button's variable entities, also those taken
+        /// off its list before the button was removed, are deleted before the button entity itself.
         /// </summary>
         public override void EndEdit()
         {
             base.EndEdit();
             foreach (var extraToolbarButton in _deletedButtons)
             {
-                foreach (var variable in extraToolbarButton.Variables.Where(o => o.Entity != null && o.Entity.Id != Guid.NewGuid()).ToList())
+                foreach (var variable in extraToolbarButton.Entity.ExtraToolbarButtonVariables.ToList())
                 {
-                    Context.DeleteObject(variable.Entity);
+                    Context.DeleteObject(variable);
                 }
                 Context.DeleteObject(extraToolbarButton.Entity);
             }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Data;
 using System.Data.Common;
+using Common.UI.ServiceLocator;
 using Common.Utils;
 using ZALRIRO.Common.Utils;
 using Tomers.WPF.Localization;
@@ -16,30 +17,41 @@ namespace NormeRa.PelviVan.Data.Migrations
         public Version To { get { return new Version("1.8"); } }
 
         /// <summary>
-        /// The upgrade runs on a background task and true is returned straight away, so failures
-        /// inside the task are never reported back to the caller.
+        /// The upgrade runs on a background task; once it has finished, whether it succeeded is
+        /// returned. A failure is shown in an error dialog.
         /// </summary>
         public bool Execute(MigrationHelper migrationHelper)
         {
             var progressContext = Services.Get<IProgress>().CreateNewProgress();
             var upgradingDatabase = LanguageDictionary.Current.Translate<string>("Loc.Sales.Migration.UpgradingDatabase", "Text", "Please wait, upgrading database...");
 
-            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            var upgrade = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                // -1 shows a progress bar with no fixed amount, since the number of rows is not
-                // known ahead of time.
-                progressContext.UpdateProgress(-1);
-                progressContext.UpdateStatus(upgradingDatabase);
+                try
+                {
+                    // -1 shows a progress bar with no fixed amount, since the number of rows is not
+                    // known ahead of time.
+                    progressContext.UpdateProgress(-1);
+                    progressContext.UpdateStatus(upgradingDatabase);
 
-                var upgrader = new DatabaseUpgrader(migrationHelper.Provider, migrationHelper.ConnectionString);
-                upgrader.UpgradeDatabase();
-
-                progressContext.Finish();
+                    var upgrader = new DatabaseUpgrader(migrationHelper.Provider, migrationHelper.ConnectionString);
+                    upgrader.UpgradeDatabase();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    Services.Get<IMessage>().ShowDialog(ex);
+                    return false;
+                }
+                finally
+                {
+                    progressContext.Finish();
+                }
             });
 
             Services.Get<IProgress>().Show(progressContext);
 
-            return true;
+            return upgrade.Result;
         }
 
         class DatabaseUpgrader
