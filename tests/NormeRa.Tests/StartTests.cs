@@ -15,12 +15,15 @@ namespace NormeRa.Tests
 	/// </summary>
 	public class StartTests
 	{
+		// A SQL Server on a loopback port where none listens.
+		private const string UnreachableServer = "Data Source=127.0.0.1,1;Initial Catalog=NormeRa;User ID=sales;Password=sales;Connect Timeout=3";
+
 		[Fact]
 		public void UnreachableDatabaseServerIsReportedAndTheConnectionRefused()
 		{
 			var shown = new List<object[]>();
 			Services.OverrideSingleton(Answering<IMessage>.Create(call => { shown.Add(call.Args); return null; }));
-			NormeRaEntities.Setup("System.Data.SqlClient", "Data Source=127.0.0.1,1;Initial Catalog=NormeRa;User ID=sales;Password=sales;Connect Timeout=3");
+			NormeRaEntities.Setup("System.Data.SqlClient", UnreachableServer);
 			// App's constructor wires WPF's events, which Mono lacks; the connection test uses none of them.
 			var app = (App) FormatterServices.GetUninitializedObject(typeof(App));
 
@@ -44,7 +47,7 @@ namespace NormeRa.Tests
 			// every type of NormeRa.exe, which Mono can't load, so its constructors are passed over.
 			var helper = (MigrationHelper) FormatterServices.GetUninitializedObject(typeof(MigrationHelper));
 			typeof(MigrationHelper).GetField("<Provider>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, "System.Data.SqlClient");
-			typeof(MigrationHelper).GetField("<ConnectionString>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, "Data Source=127.0.0.1,1;Initial Catalog=NormeRa;User ID=sales;Password=sales;Connect Timeout=3");
+			typeof(MigrationHelper).GetField("<ConnectionString>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, UnreachableServer);
 
 			Assert.False(new Migration16To18().Execute(helper));
 			Assert.True(finished);
